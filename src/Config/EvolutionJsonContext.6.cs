@@ -1,0 +1,39 @@
+using System.Text.Json.Serialization;
+using Evolution.Ecosystem;
+using Evolution.NeuralMotor;
+using Evolution.Template;
+
+namespace Evolution.Config;
+
+/// <summary>
+/// Source-generated JSON serialization context for Evolution save/load DTOs.
+/// </summary>
+[JsonSourceGenerationOptions(WriteIndented = true)]
+// Ecosystem session save system
+[JsonSerializable(typeof(CreatureDatabaseDTO))]
+[JsonSerializable(typeof(CreatureDataDTO))]
+[JsonSerializable(typeof(JointDataDTO))]
+[JsonSerializable(typeof(BoneDataDTO))]
+[JsonSerializable(typeof(MuscleDataDTO))]
+[JsonSerializable(typeof(SensorDataDTO))]
+[JsonSerializable(typeof(SessionSaveDTO))]
+[JsonSerializable(typeof(CreatureAgentSaveDTO))]
+[JsonSerializable(typeof(NeatGenomeSaveDTO))]
+[JsonSerializable(typeof(NeatNodeGeneSaveDTO))]
+[JsonSerializable(typeof(NeatConnectionGeneSaveDTO))]
+[JsonSerializable(typeof(CPGGenomeSaveDTO))]
+[JsonSerializable(typeof(CPGGeneSaveDTO))]
+[JsonSerializable(typeof(FoodPelletSaveDTO))]
+[JsonSerializable(typeof(GenerationRecordSaveDTO))]
+[JsonSerializable(typeof(PhylogenyRecordSaveDTO))]
+[JsonSerializable(typeof(HallOfFameSaveDTO))]
+// QD Archive persistence system
+[JsonSerializable(typeof(QDNicheCellSaveDTO))]
+// Genome topology export
+[JsonSerializable(typeof(GenomeTopologyExportDTO))]
+[JsonSerializable(typeof(NodeExportDTO))]
+[JsonSerializable(typeof(ConnectionExportDTO))]
+[JsonSerializable(typeof(CpgMuscleExportDTO))]
+[JsonSerializable(typeof(CpgExportDTO))]
+public partial class EvolutionJsonContext : JsonSerializerContext {
+}

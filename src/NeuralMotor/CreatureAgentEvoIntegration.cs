@@ -1,0 +1,56 @@
+using System.Runtime.CompilerServices;
+using Evolution.Config;
+using Evolution.Organism;
+
+namespace Evolution.NeuralMotor
+{
+    /// <summary>
+    /// Evolutionary Scale Integration bridge connecting the Transgenerational Epigenetics
+    /// and Adaptive Gait Protection evolutionary engines directly into the step-loop
+    /// and genome reproduction steps of CreatureAgent.
+    /// </summary>
+    public static class CreatureAgentEvoIntegration
+    {
+        // Global static instance of Adaptive Gait Protection tracking gait success across generational lines
+        public static readonly AdaptiveGaitProtection GaitProtection = new AdaptiveGaitProtection();
+
+        /// <summary>
+        /// Executes transgenerational somatic consolidation on child genome prior to reproduction
+        /// and records the parent's and offspring's fitness for gait protection.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ApplyEpigeneticAndGaitProtection(
+            NeatGenome childGenome,
+            CreatureAgent parentA,
+            CreatureAgent parentB,
+            string lineageKey,
+            SimulationConfig config)
+        {
+            // With no child genome nothing is consolidated or recorded.
+            if (childGenome == null) return;
+
+            // 1. Transgenerational Somatic Consolidation
+            if (parentA != null)
+            {
+                // parentB may be null here; only parentA is checked.
+                EpigeneticConsolidation.Consolidate(childGenome, parentA, parentB, config, 0.6);
+            }
+
+            // 2. Adaptive Gait Protection Monitoring
+            if (parentA != null)
+            {
+                // The child's fitness is read at reproduction time, before it has lived.
+                GaitProtection.RecordLineagePerformance(lineageKey, parentA.Genome.Fitness, childGenome.Fitness);
+            }
+        }
+
+        /// <summary>
+        /// Retrieves the dynamic proxy mutation variance damping limit for a lineage.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static double GetLineageMutationScale(string lineageKey)
+        {
+            return GaitProtection.GetLineageMutationScale(lineageKey);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Evolution.NeuralMotor;
+
+/// <summary>
+/// Categorical control strategies selectable by the CMA-ES optimizer.
+/// Replaces the old Optuna-style 5-parameter float vector with a single dispatch index.
+///
+/// Mapping to BabblingMode (for telemetry):
+///   MetachronalWave  → BabblingMode.MetachronalPhaseShift
+///   SynchronousWhip  → BabblingMode.CaudalWhipStroke
+///   AlternatingFlap  → BabblingMode.AlternatingLateralThrust
+///   BurstAndGlide    → BabblingMode.BurstEscapePulse
+/// </summary>
+public enum MotorExperimentStrategy
+{
+    /// <summary>
+    /// Explicit values act as dispatch indices for the optimizer; changing them breaks that mapping
+    /// and the BabblingMode link.
+    /// </summary>
+    MetachronalWave   = 0,
+    SynchronousWhip   = 1,
+    AlternatingFlap   = 2,
+    BurstAndGlide     = 3
+}

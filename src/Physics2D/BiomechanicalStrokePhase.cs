@@ -1,0 +1,11 @@
+namespace Evolution.Physics2D;
+
+/// <summary>
+/// PowerStroke is the default stroke phase.
+/// </summary>
+public enum BiomechanicalStrokePhase
+{
+    PowerStroke,
+    RecoveryStroke,
+    CoastingGlide
+}
