@@ -1,12 +1,5 @@
-using Evolution.Brain;
-using Evolution.Core.Simulation;
 using Evolution.Ecosystem;
-using Evolution.Interfaces;
-using Evolution.Metabolism;
 using Evolution.NeuralMotor;
-using Evolution.Physics;
-using Evolution.Sensory;
-using Evolution.Stem;
 using Evolution.Template;
 using System.Text.Json.Serialization;
 

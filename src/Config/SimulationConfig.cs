@@ -864,6 +864,12 @@ public sealed class SimulationConfig
     public int ScreenHeight { get; set; } = 720;
 
     /// <summary>
+    /// True under the Android platform profile (chosen at start on Android and set by MainActivity),
+    /// so the menus take the touch layout.
+    /// </summary>
+    public static bool IsAndroidRuntime => Platform.PlatformProfile.Current.IsMobile;
+
+    /// <summary>
     /// Taxa de processamento dos frames Raylib (FPS).
     /// </summary>
     public int TargetFPS { get; set; } = 60;

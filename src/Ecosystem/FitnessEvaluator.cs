@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Evolution.Config;
-using Evolution.Diagnostics;
 using Evolution.NeuralMotor;
 using Evolution.Organism;
-using Evolution.PhysicalBrain;
 using Evolution.Physics2D;
 
 namespace Evolution.Ecosystem

@@ -1,19 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Evolution.Domain;
 using Evolution.Config;
-using Evolution.Config.Presets;
-using Evolution.Diagnostics.Persistence;
-using Evolution.Environment.Climate;
-using Evolution.Ecology.Models;
-using Evolution.Ecology.Population;
 using Evolution;
 using Evolution.Organism;
 using Evolution.Physics2D;
 using Evolution.NeuralMotor;
 using Evolution.Template;
-using Evolution.Ecology.Lineage;
 
 namespace Evolution.Ecosystem;
 
@@ -229,13 +222,13 @@ public sealed class NoveltyEvolutionEngine
                     {
                         AdaptiveMutationEngine.MutateAdaptive(
                             childGenome,
-                            parentFitness: sample.Fitness * 1.2,
-                            currentMeanFitness: meanFitness,
+                            individualFitness: sample.Fitness * 1.2,
+                            meanFitness: meanFitness,
                             rng: _rng,
                             config: config,
                             tracker: tracker,
-                            stagnationPressure: pressure,
-                            cohortMultiplier: 1.0);
+                            stagnationRatio: pressure,
+                            lineageScale: 1.0);
                     }
 
                     newOffspringsPlayer.Add((childGenome, activeTemplate.Name, 3, activeTemplate, null, null));
@@ -333,13 +326,13 @@ public sealed class NoveltyEvolutionEngine
                         {
                             AdaptiveMutationEngine.MutateAdaptive(
                                 childGenome,
-                                parentFitness: sample.Fitness * 1.2,
-                                currentMeanFitness: meanFitness,
+                                individualFitness: sample.Fitness * 1.2,
+                                meanFitness: meanFitness,
                                 rng: _rng,
                                 config: config,
                                 tracker: tracker,
-                                stagnationPressure: pressure,
-                                cohortMultiplier: 1.0);
+                                stagnationRatio: pressure,
+                                lineageScale: 1.0);
                         }
 
                         newOffspringsNative.Add((childGenome, activeDynamicNative.Name, nativeSpeciesId, activeDynamicNative, null, null));

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Evolution.Domain;
-using Evolution.Config.Presets;
-using Evolution.Diagnostics.Persistence;
-using Evolution.Environment.Climate;
 using Evolution;
 using Evolution.Organism;
 using Evolution.Physics2D;

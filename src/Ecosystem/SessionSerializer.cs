@@ -230,10 +230,10 @@ namespace Evolution.Ecosystem
                     else
                     {
                         // An unknown or empty preset name is inferred from width with the same
-                        // 5000 threshold as the margin, so only Small or Medium can result here.
+                        // 5000 threshold as the margin, so only Small or Large can result here.
                         config.WorldSize = dto.WorldWidth <= 5000
                             ? SimulationConfig.WorldSizePreset.Small
-                            : SimulationConfig.WorldSizePreset.Medium;
+                            : SimulationConfig.WorldSizePreset.Large;
                     }
                 }
 
@@ -367,9 +367,9 @@ namespace Evolution.Ecosystem
                 ecosystem.Spawner.Pellets.Clear();
                 foreach (var pDto in dto.FoodPellets)
                 {
-                    // Pellet radius and expiry are not saved; every restored pellet gets radius 40
-                    // and -1 as its expiration tick.
-                    var pellet = new FoodPellet(new Vector2D(pDto.X, pDto.Y), pDto.Energy, (FoodType)pDto.Type, 40.0, expirationTick: -1)
+                    // Decay time and source species are not saved; every restored pellet gets a
+                    // 40 s maximum decay and no source species (-1, the default).
+                    var pellet = new FoodPellet(new Vector2D(pDto.X, pDto.Y), pDto.Energy, (FoodType)pDto.Type, 40.0)
                     {
                         IsConsumed = pDto.IsConsumed
                     };

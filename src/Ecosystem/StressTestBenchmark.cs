@@ -880,7 +880,7 @@ public static class StressTestBenchmark
 
         // Consolidação no final do ciclo
         var childBaldwinGenome = baldwinGenome.Clone();
-        EpigeneticConsolidation.Consolidate(childBaldwinGenome, baldwinAgent, null, config, learningRate: 0.6);
+        EpigeneticConsolidation.Consolidate(childBaldwinGenome, baldwinAgent, null, config, inheritanceRate: 0.6);
         double inheritedWeight = childBaldwinGenome.Connections[0].Weight;
 
         // The expected inherited weight is the initial weight plus 35% of the learned change,
@@ -1125,7 +1125,7 @@ public static class StressTestBenchmark
 
         var childFromDead = deadAgent.Genome.Clone();
         double preW = childFromDead.Connections[0].Weight;
-        EpigeneticConsolidation.Consolidate(childFromDead, deadAgent, null, config, learningRate: 0.6);
+        EpigeneticConsolidation.Consolidate(childFromDead, deadAgent, null, config, inheritanceRate: 0.6);
         double postW = childFromDead.Connections[0].Weight;
 
         Console.WriteLine($"  - [Baldwin Incondicional] Peso Pré: {preW:F2} -> Consolidado Pós: {postW:F2} (Herança com Progenitor Morto: SUCESSO) ✅");
@@ -1577,27 +1577,27 @@ public static class StressTestBenchmark
         spinningProfile.Metabolism.TotalDistanceTraveled = 800.0;
         spinningProfile.TicksAlive = 300;
         spinningProfile.TotalForwardThrust = 1500.0;
-        spinningProfile.Metabolism.ConsumeMetabolism(spinningProfile.GetTotalMass(), 10.0, magnitudeNorm: 5.0, config, density: 1.0, verticalDisplacement: 0.0);
+        spinningProfile.Metabolism.ConsumeMetabolism(spinningProfile.GetTotalMass(), 10.0, 5.0, config, 1.0, 0.0);
 
         // Simulating circular spinning: long path traveled, but ends back near the spawn point
         foreach (var joint in spinningProfile.Joints)
         {
             joint.Position = spinningProfile.SpawnPosition + new Vector2D(10.0, 10.0);
         }
-        spinningProfile.UpdateMetabolism(deltaTime: 0.016, config, density: 1.0);
+        spinningProfile.UpdateMetabolism(0.016, config, 1.0);
 
         var straightProfile = CreatureAgent.FromTemplate(9002, spinTemplate, null, new Vector2D(1000, 1000), 300.0, config);
         straightProfile.Metabolism.TotalDistanceTraveled = 800.0;
         straightProfile.TicksAlive = 300;
         straightProfile.TotalForwardThrust = 1500.0;
-        straightProfile.Metabolism.ConsumeMetabolism(straightProfile.GetTotalMass(), 10.0, magnitudeNorm: 5.0, config, density: 1.0, verticalDisplacement: 0.0);
+        straightProfile.Metabolism.ConsumeMetabolism(straightProfile.GetTotalMass(), 10.0, 5.0, config, 1.0, 0.0);
 
         // Simulating straight swimming: stays far away from spawn
         foreach (var joint in straightProfile.Joints)
         {
             joint.Position = straightProfile.SpawnPosition + new Vector2D(600.0, 0.0);
         }
-        straightProfile.UpdateMetabolism(deltaTime: 0.016, config, density: 1.0);
+        straightProfile.UpdateMetabolism(0.016, config, 1.0);
 
         var spinningDescriptor = GoalAlignedBehaviorDescriptor.Extract(spinningProfile, 5.0);
         var straightDescriptor = GoalAlignedBehaviorDescriptor.Extract(straightProfile, 5.0);
@@ -1792,7 +1792,7 @@ public static class StressTestBenchmark
         SoftElitismProtection.ReproduceLineageWithSoftElitism(
             testBestAgents, "FishLineage", 1, courtshipTemplate, 4, 1, 500.0,
             config, new Random(42), new InnovationTracker(0, 0), tempRollback,
-            newPairs, ref localSpawnCount, ref localEvolInd, ref localPairedCount, phyllotaxisTrapAngle: 0.0, currentLiveGeneration: 0, persistenceTracker: null, liveMatingBonds: courtshipEcosystem.LiveMatingBondsBuffer, liveMatingBondsCount: courtshipEcosystem.LiveMatingBondsCount);
+            newPairs, ref localSpawnCount, ref localEvolInd, ref localPairedCount, persistenceTracker: null, liveBonds: courtshipEcosystem.LiveMatingBondsBuffer, liveBondsCount: courtshipEcosystem.LiveMatingBondsCount);
 
         // The bonded pair counts in either parent order.
         bool foundPairBonded = newPairs.Any(o => (o.Item5?.Id == 5001 && o.Item6?.Id == 5002) || (o.Item5?.Id == 5002 && o.Item6?.Id == 5001));
@@ -1887,14 +1887,11 @@ public static class StressTestBenchmark
         agentN1.LayeredBrain.Neuromodulation.Update(
             currentEnergy: 100.0,
             maxEnergy: 300.0,
-            healthRatio: 0.0,
-            nearbyPredatorCount: 0.0,
-            metamorphosisProgress: 0.6, // High priority
-            nearbyPelletCount: 0.0,
-            deltaTime: 0.016,
-            sensorVariance: 0.0,
-            metamorphosisActive: true,
-            alarmPheromone: 0.0
+            forwardThrustSpeed: 0.0,
+            biomassGained: 0.0,
+            damageTaken: 1.0, // Health ratio 0: the whole body's health lost at once
+            stallRatio: 0.0,
+            dt: 0.016
         );
         bool limbicFearOk = agentN1.LayeredBrain.Neuromodulation.Fear > 0.3;
         Console.WriteLine($"  - [Afeto Límbico de Medo (Fear Strobe)] Fear={agentN1.LayeredBrain.Neuromodulation.Fear:F2} -> {(limbicFearOk ? "PASS ✅" : "FAIL ❌")}");

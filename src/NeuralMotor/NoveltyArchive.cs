@@ -165,11 +165,11 @@ public sealed partial class NoveltyArchive
     public void UpdateArchive(
         ReadOnlySpan<BehaviorDescriptor> population, 
         ReadOnlySpan<double> noveltyScores, 
-        double noveltyThreshold, 
+        double rewardThreshold, 
         int maxSize = 400)
     {
         // Forwards an empty quality span to the full overload.
-        UpdateArchive(population, ReadOnlySpan<double>.Empty, noveltyScores, noveltyThreshold, maxSize);
+        UpdateArchive(population, ReadOnlySpan<double>.Empty, noveltyScores, rewardThreshold, maxSize);
     }
 
     /// <summary>

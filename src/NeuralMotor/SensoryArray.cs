@@ -99,7 +99,7 @@ namespace Evolution.NeuralMotor
 
             double bestFoodDistSq = double.MaxValue;
             Vector2D bestFoodRel = Vector2D.Zero;
-            FoodType targetFoodType = agent.Mouth.Type == MouthType.Carnivore ? FoodType.Rotifer : FoodType.Zoobenthos;
+            FoodType targetFoodType = agent.Mouth.Type == MouthType.Carnivore ? FoodType.Meat : FoodType.Phytoplankton;
 
             if (foodGrid != null)
             {

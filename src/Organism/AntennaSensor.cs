@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Numerics;
 using Evolution.Config;
+using Evolution.Ecosystem;
 using Evolution.Physics2D;
 
 namespace Evolution.Organism;
@@ -129,6 +131,54 @@ public sealed class AntennaSensor
             p += dir * SegmentLength;
             Nodes[k].Position = p;
             Nodes[k].PrevPosition = p;
+        }
+    }
+
+    /// <summary>
+    /// Touch at the tip: +1 for an edible pellet within one segment length, or for prey when this
+    /// creature is a carnivore; -1 for a carnivore touching a non-carnivore, or for a rock within one
+    /// segment length of its rim (repulsion wins). A creature is touched when the tip lies within its
+    /// body radius; grid candidates are sought within this creature's own body radius. The chemical
+    /// signal is the nutrient flux of the upwelling the tip lies in, fading to zero at its edge.
+    /// </summary>
+    public void CheckContact(List<FoodPellet> foodList, List<CreatureAgent> creatures, List<OceanObstacle> obstacles, List<TrophicZone> upwellings, CreatureAgent self, SpatialHashGrid? foodGrid, SpatialHashGrid? creatureGrid)
+    {
+        ContactSignal = 0.0;
+        ChemicalSignal = 0.0;
+        if (!IsOperational) return;
+
+        var tip = Nodes[Nodes.Length - 1].Position;
+        bool selfCarnivore = self.Mouth.Type == MouthType.Carnivore;
+        Span<int> found = stackalloc int[128];
+
+        int n = foodGrid != null ? foodGrid.QueryRadius(tip, SegmentLength, found) : foodList.Count;
+        for (int k = 0; k < n; k++)
+        {
+            int i = foodGrid != null ? found[k] : k;
+            if (i >= foodList.Count) continue;
+            var f = foodList[i];
+            if (!f.IsConsumed && (f.Type == FoodType.Meat) == selfCarnivore && Vector2D.Distance(tip, f.Position) <= SegmentLength) ContactSignal = 1.0;
+        }
+
+        n = creatureGrid != null ? creatureGrid.QueryRadius(tip, self.ComputeBodyRadius(), found) : creatures.Count;
+        for (int k = 0; k < n; k++)
+        {
+            int i = creatureGrid != null ? found[k] : k;
+            if (i >= creatures.Count) continue;
+            var c = creatures[i];
+            if (c != self && c.IsAlive && (c.Mouth.Type == MouthType.Carnivore) != selfCarnivore && Vector2D.Distance(tip, c.GetCentroid()) <= c.ComputeBodyRadius())
+                ContactSignal = selfCarnivore ? 1.0 : -1.0;
+        }
+
+        foreach (var o in obstacles)
+        {
+            if (Vector2D.Distance(tip, o.Position) <= o.Radius + SegmentLength) ContactSignal = -1.0;
+        }
+
+        foreach (var zone in upwellings)
+        {
+            double dist = Vector2D.Distance(tip, zone.Center);
+            if (dist < zone.Radius) ChemicalSignal = Math.Max(ChemicalSignal, Math.Min(1.0, zone.NutrientFlux * (1.0 - dist / zone.Radius)));
         }
     }
 }

@@ -42,6 +42,10 @@ public sealed class CreatureAgent
     public NeatNetwork Brain;
     public readonly AntiLoopingController AntiLooping;
     public readonly SensoryArray Sensors;
+    /// <summary>
+    /// Environmental and affective sensor inputs in front of the 2 CPG phase channels per muscle.
+    /// </summary>
+    public const int EnvironmentalSensorCount = SensoryArray.SensorCount;
     public readonly Metabolism Metabolism;
     public readonly NeuralMotorExploration Exploration;
     public readonly Evolution.Template.CreatureTemplate AnatomyTemplate;
@@ -223,13 +227,13 @@ public sealed class CreatureAgent
         // resized. Either way this changes the genome object the caller passed in.
         if (genome.CPG == null)
         {
-            genome.CPG = CPGGenome.CreateDefault(muscles.Count, frequency: 1.5, maxPhaseByMuscle: maxPhase);
+            genome.CPG = CPGGenome.CreateDefault(muscles.Count, baseFrequency: 1.5, phaseGradient: maxPhase);
         }
         else if (genome.CPG.MuscleCount != muscles.Count)
         {
             System.Console.Error.WriteLine($"[CPG RECONCILE] Creature {id}: genome.CPG.MuscleCount={genome.CPG.MuscleCount} " +
                 $"!= body muscles.Count={muscles.Count}. Resizing.");
-            genome.CPG = CPGGenome.ResizeToMatch(genome.CPG, muscles.Count, maxPhaseByMuscle: maxPhase);
+            genome.CPG = CPGGenome.ResizeToMatch(genome.CPG, muscles.Count, phaseGradient: maxPhase);
         }
         
         // This must run after the CPG genome has been fixed up above, or the generator and the
@@ -486,7 +490,7 @@ public sealed class CreatureAgent
         var limbDetector = template.CachedLimbDetector as LimbGroupDetector;
         if (limbDetector == null)
         {
-            limbDetector = new LimbGroupDetector(template, subgroups: config.AxialLimbSubgroups);
+            limbDetector = new LimbGroupDetector(template, axialSubgroups: config.AxialLimbSubgroups);
             template.CachedLimbDetector = limbDetector;
         }
         

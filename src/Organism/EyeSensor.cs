@@ -129,7 +129,7 @@ public sealed class EyeSensor
                     // Type codes: -1 predator threat, -0.5 prey for a carnivore, 0.5 receptive
                     // mate, 0 anything else.
                     if (c.Mouth.Type == Organism.MouthType.Carnivore && self.Mouth.Type != Organism.MouthType.Carnivore) archetypeWeight = -1.0;
-                    else if (self.Mouth.Type == Organism.MouthType.Carnivore && c.Mouth.Type == Organism.MouthType.HerbivoreRadula) archetypeWeight = -0.5;
+                    else if (self.Mouth.Type == Organism.MouthType.Carnivore && c.Mouth.Type == Organism.MouthType.Herbivore) archetypeWeight = -0.5;
                     else if (c.SpeciesId == self.SpeciesId && c.Metabolism.IsReceptiveToMating(config)) archetypeWeight = 0.5;
 
                     // A threat replaces the current best, though only creatures closer than it
@@ -171,7 +171,7 @@ public sealed class EyeSensor
                         
                         double archetypeWeight = 0.0;
                         if (c.Mouth.Type == Organism.MouthType.Carnivore && self.Mouth.Type != Organism.MouthType.Carnivore) archetypeWeight = -1.0;
-                        else if (self.Mouth.Type == Organism.MouthType.Carnivore && c.Mouth.Type == Organism.MouthType.HerbivoreRadula) archetypeWeight = -0.5;
+                        else if (self.Mouth.Type == Organism.MouthType.Carnivore && c.Mouth.Type == Organism.MouthType.Herbivore) archetypeWeight = -0.5;
                         else if (c.SpeciesId == self.SpeciesId && c.Metabolism.IsReceptiveToMating(config)) archetypeWeight = 0.5;
                         
                         if (archetypeWeight == -1.0 || distSq < bestDistSq)

@@ -40,7 +40,7 @@ public sealed class DismembermentEngine
         prey.TakeDamage(biteDamage * 0.5);
 
         double energyCaptured = biteDamage * siphonRate;
-        predator.Metabolism.GainEnergy(energyCaptured, isMeat: true);
+        predator.Metabolism.GainEnergy(energyCaptured, isFromPrey: true);
 
         Vector2D impactForce = contact.Normal * (-biteDamage * 80.0);
         // The push is split by where along the bone the bite landed. T = 0 puts all of it on

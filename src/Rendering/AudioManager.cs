@@ -392,7 +392,8 @@ public static class AudioManager
     /// </summary>
     public static void SwitchTrack(BackgroundMusicTrack track, SimulationConfig config)
     {
-        if (!IsInitialized || !config.EnableAudio) return;
+        // With audio off, only the switch to None (which stops the stream) goes through.
+        if (!IsInitialized || (!config.EnableAudio && track != BackgroundMusicTrack.None)) return;
         // Returning early when the track is unchanged keeps a repeated call from restarting the
         // stream and the fade.
         if (_currentTrack == track) return;

@@ -2,10 +2,8 @@ using System;
 using System.Numerics;
 using Raylib_cs;
 using Evolution.Rendering;
-using Evolution.Metrics;
 using Evolution.Config;
 using Evolution.Ecosystem;
-using Evolution.Core;
 using Evolution.Localization;
 
 namespace Evolution.Rendering;
@@ -97,8 +95,8 @@ public sealed class CreditsModal
 
         // Close button (X) in top-right corner
         var closeRect = new Rectangle(boxX + boxW - 38, boxY + 9, 28, 28);
-        if (UIButton.Draw(closeRect, "", IconType.Close, isEnabled: false, isPrimary: false,
-            accent: UITheme.AccentCrimson, tooltip: Loc.T("Fechar [ESC]", "Close [ESC]")))
+        if (UIButton.Draw(closeRect, "", IconType.Close, 
+            customAccent: UITheme.AccentCrimson, tooltip: Loc.T("Fechar [ESC]", "Close [ESC]")))
         {
             IsVisible = false;
         }
@@ -128,8 +126,8 @@ public sealed class CreditsModal
         int btnY = boxY + boxH - 42;
         int closeBtnW = 160;
         var closeBtn = new Rectangle(boxX + (boxW - closeBtnW) / 2, btnY, closeBtnW, 30);
-        if (UIButton.Draw(closeBtn, Loc.T("FECHAR [ESC]", "CLOSE [ESC]"), IconType.Check, isEnabled: false, isPrimary: false,
-            accent: UITheme.AccentCyan, tooltip: Loc.T("Fechar registro fóssil", "Close fossil record")))
+        if (UIButton.Draw(closeBtn, Loc.T("FECHAR [ESC]", "CLOSE [ESC]"), IconType.Check, 
+            customAccent: UITheme.AccentCyan, tooltip: Loc.T("Fechar registro fóssil", "Close fossil record")))
         {
             IsVisible = false;
         }

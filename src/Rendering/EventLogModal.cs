@@ -2,10 +2,8 @@ using System;
 using System.Numerics;
 using Raylib_cs;
 using Evolution.Rendering;
-using Evolution.Metrics;
 using Evolution.Config;
 using Evolution.Ecosystem;
-using Evolution.Core;
 using Evolution.Localization;
 
 namespace Evolution.Rendering;
@@ -198,8 +196,8 @@ public sealed class EventLogModal
         int closeW = 130;
         int closeH = 32;
         var closeRect = new Rectangle(boxX + boxW - closeW - 20, footerY, closeW, closeH);
-        if (UIButton.Draw(closeRect, Loc.T("FECHAR [L/ESC]", "CLOSE [L/ESC]"), IconType.Check, isEnabled: false, isPrimary: false,
-            accent: UITheme.AccentCyan, tooltip: Loc.T("Fechar log de eventos", "Close event log")))
+        if (UIButton.Draw(closeRect, Loc.T("FECHAR [L/ESC]", "CLOSE [L/ESC]"), IconType.Check, 
+            customAccent: UITheme.AccentCyan, tooltip: Loc.T("Fechar log de eventos", "Close event log")))
         {
             IsVisible = false;
         }

@@ -310,7 +310,9 @@ namespace Evolution.Rendering
                 string pngPath = Path.Combine(GamePathHelper.GetExportsDirectory("Graphs"), $"graph_gen_{phaseManager.CurrentGeneration}_{DateTime.Now:yyyyMMdd_HHmmss}.png");
                 // The screenshot captures the frame as it stands at this point, with the panel and
                 // its charts drawn.
-                Raylib.TakeScreenshot(pngPath);
+                Image shot = Raylib.LoadImageFromScreen();
+                Raylib.ExportImage(shot, pngPath);
+                Raylib.UnloadImage(shot);
                 _statusMessage = Loc.T("Gráfico salvo em: Exports/Graphs/" + Path.GetFileName(pngPath), "Graph saved to: Exports/Graphs/" + Path.GetFileName(pngPath));
                 _statusTimer = 6f;
             }

@@ -194,7 +194,7 @@ public sealed class GuiConfigModal {
         if (UIButton.Draw(new Rectangle(px, apY, halfW, 34), Loc.T("APLICAR COTAS E REINICIAR OCEANO", "APPLY QUOTAS & RESTART OCEAN"), IconType.Reset, false, false, UITheme.AccentCyan)) {
             // Restarting with full: false applies the edited quotas. The panel then hides itself,
             // so the next open re-arms the grace frames.
-            eco.ResetPopulation(null, full: false);
+            eco.ResetPopulation(null, reselectNativeSpecies: false);
             IsVisible = false;
         }
 
@@ -295,7 +295,7 @@ public sealed class GuiConfigModal {
         // Apply restarts the population with the current quotas and closes the panel in the same
         // frame.
         if (Check(tapPos, px, apY, 340, 34)) {
-            eco.ResetPopulation(null, full: false);
+            eco.ResetPopulation(null, reselectNativeSpecies: false);
             IsVisible = false;
         }
         if (Check(tapPos, px + 350, apY, 210, 34)) {

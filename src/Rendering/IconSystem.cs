@@ -10,7 +10,9 @@ public enum IconType
     Play, Pause, Dna, Config, Food, Skull, Save, Reset, Plus, Minus, Trash, Check, Edit,
     ChevronRight, ChevronDown, Clock, Infinity, Eye, Speed, Model, Info, Fullscreen,
     Antenna, Cilia, Brain, List, Copy, Close, Sparkle, Meat, Plant, Lightning, Target,
-    Sound, Gamepad, Touch, ButtonA, ButtonB, ButtonX, ButtonY
+    Sound, Gamepad, Touch, ButtonA, ButtonB, ButtonX, ButtonY,
+    Move, ChevronUp, Duplicate, ButtonStart, ButtonSelect, ButtonRB, ButtonLB, ButtonBack,
+    IconCamera, NeuroBreed, IconStats, IconSettings, Sim, Mouth
 }
 
 /// <summary>

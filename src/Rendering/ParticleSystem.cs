@@ -89,7 +89,7 @@ public sealed class ParticleSystem
             byte r = (byte)Math.Clamp(baseColor.R + _rng.Next(-25, 25), 120, 255);
             byte g = (byte)Math.Clamp(baseColor.G * 0.3 + _rng.Next(-10, 10), 0, 80);
             byte b = (byte)Math.Clamp(baseColor.B * 0.3 + _rng.Next(-10, 10), 0, 80);
-            var particleColor = new Color(r, g, b, 240);
+            var particleColor = new Color(r, g, b, (byte)240);
 
             // The index grows without bound. It would turn negative after int overflow and make
             // the slot negative, but that takes billions of emissions.

@@ -6,7 +6,6 @@ using Evolution.Config;
 using Evolution.Physics2D;
 using Evolution.Organism;
 using Evolution.Ecosystem;
-using Evolution.Learning;
 using Evolution.Template;
 
 namespace Evolution.Rendering
@@ -382,7 +381,7 @@ namespace Evolution.Rendering
                 }
                 else if (ConfigModal.IsVisible)
                 {
-                    ConfigModal.HandleInput(eco, config, mouse);
+                    // The config panel's buttons act in its Render (UIButton.Draw), once per click.
                 }
                 else if (EventLogModal.IsVisible)
                 {
@@ -487,12 +486,16 @@ namespace Evolution.Rendering
                     // The file name has one-second resolution, so two captures in the same second
                     // share a name.
                     string fileName = System.IO.Path.Combine(savesDir, $"Screenshot_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}.png");
-                    Raylib.TakeScreenshot(fileName);
+                    // TakeScreenshot keeps only the file name and writes into the working
+                    // directory, so the screen is exported to the full path instead.
+                    Image shot = Raylib.LoadImageFromScreen();
+                    Raylib.ExportImage(shot, fileName);
+                    Raylib.UnloadImage(shot);
                     ShowToast(Localization.Loc.T("Captura de Tela Salva: " + System.IO.Path.GetFileName(fileName) + " [F12]", "Screenshot Saved: " + System.IO.Path.GetFileName(fileName) + " [F12]"), 3.0f);
                 }
 
                 // Mouse Click & Drag Panning (Mouse Right ou Botão Esquerdo em menus extras)
-                if (InputState.EffectiveInputMode == InputMode.MouseKeyboard)
+                if (InputState.EffectiveInputMode == InputMode.KeyboardMouse)
                 {
                     if (Raylib.IsMouseButtonDown(MouseButton.Middle))
                     {
@@ -1741,6 +1744,15 @@ namespace Evolution.Rendering
             if (UIButton.Draw(new Rectangle(rightX, ctrlY, langW, controlH), currL, IconType.None, false, dimmed, UITheme.AccentCyan, Localization.Loc.T("Mudar Idioma (Português / Inglês)", "Change Language (English / Portuguese)"), 0, ButtonLayout.IconAndText))
             {
                 Localization.Loc.ToggleLanguage();
+            }
+            rightX -= gap;
+
+            // Som & Música (ao lado do idioma)
+            rightX -= controlH;
+            if (UIButton.Draw(new Rectangle(rightX, ctrlY, controlH, controlH), "", IconType.Sound, AudioModal.IsVisible, dimmed, UITheme.AccentGold, Localization.Loc.T("Som & Música", "Audio & Music"), 0, ButtonLayout.IconOnly))
+            {
+                CloseAllModals();
+                AudioModal.IsVisible = true;
             }
             rightX -= gap;
 

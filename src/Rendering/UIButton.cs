@@ -4,15 +4,6 @@ using System.Numerics;
 
 namespace Evolution.Rendering;
 
-/// <summary>Layout mode for buttons: icon+text combined or icon-only (square).</summary>
-public enum ButtonLayout
-{
-    /// <summary>Standard: icon + text combined.</summary>
-    IconAndText,
-    /// <summary>Icon-only: perfect square button, hint tooltip on hover.</summary>
-    IconOnly
-}
-
 /// <summary>
 /// Componente de Botão modular integrado ao UITheme do Bioma Abissal.
 /// Suporta estados dinâmicos de Hover, Pressed, Active, Disabled e botões apenas de ícone com Tooltips.

@@ -143,6 +143,9 @@ public sealed class CreatureEditor
 
     public void LoadTemplate(CreatureTemplate template)
     {
+        // Templates saved through other repositories (the Hall of Fame exports of the inspector
+        // and the phylogeny tree) join the catalog when the editor is entered again.
+        Repository.LoadAll();
         Template = template.Clone();
         _selectedJointIndex = -1;
         _linkStartJointIndex = -1;
@@ -303,7 +306,6 @@ public sealed class CreatureEditor
                         case EditorTool.Joint:
                             Template.Joints.Add(new TemplateJoint(
                                 new Evolution.Physics2D.Vector2D(canvasPos.X, canvasPos.Y),
-                                visualSize: 1.0,
                                 hasMouth: false,
                                 mouthType: MouthType.Herbivore));
                             break;
@@ -432,8 +434,8 @@ public sealed class CreatureEditor
                                         stalkLength: initialLen,
                                         fov: 100.0, range: 160.0, 
                                         segmentCount: 3, frequency: 0.35, amplitude: 3.5, phaseOffset: 0.0,
-                                        colorHue: 160.0, intensity: 1.0, localSocketOffset: new Evolution.Physics2D.Vector2D(0.0, 0.0),
-                                        hapticSpeedWeight: 0.0, eyeballRadius: 3.5));
+                                        localSocketOffset: new Evolution.Physics2D.Vector2D(0.0, 0.0),
+                                        eyeballRadius: 3.5));
                                     
                                     // The new sensor is selected and its tip gizmo armed, so
                                     // holding the pointer after the click drags it out. This is
@@ -463,8 +465,8 @@ public sealed class CreatureEditor
                                         stalkLength: initialLen,
                                         fov: 90.0, range: 180.0, 
                                         segmentCount: 3, frequency: 0.35, amplitude: 3.5, phaseOffset: 0.0,
-                                        colorHue: 160.0, intensity: 1.0, localSocketOffset: new Evolution.Physics2D.Vector2D(0.0, 0.0),
-                                        hapticSpeedWeight: 0.0, eyeballRadius: 4.5));
+                                        localSocketOffset: new Evolution.Physics2D.Vector2D(0.0, 0.0),
+                                        eyeballRadius: 4.5));
                                     
                                     _selectedSensorIndex = Template.Sensors.Count - 1;
                                     _activeGizmo = GizmoHandleType.SensorTip;
@@ -493,8 +495,8 @@ public sealed class CreatureEditor
                                         stalkLength: initialLen,
                                         fov: 90.0, range: 180.0, 
                                         segmentCount: 3, frequency: 0.25, amplitude: 2.2, phaseOffset: 0.0,
-                                        colorHue: 160.0, intensity: 1.0, localSocketOffset: new Evolution.Physics2D.Vector2D(0.0, 0.0),
-                                        hapticSpeedWeight: 0.0, eyeballRadius: 4.5));
+                                        localSocketOffset: new Evolution.Physics2D.Vector2D(0.0, 0.0),
+                                        eyeballRadius: 4.5));
                                     
                                     _selectedSensorIndex = Template.Sensors.Count - 1;
                                     _activeGizmo = GizmoHandleType.SensorTip;
@@ -1245,9 +1247,16 @@ public sealed class CreatureEditor
             UITheme.DrawTextBold("EN", langX + ptWidth + slashWidth + 8, langTextY, langFontSize, accent);
         }
 
+        // Som & Música, beside the language toggle
+        int audioBtnX = langBtnX - langBtnH - 8;
+        if (UIButton.Draw(new Rectangle(audioBtnX, langBtnY, langBtnH, langBtnH), "", IconType.Sound, AudioModal.IsVisible, false, UITheme.AccentGold, Localization.Loc.T("Som & Música", "Audio & Music"), layout: ButtonLayout.IconOnly))
+        {
+            AudioModal.IsVisible = true;
+        }
+
         // Right of the top bar: persistence mode toggle
         int persistWButton = uiPortraitOffset ? 280 : 210;
-        int persistX = langBtnX - persistWButton - 8;
+        int persistX = audioBtnX - persistWButton - 8;
         Rectangle persistRect = new Rectangle(persistX, 10, persistWButton, topBarFieldH);
         if (Raylib.CheckCollisionPointRec(mousePosLang, persistRect) && IsPointerClick())
         {
@@ -1462,12 +1471,12 @@ public sealed class CreatureEditor
         if (_nativeQuotaItems.Count > 0) return;
         var baseSpecies = new[] 
         { 
-            ("Peixe", false, new Color(0, 210, 240, 255)),
-            ("Serpente", true, new Color(245, 55, 75, 255)), 
-            ("Manta", false, new Color(245, 175, 45, 255)), 
-            ("Medusa", true, new Color(185, 95, 245, 255)), 
-            ("Enguia", true, new Color(255, 125, 50, 255)),
-            ("Trilobita", false, new Color(50, 225, 130, 255)), 
+            ("Peixe de Recife", false, new Color(0, 210, 240, 255)),
+            ("Serpente Marinha", true, new Color(245, 55, 75, 255)), 
+            ("Arraia Manta", false, new Color(245, 175, 45, 255)), 
+            ("Medusa Abissal", true, new Color(185, 95, 245, 255)), 
+            ("Enguia Pelágica", true, new Color(255, 125, 50, 255)),
+            ("Trilobita Bêntico", false, new Color(50, 225, 130, 255)), 
             ("Cefalópode", true, new Color(40, 185, 255, 255)), 
             ("amebao", false, new Color(245, 225, 65, 255)),
             ("bateasa", false, new Color(245, 125, 165, 255)), 
@@ -2026,7 +2035,7 @@ public sealed class CreatureEditor
             byte.TryParse(hex.Substring(2, 2), System.Globalization.NumberStyles.HexNumber, null, out byte g) &&
             byte.TryParse(hex.Substring(4, 2), System.Globalization.NumberStyles.HexNumber, null, out byte b))
         {
-            return new Color(r, g, b, 255);
+            return new Color(r, g, b, (byte)255);
         }
         return new Color(0, 220, 255, 255);
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Evolution.Neural;
 using Evolution.Organism;
 using Evolution.Physics2D;
 
@@ -241,28 +240,28 @@ namespace Evolution.Template
             // Olhos frontais laterais
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Eye, 0, -0.5, 5.0, 120.0, 140.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 3.2));
+                eyeballRadius: 3.2));
             // The two eyes mirror each other on joint 0, using equal and opposite angles.
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Eye, 0, 0.5, 5.0, 120.0, 140.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 3.2));
+                eyeballRadius: 3.2));
 
             // Cílios frontais nos joints 1 e 2
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 1, -1.2, 10.0, 90.0, 180.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 2, 1.2, 10.0, 90.0, 180.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
 
             // Propulsores de cauda nos joints 5 e 6
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 5, -1.4, 12.0, 90.0, 180.0, 3, 0.45, 3.5, 1.2,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
             // The tail cilia take one extra positional argument that the front cilia leave out.
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 6, 1.4, 12.0, 90.0, 180.0, 3, 0.45, 3.5, 1.2,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
 
             return template;
         }
@@ -305,18 +304,18 @@ namespace Evolution.Template
             // 2 Olhos no focinho (boca)
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Eye, 0, -0.3, 4.0, 75.0, 180.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 3.0));
+                eyeballRadius: 3.0));
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Eye, 0, 0.3, 4.0, 75.0, 180.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 3.0));
+                eyeballRadius: 3.0));
 
             // 2 Antenas longas na boca
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Antenna, 0, -0.65, 20.0, 90.0, 180.0, 4, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Antenna, 0, 0.65, 20.0, 90.0, 180.0, 4, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
 
             return template;
         }
@@ -358,18 +357,18 @@ namespace Evolution.Template
             // Olhos frontais laterais
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Eye, 0, -0.6, 6.0, 140.0, 120.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 3.5));
+                eyeballRadius: 3.5));
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Eye, 0, 0.6, 6.0, 140.0, 120.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 3.5));
+                eyeballRadius: 3.5));
 
             // Propulsores das asas nos joints 3 e 4
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 3, -1.5, 13.0, 90.0, 180.0, 3, 0.4, 3.0,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 4, 1.5, 13.0, 90.0, 180.0, 3, 0.4, 3.0,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
 
             return template;
         }
@@ -412,24 +411,24 @@ namespace Evolution.Template
             // Cílios nos joints 1 e 2
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 1, -1.3, 12.0, 90.0, 180.0, 3, 0.45, 3.0,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 2, 1.3, 12.0, 90.0, 180.0, 3, 0.45, 3.0,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
 
             // Cílios nos joints 3 e 4
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 3, -2.0, 14.0, 90.0, 180.0, 3, 0.45, 3.0, 1.0,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
             // These cilia take the extra argument 1.0 used for the rear propulsors.
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 4, 2.0, 14.0, 90.0, 180.0, 3, 0.45, 3.0, 1.0,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
 
             // Propulsor dorsal no joint 5
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 5, 3.14, 17.0, 90.0, 180.0, 3, 0.5, 3.0, 2.0,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
 
             return template;
         }
@@ -467,16 +466,16 @@ namespace Evolution.Template
             // Olhos e antenas na boca
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Eye, 0, -0.25, 3.5, 65.0, 190.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 3.0));
+                eyeballRadius: 3.0));
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Eye, 0, 0.25, 3.5, 65.0, 190.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 3.0));
+                eyeballRadius: 3.0));
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Antenna, 0, -0.6, 18.0, 90.0, 180.0, 4, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Antenna, 0, 0.6, 18.0, 90.0, 180.0, 4, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
 
             return template;
         }
@@ -521,26 +520,26 @@ namespace Evolution.Template
             // Olhos frontais
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Eye, 0, -0.5, 4.5, 150.0, 110.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 3.8));
+                eyeballRadius: 3.8));
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Eye, 0, 0.5, 4.5, 150.0, 110.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 3.8));
+                eyeballRadius: 3.8));
 
             // Cílios nos joints 1 e 2
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 1, -1.5, 10.0, 90.0, 180.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 2, 1.5, 10.0, 90.0, 180.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
 
             // Cílios nos joints 3 e 4
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 3, -1.5, 10.0, 90.0, 180.0, 3, 0.35, 3.5, 0.8,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Cilium, 4, 1.5, 10.0, 90.0, 180.0, 3, 0.35, 3.5, 0.8,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
 
             return template;
         }
@@ -582,18 +581,18 @@ namespace Evolution.Template
             // Olhos frontais pelágicos
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Eye, 0, -0.4, 7.0, 90.0, 170.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 4.0));
+                eyeballRadius: 4.0));
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Eye, 0, 0.4, 7.0, 90.0, 170.0, 3, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 4.0));
+                eyeballRadius: 4.0));
 
             // Antenas longas na boca
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Antenna, 0, -0.75, 22.0, 90.0, 180.0, 4, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
             template.Sensors.Add(new TemplateSensor(
                 SensorOrganType.Antenna, 0, 0.75, 22.0, 90.0, 180.0, 4, 0.35, 3.5,
-                stalkLength: 0.0, eyeballRadius: 4.5));
+                eyeballRadius: 4.5));
 
             return template;
         }
