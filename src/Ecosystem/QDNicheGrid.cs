@@ -13,14 +13,12 @@ public sealed class QDNicheGrid
     private readonly Dictionary<string, QDNicheCell> _cells = new();
     private readonly int _kuramotoBins;
     private readonly int _velocityBins;
-    private readonly double _maxVelocity;
 
     public QDNicheGrid(SimulationConfig? config = null)
     {
         config ??= new SimulationConfig();
         _kuramotoBins = config.QDGridKuramotoBins;
         _velocityBins = config.QDGridVelocityBins;
-        _maxVelocity = config.MaxVelocity;
     }
 
     public IReadOnlyDictionary<string, QDNicheCell> Cells => _cells;
@@ -42,8 +40,9 @@ public sealed class QDNicheGrid
         string bucket = PhylogenyTracker.DetermineBucket(creature);
         // Order parameter r in [0,1]; a creature without a CPG counts as fully coherent.
         double r = creature.CPG?.ComputeKuramotoOrderParameter() ?? 1.0;
-        // Net forward travel speed of the epoch, as a share of the configured maximum speed.
-        double v = Math.Clamp(creature.Behavior.NetForwardVelocity / _maxVelocity, 0.0, 1.0);
+        // Travel speed of the epoch on the 0-100 displacement pillar the fitness evaluator set
+        // just before (net displacement and its rate over the epoch).
+        double v = Math.Clamp(creature.Competency.DisplacementScore / 100.0, 0.0, 1.0);
         int kBand = Math.Min(_kuramotoBins - 1, (int)(r * _kuramotoBins));
         int vBand = Math.Min(_velocityBins - 1, (int)(v * _velocityBins));
         string key = $"{bucket}|K{kBand}|V{vBand}";
