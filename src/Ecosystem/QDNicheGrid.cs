@@ -14,9 +14,13 @@ public sealed class QDNicheGrid
     private readonly int _kuramotoBins;
     private readonly int _velocityBins;
 
-    public QDNicheGrid(SimulationConfig? config = null)
+    /// <summary>
+    /// NoveltyEvolutionEngine builds the grid as a field initializer, before any config reaches it,
+    /// so the band counts are the configuration's defaults.
+    /// </summary>
+    public QDNicheGrid()
     {
-        config ??= new SimulationConfig();
+        var config = new SimulationConfig();
         _kuramotoBins = config.QDGridKuramotoBins;
         _velocityBins = config.QDGridVelocityBins;
     }
