@@ -252,8 +252,9 @@ namespace Evolution.Rendering
             }
 
             // Shortcut keys are read only if the close button did not already hide the panel this
-            // frame. Escape and V close the panel here; the CSV and PNG shortcuts also require at
-            // least one record.
+            // frame. Escape closes the panel here (V is toggled by HandleInput, so the press that
+            // opened it does not close it again); the CSV and PNG shortcuts also require at least
+            // one record.
             if (IsVisible)
             {
                 if (Raylib.IsKeyPressed(KeyboardKey.Tab) || Raylib.IsKeyPressed(KeyboardKey.M))
@@ -272,7 +273,7 @@ namespace Evolution.Rendering
                 {
                     clickedOpenFolder = true;
                 }
-                if (Raylib.IsKeyPressed(KeyboardKey.Escape) || Raylib.IsKeyPressed(KeyboardKey.V))
+                if (Raylib.IsKeyPressed(KeyboardKey.Escape))
                 {
                     IsVisible = false;
                 }
@@ -309,7 +310,8 @@ namespace Evolution.Rendering
                 // two captures in the same second for the same generation share a name.
                 string pngPath = Path.Combine(GamePathHelper.GetExportsDirectory("Graphs"), $"graph_gen_{phaseManager.CurrentGeneration}_{DateTime.Now:yyyyMMdd_HHmmss}.png");
                 // The screenshot captures the frame as it stands at this point, with the panel and
-                // its charts drawn.
+                // its charts drawn: the batch is flushed first, since raylib still holds them.
+                Rlgl.DrawRenderBatchActive();
                 Image shot = Raylib.LoadImageFromScreen();
                 Raylib.ExportImage(shot, pngPath);
                 Raylib.UnloadImage(shot);
@@ -1054,10 +1056,10 @@ namespace Evolution.Rendering
         }
 
         /// <summary>
-        /// The V key toggles visibility even while the panel is hidden. If Render also runs in the
-        /// same frame, its own V and E checks see the same key press: V can close the panel again
-        /// after this method opened it, and E can export twice, with Render's status message
-        /// replacing this one.
+        /// The V key toggles visibility even while the panel is hidden; Render does not read V, so
+        /// the press that opened the panel does not close it. If Render also runs in the same
+        /// frame, its own E check sees the same key press: E can export twice, with Render's status
+        /// message replacing this one.
         /// </summary>
         public void HandleInput(GenerationPhaseManager phaseManager)
         {

@@ -578,8 +578,8 @@ namespace Evolution.Rendering
                 IsTertiaryDown = false;
 
                 // A pinch ratio is turned into scroll units. For example, a ratio of 1.05 in a
-                // frame gives +0.2, and a ratio of 0.95 gives -0.2.
-                ScrollWheelMove = (PinchRatio - 1f) * 4f;
+                // frame gives +0.2, and a ratio of 0.95 gives -0.2. A mouse wheel adds its notches.
+                ScrollWheelMove = (PinchRatio - 1f) * 4f + Raylib.GetMouseWheelMove();
             }
             else
             {

@@ -230,7 +230,7 @@ public sealed class OptimizedRenderer
         // Draw stalked eyes
         if (creature.Eyes != null && creature.Eyes.Count > 0)
         {
-            DrawEyesOptimized(creature.Eyes, creature.Joints, heading, baseColor, isSelected, lod);
+            DrawEyesOptimized(creature.Eyes, creature.Joints, heading, baseColor, isSelected, lod, graphics.ShowSensorOverlays);
         }
     }
 
@@ -574,7 +574,7 @@ public sealed class OptimizedRenderer
         }
     }
 
-    private void DrawEyesOptimized(List<EyeSensor> eyes, List<VerletJoint> joints, float heading, Color baseColor, bool isSelected, LODLevel lod)
+    private void DrawEyesOptimized(List<EyeSensor> eyes, List<VerletJoint> joints, float heading, Color baseColor, bool isSelected, LODLevel lod, bool showVisionCones)
     {
         var eyesSpan = CollectionsMarshal.AsSpan(eyes);
         for (int e = 0; e < eyesSpan.Length; e++)
@@ -596,6 +596,14 @@ public sealed class OptimizedRenderer
             // The pupil direction combines the body heading, the stalk angle and the pupil's own
             // offset, all in radians.
             float lookAngle = heading + (float)eye.StalkAngle + (float)eye.PupilOffsetAngle;
+
+            // Vision cone: the eye's field of view out to its range, along its look direction.
+            if (showVisionCones)
+            {
+                float lookDegrees = lookAngle * (180f / MathF.PI);
+                float halfFov = (float)eye.FOVDegrees * 0.5f;
+                DrawCircleSector(tip, (float)eye.Range, lookDegrees - halfFov, lookDegrees + halfFov, 16, ColorAlpha(baseColor, 0.12f));
+            }
 
             // Stalk (only when long enough to see)
             if (eye.StalkLength > 2.0)

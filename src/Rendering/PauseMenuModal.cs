@@ -69,6 +69,10 @@ public sealed class PauseMenuModal
             return;
         }
 
+        // While the credits box is open it takes the input: the menu is drawn under it, but its
+        // buttons do not act.
+        UIButton.InputBlocked = CreditsModal.IsVisible;
+
         // Main Modal Panel
         Raylib.DrawRectangleRounded(modalRect, 0.04f, 8, UITheme.BgPanel);
         Raylib.DrawRectangleRoundedLines(modalRect, 0.04f, 8, 1.5f, UITheme.AccentCyan);
@@ -392,6 +396,7 @@ public sealed class PauseMenuModal
         }
 
         // Credits are drawn last so they appear on top of the pause panel.
+        UIButton.InputBlocked = false;
         if (CreditsModal.IsVisible)
         {
             CreditsModal.Render();
@@ -440,7 +445,7 @@ public sealed class PauseMenuModal
         }
 
         // Clicking inside track to set volume
-        if (Raylib.CheckCollisionPointRec(InputState.PointerPosition, sliderTrack) && InputState.IsPrimaryDown)
+        if (Raylib.CheckCollisionPointRec(InputState.PointerPosition, sliderTrack) && InputState.IsPrimaryDown && !UIButton.InputBlocked)
         {
             float relativeX = InputState.PointerPosition.X - trackX;
             // The track maps the pointer to volume in 5% steps: on a 200-pixel track, a pointer at

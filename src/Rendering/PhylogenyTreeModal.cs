@@ -45,6 +45,8 @@ public sealed class PhylogenyTreeModal
             return;
         }
 
+        // The key that opened the tree this frame (T or D-pad left) must not close it again.
+        bool openedThisFrame = !_prevVisible;
         if (!_prevVisible)
         {
             _prevVisible = true;
@@ -83,7 +85,7 @@ public sealed class PhylogenyTreeModal
             return;
         }
 
-        if (Raylib.IsKeyPressed(KeyboardKey.Escape) || Raylib.IsKeyPressed(KeyboardKey.T) || InputState.GamepadCancel || InputState.GamepadDPadLeft)
+        if (Raylib.IsKeyPressed(KeyboardKey.Escape) || InputState.GamepadCancel || (!openedThisFrame && (Raylib.IsKeyPressed(KeyboardKey.T) || InputState.GamepadDPadLeft)))
         {
             IsVisible = false;
             return;
@@ -201,7 +203,7 @@ public sealed class PhylogenyTreeModal
             }
             else
             {
-                float rawWheel = Raylib.GetMouseWheelMove() + InputState.ScrollWheelMove;
+                float rawWheel = InputState.ScrollWheelMove;
                 // A small dead zone ignores near-zero wheel noise.
                 if (Math.Abs(rawWheel) > 0.01f)
                 {

@@ -640,7 +640,7 @@ namespace Evolution.Rendering
                     // The right stick's vertical axis is folded into the wheel value. With the
                     // 0.15 dead zone, full deflection adds 0.35 notch per frame, and pushing up
                     // (negative Y) zooms in.
-                    float wheel = Raylib.GetMouseWheelMove() + InputState.ScrollWheelMove;
+                    float wheel = InputState.ScrollWheelMove;
                     // Joystick direito para cima/baixo equivale a scroll wheel zoom
                     if (!HasActiveModal && Math.Abs(InputState.RightStick.Y) > 0.15f)
                         wheel += -InputState.RightStick.Y * 0.35f;

@@ -18,6 +18,12 @@ public static class UIButton
     private static Vector2 _deferredTooltipMousePos;
 
     /// <summary>
+    /// While set, buttons are drawn but neither hover nor click: a box drawn over them later in
+    /// the frame (the credits over the pause menu) holds the input.
+    /// </summary>
+    public static bool InputBlocked { get; set; }
+
+    /// <summary>
     /// Desenha um botão customizado com fonte Decker, ícones vetoriais e base arredondada.
     /// </summary>
     /// <param name="bounds">Área retangular do botão na tela.</param>
@@ -76,7 +82,7 @@ public static class UIButton
         Vector2 mousePos = InputState.PointerPosition;
         // A disabled button never counts as hovered. It therefore never looks pressed, never glows
         // and never queues a tooltip.
-        bool isMouseOver = Raylib.CheckCollisionPointRec(mousePos, hitBounds) && !isDisabled;
+        bool isMouseOver = Raylib.CheckCollisionPointRec(mousePos, hitBounds) && !isDisabled && !InputBlocked;
         bool isPressed = isMouseOver && (Raylib.IsMouseButtonDown(MouseButton.Left) || InputState.IsPrimaryDown);
         
         bool isClicked;
@@ -87,7 +93,7 @@ public static class UIButton
             // pointer may have moved by now. && binds tighter than ||, so each alternative pairs
             // its own event with its own position.
             isClicked = (InputState.IsTapOccurred && Raylib.CheckCollisionPointRec(InputState.TapPosition, hitBounds) ||
-                         (InputState.IsPrimaryReleased && Raylib.CheckCollisionPointRec(mousePos, hitBounds))) && !isDisabled;
+                         (InputState.IsPrimaryReleased && Raylib.CheckCollisionPointRec(mousePos, hitBounds))) && !isDisabled && !InputBlocked;
         }
         else
         {
