@@ -879,10 +879,10 @@ namespace Evolution.Android
                     Android_InjectGamepadButton(0, 11, isDown);
                     return true;
                 case Keycode.ButtonStart:
-                    Android_InjectGamepadButton(0, 13, isDown);
+                    Android_InjectGamepadButton(0, 15, isDown);
                     return true;
                 case Keycode.ButtonSelect:
-                    Android_InjectGamepadButton(0, 15, isDown);
+                    Android_InjectGamepadButton(0, 13, isDown);
                     return true;
                 // Back is only handled on release, as an immediate press-then-release on the same
                 // button as B, so a single Back gives exactly one press. Back on press returns

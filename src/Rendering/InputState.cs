@@ -34,6 +34,11 @@ namespace Evolution.Rendering
         public static bool ShowTouchOverlay { get; set; } = false;
 
         /// <summary>
+        /// The touch strip's panel as last drawn, so clicks on it are kept from the world below.
+        /// </summary>
+        public static Rectangle TouchOverlayRect { get; private set; }
+
+        /// <summary>
         /// If true, displays Xbox/PlayStation button glyphs next to virtual cursor.
         /// </summary>
         public static bool ShowGamepadGlyphs { get; set; } = true;
@@ -298,7 +303,8 @@ namespace Evolution.Rendering
             bool touchDown = false;
             bool touchUp = false;
 
-            if (OperatingSystem.IsAndroid())
+            // The desktop takes this path too in Touchscreen mode, with the mouse as one touch.
+            if (OperatingSystem.IsAndroid() || EffectiveInputMode == InputMode.Touch)
             {
                 // ---------- ANDROID: Native MotionEvent inject path ----------
                 // The native view calls InjectNativeTouchEvent() directly,
@@ -686,6 +692,7 @@ namespace Evolution.Rendering
             // requires changing totalButtons.
             int panelW = totalButtons * btnWD + (totalButtons - 1) * gapD + 12;
             Rectangle panelRect = new Rectangle(marginD - 6, barY - 4, panelW, btnHD + 8);
+            TouchOverlayRect = panelRect;
             Raylib.DrawRectangleRounded(panelRect, 0.35f, 6, UITheme.ColorAlpha(UITheme.BgPanelAlt, 0.85f));
             Raylib.DrawRectangleRoundedLines(panelRect, 0.35f, 6, 1f, UITheme.BorderSubtle);
 

@@ -534,7 +534,7 @@ namespace Evolution.Rendering
 
                 // Cálculos de proteção de zona de cliques na interface
                 bool clickOnRightPanel = !SpeciesPanel.IsCollapsed && mouse.X >= Raylib.GetScreenWidth() - 300 && mouse.Y >= 54f;
-                bool clickOnTouchOverlay = (InputState.EffectiveInputMode == InputMode.Touch || InputState.ShowTouchOverlay) && mouse.Y >= (Raylib.GetScreenHeight() - 65) && mouse.X <= 460f;
+                bool clickOnTouchOverlay = (InputState.EffectiveInputMode == InputMode.Touch || InputState.ShowTouchOverlay) && Raylib.CheckCollisionPointRec(mouse, InputState.TouchOverlayRect);
 
                 if (InputState.EffectiveInputMode == InputMode.Touch)
                 {
@@ -682,7 +682,7 @@ namespace Evolution.Rendering
                 // Clique do mouse para seleção (Botão Esquerdo ou Touch Tap)
                 bool shouldSelect = InputState.EffectiveInputMode == InputMode.Touch
                     ? (InputState.IsTapOccurred && !clickOnRightPanel && !clickOnTouchOverlay && !HasActiveModal && InputState.TapPosition.Y > 58f)
-                    : (InputState.IsPrimaryReleased && !clickOnRightPanel && !HasActiveModal && mouse.Y > 58f && _leftDragDistance <= 8f);
+                    : (InputState.IsPrimaryReleased && !clickOnRightPanel && !clickOnTouchOverlay && !HasActiveModal && mouse.Y > 58f && _leftDragDistance <= 8f);
 
                 if (shouldSelect)
                 {
@@ -1000,10 +1000,14 @@ namespace Evolution.Rendering
                     PauseMenu.Render(eco, config, Graphics, ref _stepsPerFrame);
                 }
 
-                // Sempre exibe o botão flutuante de ocultar/mostrar interface (touch otimizado)
-                DrawFloatingHideHudButton();
+                // Exibe o botão flutuante de ocultar/mostrar interface (touch otimizado). With the
+                // HUD shown, the touch strip's pause button stands where it would, and the strip
+                // has its own HUD toggle, so one press does one thing.
+                bool touchStripShown = InputState.EffectiveInputMode == InputMode.Touch || InputState.ShowTouchOverlay;
+                if (IsHudHidden || !touchStripShown)
+                    DrawFloatingHideHudButton();
 
-                if (InputState.EffectiveInputMode == InputMode.Touch || InputState.ShowTouchOverlay)
+                if (touchStripShown)
                 {
                     // Overlay buttons report an action name, which HandleTouchAction maps to the
                     // same behavior as the keyboard shortcuts.

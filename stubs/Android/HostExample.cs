@@ -85,9 +85,9 @@ public static class Program
             for (int i = 1; i <= 5; i++) Touch(view, MotionEventActions.Move, 0, (0, 540 - 20 * i, 360), (1, 740 + 20 * i, 360));
             Touch(view, MotionEventActions.PointerUp, 1, (0, 440, 360), (1, 840, 360));
             Touch(view, MotionEventActions.Up, 0, (0, 440, 360));
-            Console.WriteLine("[host] key: gamepad A");
-            view.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, Keycode.ButtonA));
-            view.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, Keycode.ButtonA));
+            Console.WriteLine("[host] key: gamepad Start");
+            view.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, Keycode.ButtonStart));
+            view.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, Keycode.ButtonStart));
             open = RunUntil(t + 7);
         }
         if (open)
