@@ -260,34 +260,11 @@ public sealed class EcosystemManager
         TotalBirths = 0;
         TotalDeaths = 0;
         TotalPredationEvents = 0;
-        TotalPelletsConsumedThisGeneration = 0;
-        TotalBiomassGainedThisGeneration = 0.0;
-        TotalMechanicalWorkThisGeneration = 0.0;
-        TotalBasalEnergyBurnedThisGeneration = 0.0;
-        TotalBitesInflictedThisGeneration = 0;
-        TotalPredatoryEnergyGainedThisGeneration = 0.0;
-        TotalAmputationsThisGeneration = 0;
-        PredationEventsThisGeneration = 0;
-        TotalBiomassGainedHerbivoresThisGeneration = 0.0;
-        TotalBiomassGainedCarnivoresThisGeneration = 0.0;
-        DeathsFromStarvationThisGeneration = 0;
-        DeathsFromPredationThisGeneration = 0;
-        DeathsFromOldAgeThisGeneration = 0;
-        DeathsFromStarvationPlayerThisGen = 0;
-        DeathsFromStarvationNativeThisGen = 0;
-        DeathsFromPredationPlayerThisGen = 0;
-        DeathsFromPredationNativeThisGen = 0;
-        DeathsFromOldAgePlayerThisGen = 0;
-        DeathsFromOldAgeNativeThisGen = 0;
-        TotalLifespanTicksPlayerThisGen = 0.0;
-        TotalDeathsPlayerThisGen = 0;
-        TotalLifespanTicksNativeThisGen = 0.0;
-        TotalDeathsNativeThisGen = 0;
-        TotalBurnRatePerMusclePlayerThisGen = 0.0;
-        BurnRateSamplesPlayerThisGen = 0;
-        TotalBurnRatePerMuscleNativeThisGen = 0.0;
-        BurnRateSamplesNativeThisGen = 0;
-        _deathEnergiesThisGeneration.Clear();
+        ResetGenerationCounters();
+        // The old run's tree and event log go with it: creature ids restart at 1. The Hall of Fame
+        // stays.
+        Phylogeny.Records.Clear();
+        EventLog.Clear();
         _nextCreatureId = 1;
         _lastRescueTime = -100.0;
         Initialize();
@@ -991,6 +968,14 @@ public sealed class EcosystemManager
             avgLifespanTicksPlayerThisGen, avgLifespanTicksNativeThisGen,
             avgBurnRatePerMusclePlayerThisGen, avgBurnRatePerMuscleNativeThisGen);
 
+        ResetGenerationCounters();
+    }
+
+    /// <summary>
+    /// Zeroes the per-generation counters, at each epoch turnover and when the population is reset.
+    /// </summary>
+    private void ResetGenerationCounters()
+    {
         // Reset generation event counters
         MatingEventsThisGeneration = 0;
         BuddingEventsThisGeneration = 0;
@@ -1031,7 +1016,7 @@ public sealed class EcosystemManager
         TotalBurnRatePerMuscleNativeThisGen = 0.0;
         BurnRateSamplesNativeThisGen = 0;
         _deathEnergiesThisGeneration.Clear();
-        // Bond storage is cleared only after the novelty engine has read it above.
+        // Bond storage is cleared only after the novelty engine has read it at the turnover.
         LiveMatingBondsCount = 0;
         LiveMatingBondsFormedThisGeneration = 0;
     }

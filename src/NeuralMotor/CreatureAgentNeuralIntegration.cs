@@ -31,6 +31,10 @@ namespace Evolution.NeuralMotor
             // 2. Inject exploration stimuli
             agent.Exploration.ApplyExplorationStimuli(agent, dt, config, rng);
 
+            // Advance the creature's Kuramoto oscillators before the brain reads their phases; no
+            // deltas or gates are given, so each takes its neutral value.
+            agent.CPG.StepKuramoto(default, default, default, default, dt);
+
             // 3. Compute top-level drives and sub-network policies using LayeredDrivesBrain
             BrainMotorCommand command = agent.LayeredBrain.Process(
                 agent,

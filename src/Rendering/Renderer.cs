@@ -330,6 +330,9 @@ namespace Evolution.Rendering
                     // Aplica o tamanho do mundo selecionado no editor para a simulação
                     config.ApplyWorldSizePreset(Editor.SelectedWorldSize);
 
+                    // The editor saves through its own repository: the simulation reads the catalog
+                    // (the native pool) as the editor left it.
+                    eco.Repository.LoadAll();
                     eco.ResetPopulation(Editor.Template, true);
                     Mode = AppMode.Simulation;
                     AudioManager.SwitchTrack(BackgroundMusicTrack.Simulator, config);
