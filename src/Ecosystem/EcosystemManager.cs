@@ -255,6 +255,14 @@ public sealed class EcosystemManager
         var freshTracker = new InnovationTracker();
         NeatController = new NeatController(_rng, freshTracker, Config);
         PhaseManager.Reset();
+        // The old run's elites, archive, rollback snapshots, season and curriculum stage go too.
+        NoveltyEngine.QDGrid.Clear();
+        NoveltyEngine.Archive.Clear();
+        NoveltyEngine.RollbackManager.Clear();
+        NoveltyEngine.PersistenceTracker.Reset();
+        EvolutionEngine.RollbackManager.Clear();
+        EnvironmentCycles.Reset();
+        Curriculum.Reset();
         TickCount = 0;
         SimulationTime = 0;
         TotalBirths = 0;

@@ -149,7 +149,7 @@ public sealed class EventLogModal
 
             // Clamped again because maxScroll may shrink when the screen size or entry count
             // changes between frames.
-            int startIdx = Math.Clamp(_scrollOffset, 0, Math.Max(0, entries.Count - 1));
+            int startIdx = Math.Clamp(_scrollOffset, 0, maxScroll);
             int endIdx = Math.Min(entries.Count, startIdx + maxVisible);
 
             int currentY = contentY + 8;

@@ -1979,9 +1979,10 @@ namespace Evolution.Rendering
             float effectiveRadius = radius + (InputState.EffectiveInputMode == InputMode.Touch ? 14f : 0f);
             bool hovered = Raylib.CheckCollisionPointCircle(mouse, center, effectiveRadius);
 
-            // Touch toggles on press or tap; mouse toggles on release.
+            // Both toggle on release, as UIButton clicks, so the release of the tap that shows the
+            // HUD does not also land on the top bar's button drawn under this one.
             if (InputState.EffectiveInputMode == InputMode.Touch
-                ? (hovered && (InputState.IsPrimaryPressed || InputState.IsTapOccurred))
+                ? (hovered && InputState.IsPrimaryReleased)
                 : (hovered && (Raylib.IsMouseButtonReleased(MouseButton.Left) || InputState.IsPrimaryReleased)))
             {
                 IsHudHidden = !IsHudHidden;
