@@ -43,6 +43,7 @@ namespace Evolution.Android
         private volatile bool _isAppPaused;
         private volatile bool _surfaceReady;
         private IntPtr _nativeWindow = IntPtr.Zero;
+        private readonly object _surfaceLock = new object();
 
         // --------------------------------------------------------
         // --- NATIVE PINVOKES & HELPERS ---
@@ -594,11 +595,14 @@ namespace Evolution.Android
             // Cleared first so the game loop sees the surface as gone and shuts the renderer down
             // on its next iteration.
             _surfaceReady = false;
-            if (_nativeWindow != IntPtr.Zero)
+            lock (_surfaceLock)
             {
-                Android_SetNativeWindow(IntPtr.Zero, 0, 0);
-                ANativeWindow_release(_nativeWindow);
-                _nativeWindow = IntPtr.Zero;
+                if (_nativeWindow != IntPtr.Zero)
+                {
+                    Android_SetNativeWindow(IntPtr.Zero, 0, 0);
+                    ANativeWindow_release(_nativeWindow);
+                    _nativeWindow = IntPtr.Zero;
+                }
             }
         }
 
@@ -652,94 +656,104 @@ namespace Evolution.Android
 
                 while (_isRunning)
                 {
-                    // The loop never exits on pause; it tears down the renderer so the window can
-                    // be rebuilt against a new native window after SurfaceCreated, and polls every
-                    // 30 ms until the surface is back and the app is resumed.
-                    if (_isAppPaused || !_surfaceReady || _nativeWindow == IntPtr.Zero)
+                    bool idle = false;
+                    Monitor.Enter(_surfaceLock);
+                    try
                     {
-                        if (hasInitializedWindow)
+                        // The loop never exits on pause; it tears down the renderer so the window can
+                        // be rebuilt against a new native window after SurfaceCreated, and polls every
+                        // 30 ms until the surface is back and the app is resumed.
+                        if (_isAppPaused || !_surfaceReady || _nativeWindow == IntPtr.Zero)
+                        {
+                            if (hasInitializedWindow)
+                            {
+                                try
+                                {
+                                    renderer.Shutdown();
+                                }
+                                catch (Exception shEx)
+                                {
+                                    Console.WriteLine("[MainActivity] Shutdown error on pause: " + shEx.Message);
+                                }
+                                hasInitializedWindow = false;
+                            }
+
+                            idle = true;
+                            continue;
+                        }
+
+                        // Runs on first entry and after every pause or surface loss, so
+                        // renderer.Initialize must tolerate being called again after Shutdown on the
+                        // same Renderer instance.
+                        if (!hasInitializedWindow)
                         {
                             try
                             {
-                                renderer.Shutdown();
+                                int actualW = _surfaceView?.Width ?? actualWidth;
+                                int actualH = _surfaceView?.Height ?? actualHeight;
+
+                                if (actualW > 0 && actualH > 0)
+                                {
+                                    config.ScreenWidth = actualW;
+                                    config.ScreenHeight = actualH;
+                                    Evolution.Rendering.InputState.SetSurfaceViewSize(actualW, actualH);
+                                }
+
+                                // The native window is handed over again on this thread just before
+                                // renderer initialization, because SurfaceChanged may have reported a
+                                // size after SurfaceCreated set it.
+                                Android_SetNativeWindow(_nativeWindow, config.ScreenWidth, config.ScreenHeight);
+
+                                // Initialize Raylib drawing window bounds context
+                                renderer.Initialize(config);
+                                hasInitializedWindow = true;
+                                AudioManager.ResumeMusic(config);
+                                Console.WriteLine("[MainActivity] Janela gráfica reinicializada com sucesso!");
                             }
-                            catch (Exception shEx)
+                            catch (Exception winEx)
                             {
-                                Console.WriteLine("[MainActivity] Shutdown error on pause: " + shEx.Message);
+                                Console.WriteLine("[MainActivity] Erro ao inicializar janela gráfica: " + winEx.Message);
+                                idle = true;
+                                continue;
                             }
-                            hasInitializedWindow = false;
                         }
 
-                        Thread.Sleep(30);
-                        continue;
-                    }
+                        // Update audio
+                        AudioManager.Update(renderer.Mode, config);
 
-                    // Runs on first entry and after every pause or surface loss, so
-                    // renderer.Initialize must tolerate being called again after Shutdown on the
-                    // same Renderer instance.
-                    if (!hasInitializedWindow)
-                    {
-                        try
+                        // 1. Process Renderer Input
+                        renderer.HandleInput(ecosystem, config);
+
+                        // 2. Ecosystem Physics Step (Sub-steps)
+                        if (renderer.Mode == AppMode.Simulation && !ecosystem.IsPaused)
                         {
-                            int actualW = _surfaceView?.Width ?? actualWidth;
-                            int actualH = _surfaceView?.Height ?? actualHeight;
+                            int stepsPerFrame = renderer.GetStepsPerFrame();
+                            // Sub-stepping stops early when the predicate reports a completed epoch,
+                            // so at most one generation turnover happens per frame and the toast below
+                            // sees it.
+                            ecosystem.TimeStepManager.ExecuteSubSteps(
+                                dt => ecosystem.Step(dt),
+                                stepsPerFrame,
+                                () => ecosystem.JustCompletedEpoch
+                            );
 
-                            if (actualW > 0 && actualH > 0)
+                            if (ecosystem.JustCompletedEpoch)
                             {
-                                config.ScreenWidth = actualW;
-                                config.ScreenHeight = actualH;
-                                Evolution.Rendering.InputState.SetSurfaceViewSize(actualW, actualH);
+                                // The flag is cleared here, after the toast is queued; if cleared
+                                // elsewhere first, the toast would never show.
+                                ecosystem.JustCompletedEpoch = false;
+                                renderer.ShowToast($"Geração #{ecosystem.PhaseManager.CurrentGeneration} iniciada ({ecosystem.AliveCount()} organismos)", 2.0f);
                             }
-
-                            // The native window is handed over again on this thread just before
-                            // renderer initialization, because SurfaceChanged may have reported a
-                            // size after SurfaceCreated set it.
-                            Android_SetNativeWindow(_nativeWindow, config.ScreenWidth, config.ScreenHeight);
-
-                            // Initialize Raylib drawing window bounds context
-                            renderer.Initialize(config);
-                            hasInitializedWindow = true;
-                            AudioManager.ResumeMusic(config);
-                            Console.WriteLine("[MainActivity] Janela gráfica reinicializada com sucesso!");
                         }
-                        catch (Exception winEx)
-                        {
-                            Console.WriteLine("[MainActivity] Erro ao inicializar janela gráfica: " + winEx.Message);
-                            Thread.Sleep(30);
-                            continue;
-                        }
+
+                        // 3. Render Frame
+                        renderer.Render(ecosystem, config);
                     }
-
-                    // Update audio
-                    AudioManager.Update(renderer.Mode, config);
-
-                    // 1. Process Renderer Input
-                    renderer.HandleInput(ecosystem, config);
-
-                    // 2. Ecosystem Physics Step (Sub-steps)
-                    if (renderer.Mode == AppMode.Simulation && !ecosystem.IsPaused)
+                    finally
                     {
-                        int stepsPerFrame = renderer.GetStepsPerFrame();
-                        // Sub-stepping stops early when the predicate reports a completed epoch,
-                        // so at most one generation turnover happens per frame and the toast below
-                        // sees it.
-                        ecosystem.TimeStepManager.ExecuteSubSteps(
-                            dt => ecosystem.Step(dt),
-                            stepsPerFrame,
-                            () => ecosystem.JustCompletedEpoch
-                        );
-
-                        if (ecosystem.JustCompletedEpoch)
-                        {
-                            // The flag is cleared here, after the toast is queued; if cleared
-                            // elsewhere first, the toast would never show.
-                            ecosystem.JustCompletedEpoch = false;
-                            renderer.ShowToast($"Geração #{ecosystem.PhaseManager.CurrentGeneration} iniciada ({ecosystem.AliveCount()} organismos)", 2.0f);
-                        }
+                        Monitor.Exit(_surfaceLock);
+                        if (idle) Thread.Sleep(30);
                     }
-
-                    // 3. Render Frame
-                    renderer.Render(ecosystem, config);
                 }
 
                 // Cleanup upon loop exit
