@@ -138,13 +138,21 @@ namespace Evolution.Ecosystem
                     int rows = 3;
                     double stepX = width / cols;
                     double stepY = height / rows;
+                    int[] order = new int[cols * rows];
+                    for (int i = 0; i < order.Length; i++) order[i] = i;
+                    for (int i = order.Length - 1; i > 0; i--)
+                    {
+                        int j = rng.Next(i + 1);
+                        (order[i], order[j]) = (order[j], order[i]);
+                    }
 
                     for (int c = 0; c < cols; c++)
                     {
                         for (int r = 0; r < rows; r++)
                         {
-                            double px = minX + (c + 0.15 + rng.NextDouble() * 0.7) * stepX;
-                            double py = minY + (r + 0.15 + rng.NextDouble() * 0.7) * stepY;
+                            int cell = order[c * rows + r];
+                            double px = minX + (cell / rows + 0.15 + rng.NextDouble() * 0.7) * stepX;
+                            double py = minY + (cell % rows + 0.15 + rng.NextDouble() * 0.7) * stepY;
                             var pt = new Vector2D(px, py);
 
                             int cx = (int)((pt.X - minX) / cellSize);
