@@ -128,9 +128,9 @@ public sealed class AntiLoopingController
                     var osc = agent.CPGOscillators[i];
                     double breakShift = Math.Sin(elapsed * 6.2 + i * 0.95) * 0.85;
                     osc.Asymmetry = Math.Clamp(osc.Asymmetry + breakShift * 0.4, -1.5, 1.5);
-                    // TonicDrive grows by 0.6 on every frame of this mode and is not restored
-                    // afterwards.
-                    osc.TonicDrive = Math.Max(0.5, osc.TonicDrive + 0.6); // Eleva a amplitude de varredura ciliar
+                    // TonicDrive grows by 0.6 on every frame of this mode, up to the burst-mode
+                    // drive of 2.4, and is not restored afterwards.
+                    osc.TonicDrive = Math.Clamp(osc.TonicDrive + 0.6, 0.5, 2.4); // Eleva a amplitude de varredura ciliar
                 }
                 break;
 
