@@ -267,7 +267,7 @@ namespace Evolution.NeuralMotor
                     
                     childGenes[i] = new CPGMuscleGene(
                         frequency: ga.Frequency * megaLocus + gb.Frequency * (1.0 - megaLocus),
-                        phaseOffset: ga.PhaseOffset * megaLocus + gb.PhaseOffset * (1.0 - megaLocus),
+                        phaseOffset: gb.PhaseOffset + Math.IEEERemainder(ga.PhaseOffset - gb.PhaseOffset, 2.0 * Math.PI) * megaLocus,
                         amplitude: ga.Amplitude * megaLocus + gb.Amplitude * (1.0 - megaLocus),
                         couplingWeight: ga.CouplingWeight * megaLocus + gb.CouplingWeight * (1.0 - megaLocus),
                         couplingPhaseLag: ga.CouplingPhaseLag * megaLocus + gb.CouplingPhaseLag * (1.0 - megaLocus),
