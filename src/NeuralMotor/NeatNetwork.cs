@@ -28,6 +28,7 @@ namespace Evolution.NeuralMotor
         private readonly ActivationType[] _nodeActivations;
         private readonly double[] _memoryDecays;
         private readonly FastConnection[] _fastConnections;
+        private readonly int[] _connOrder;
 
         private const double TimeConstantAlpha = 0.65; // Time-step hyperparameter for continuous-time RNNs
 
@@ -86,6 +87,8 @@ namespace Evolution.NeuralMotor
                     PlasticityCoefficient = conn.PlasticityCoefficient
                 };
             }
+
+            _connOrder = Enumerable.Range(0, _fastConnections.Length).OrderBy(k => _fastConnections[k].OutIndex).ToArray();
         }
 
         public void SetInputs(ReadOnlySpan<double> inputs)
@@ -108,17 +111,25 @@ namespace Evolution.NeuralMotor
                 _nodeValues[i] = 0;
             }
 
-            for (int i = 0; i < _fastConnections.Length; i++)
+            int k = 0;
+            for (; k < _connOrder.Length && _fastConnections[_connOrder[k]].OutIndex < InputCount; k++)
             {
-                ref var c = ref _fastConnections[i];
-                // Connections run in genome order, not sorted, so a forward source can be read
-                // before its own sum and activation are complete.
+                ref var c = ref _fastConnections[_connOrder[k]];
                 double value = c.IsRecurrent ? _prevNodeValues[c.InIndex] : _nodeValues[c.InIndex];
                 _nodeValues[c.OutIndex] += value * c.Weight;
             }
 
             for (int i = InputCount; i < TotalNodeCount; i++)
             {
+                // Connections run grouped by target node, so a forward source is read only after
+                // its own sum and activation are complete.
+                for (; k < _connOrder.Length && _fastConnections[_connOrder[k]].OutIndex == i; k++)
+                {
+                    ref var c = ref _fastConnections[_connOrder[k]];
+                    double value = c.IsRecurrent ? _prevNodeValues[c.InIndex] : _nodeValues[c.InIndex];
+                    _nodeValues[i] += value * c.Weight;
+                }
+
                 double rawInput = _nodeValues[i];
 
                 if (_nodeTypes[i] == NodeType.Memory)

@@ -44,4 +44,24 @@ public class NeuralMotorTests
         }
         Assert.Contains(agent.Muscles, m => m.NeuralSignal != 0.0);
     }
+
+    [Fact]
+    public void HiddenNodeFeedsItsActivationForwardWhateverTheConnectionOrder()
+    {
+        var genome = new NeatGenome();
+        genome.Nodes.Add(new NeatNodeGene(0, NodeType.Input, 0.0));
+        genome.Nodes.Add(new NeatNodeGene(1, NodeType.Hidden, 0.5, ActivationType.Tanh));
+        genome.Nodes.Add(new NeatNodeGene(2, NodeType.Output, 1.0, ActivationType.Tanh));
+        // The hidden-to-output link stands before the input-to-hidden link in the genome.
+        genome.Connections.Add(new NeatConnectionGene(2, 1, 2, 1.0));
+        genome.Connections.Add(new NeatConnectionGene(1, 0, 1, 1.0));
+        var network = new NeatNetwork(genome);
+
+        network.SetInputs([1.0]);
+        network.Activate();
+
+        // From rest, a node keeps 0.65 of its new activation.
+        double hidden = 0.65 * Math.Tanh(1.0);
+        Assert.Equal(0.65 * Math.Tanh(hidden), network.GetOutputs()[0], 9);
+    }
 }
