@@ -113,9 +113,9 @@ public sealed partial class NoveltyArchive
         int n = noveltyScores.Length;
         if (n == 0) return;
 
-        // Stack-allocated pareto ranks counter (max 512)
-        Span<int> paretoRanks = stackalloc int[Math.Min(n, 512)];
-        paretoRanks.Slice(0, Math.Min(n, 512)).Clear();
+        // Pareto ranks counter, stack-allocated up to 512 entries, heap-allocated beyond that
+        Span<int> paretoRanks = n <= 512 ? stackalloc int[n] : new int[n];
+        paretoRanks.Clear();
 
         // Starting at 1e-6 avoids dividing by zero when every novelty is zero or negative.
         double maxNovelty = 1e-6;
@@ -141,14 +141,14 @@ public sealed partial class NoveltyArchive
                 bool jDominatesA = novJ >= novA && compJ >= compA && (novJ > novA || compJ > compA);
                 if (jDominatesA)
                 {
-                    if (i < paretoRanks.Length) paretoRanks[i]++;
+                    paretoRanks[i]++;
                 }
             }
         }
 
         for (int i = 0; i < n; i++)
         {
-            int rank = i < paretoRanks.Length ? paretoRanks[i] : 0;
+            int rank = paretoRanks[i];
             // Undominated entries get 1.0, one dominator gives 0.5, three give 0.25.
             double paretoBase = 1.0 / (1.0 + rank);
             double normNov = noveltyScores[i] / maxNovelty;
