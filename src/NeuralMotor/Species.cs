@@ -168,7 +168,8 @@ namespace Evolution.NeuralMotor
 
             if (AllSpecies.Count > 2)
             {
-                AllSpecies.RemoveAll(sp => sp.StagnationCounter >= config.StagnationLimit);
+                var best = AllSpecies.OrderByDescending(sp => sp.BestFitness).First();
+                AllSpecies.RemoveAll(sp => sp != best && sp.StagnationCounter >= config.StagnationLimit);
             }
         }
 
