@@ -311,6 +311,8 @@ public sealed class CreatureAgent
         SpeciesId = speciesId;
         AnatomyTemplate = template;
         _agentRng = new Random(id * 1009 + 7);
+        ArchetypeController.Initialize(this);
+        ForagingBrain.Reset(spawnPos);
     }
 
     /// <summary>
@@ -921,6 +923,8 @@ public sealed class CreatureAgent
         TotalSuccessfulEvasions = 0;
         TicksAlive = 0;
         LastDamageReceived = 0; TotalDamageTaken = 0; TotalForwardThrust = 0;
+        CumulativeDenseReward = 0; AccumulatedForwardVelocity = 0; AccumulatedLateralVelocity = 0; AccumulatedEnergyCost = 0; AccumulatedJerk = 0; AccumulatedGaitSymmetry = 0;
+        Module0ActiveDuration = 0; Module1ActiveDuration = 0;
         CurrentState = AgentBehaviorState.Foraging;
         SpawnInvulnerabilityTimer = 4.0;
         Metabolism.Reset(initialEnergy);
