@@ -68,7 +68,7 @@ public sealed class ContractileMuscle
             passiveConnectiveTissue = activeTetanicTension * 2.5 * overStretch * (1.0 + (overStretchRatio * 2.5));
         }
 
-        double viscousDamping = -DampingCoefficient * 2.0 * relativeVelocity;
+        double viscousDamping = DampingCoefficient * 2.0 * relativeVelocity;
 
         // The clamp is never below 35000, whatever maxForce is, so a low config value does not
         // make muscles limp.

@@ -90,4 +90,18 @@ public class PhysicsTests
         };
         Assert.Equal(100.0, AdvancedHydrodynamicsEngine.ComputeEnclosedCavityArea(joints), 9);
     }
+
+    [Fact]
+    public void MuscleDampingPullsSeparatingJointsTogether()
+    {
+        var a = new VerletJoint(0, new Vector2D(0, 0), 1.0, 0.0);
+        var b = new VerletJoint(1, new Vector2D(10, 0), 1.0, 0.0);
+        var muscle = new ContractileMuscle(a, b);
+        // At its rest length with no signal, only the damping acts.
+        b.Velocity = new Vector2D(5, 0);
+
+        muscle.ApplyForce(1000.0);
+
+        Assert.True(a.Force.X > 0 && b.Force.X < 0, $"force on A {a.Force.X}, on B {b.Force.X}");
+    }
 }
