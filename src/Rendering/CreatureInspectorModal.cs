@@ -159,7 +159,9 @@ public sealed class CreatureInspectorModal
             {
                 // The template is cloned, so the renaming and flags below do not alter the live
                 // creature's template or the ecosystem's active one.
-                var template = target?.AnatomyTemplate.Clone() ?? eco.ActiveTemplate.Clone();
+                var template = target?.AnatomyTemplate.Clone()
+                    ?? (eco.Phylogeny.HallOfFame.TryGetValue(speciesBucket, out var prevHof) && prevHof.CreatureId == InspectedCreatureId ? prevHof.Template?.Clone() : null)
+                    ?? eco.ActiveTemplate.Clone();
                 template.Name = $"[HOF] {speciesBucket} #{InspectedCreatureId}";
                 template.IsHallOfFame = true;
                 template.AddToNativePool = false; // Do not automatically seed new creatures of the same type
