@@ -283,6 +283,13 @@ public sealed class CreatureEditor
             }
         }
 
+        // A release over the UI still ends any joint drag or gizmo drag in progress.
+        if (uiHovered && IsPointerReleased())
+        {
+            _draggedJointIndex = -1;
+            _activeGizmo = GizmoHandleType.None;
+        }
+
         // ── Touch-precise target & gizmo detection ──
         if (!uiHovered)
         {
