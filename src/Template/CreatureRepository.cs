@@ -114,9 +114,16 @@ public sealed class CreatureRepository
             }
 
             var clone = template.Clone();
-            // The copy suffix is appended once per call; duplicating the same name twice adds two
-            // entries with identical names, which share one file on disk.
-            clone.Name = template.Name + " (Cópia)";
+            // The copy suffix is appended once per call; a number is added when that name is
+            // already taken, so each copy keeps its own entry and file on disk.
+            string baseName = template.Name + " (Cópia)";
+            string newName = baseName;
+            int copyIndex = 2;
+            while (_templates.Any(t => t.Name.Equals(newName, StringComparison.OrdinalIgnoreCase)))
+            {
+                newName = baseName + " " + copyIndex++;
+            }
+            clone.Name = newName;
             _templates.Add(clone);
             PersistToDisk();
             return true;
@@ -342,8 +349,8 @@ public sealed class CreatureRepository
                 // 2. Scan for individual *.json template files inside the directory (user-provided or exported)
                 try
                 {
-                    // Loose files are taken as they are, with no Frogger filter and no rescale,
-                    // because those rules key off the database version only.
+                    // Loose files are taken as they are, with no rescale, because that rule keys
+                    // off the database version only; the retired Frogger is still skipped.
                     var jsonFiles = Directory.GetFiles(dir, "*.json");
                     foreach (var file in jsonFiles)
                     {
@@ -364,6 +371,11 @@ public sealed class CreatureRepository
                                 if (!loadedNames.Contains(dto.Name))
                                 {
                                     var loadedTemplate = dto.ToTemplate();
+                                    if (loadedTemplate.Name.Equals("Frogger", StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        continue;
+                                    }
+
                                     _templates.Add(loadedTemplate);
                                     loadedNames.Add(loadedTemplate.Name);
                                 }

@@ -38,4 +38,25 @@ public class EditorToEcosystemTests
         Assert.Contains(editor.Repository.GetAll(), t => t.Name == template.Name);
         editor.Repository.Delete(template.Name);
     }
+
+    [Fact]
+    public void DuplicatingATemplateTwiceKeepsBothCopiesAfterAReload()
+    {
+        var repository = new CreatureRepository();
+        var template = CreatureTemplate.CreateEel();
+        template.Name = $"Dup {Guid.NewGuid():N}";
+        repository.Save(template);
+        try
+        {
+            Assert.True(repository.Duplicate(template.Name));
+            Assert.True(repository.Duplicate(template.Name));
+
+            var copies = new CreatureRepository().GetAll().Select(t => t.Name).Where(n => n.StartsWith(template.Name + " (Cópia)"));
+            Assert.Equal(2, copies.Distinct().Count());
+        }
+        finally
+        {
+            foreach (var t in repository.GetAll().Where(t => t.Name.StartsWith(template.Name))) repository.Delete(t.Name);
+        }
+    }
 }
