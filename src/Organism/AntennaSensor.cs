@@ -125,8 +125,8 @@ public sealed class AntennaSensor
         {
             double tNorm = (double)k / (Nodes.Length - 1);
             // Bend grows toward the tip; the base node gets none and the tip the full deflection.
-            double dampingFactor = Math.Pow(tNorm, 1.15);
-            double nodeAngle = applied + (AngularDeflection * dampingFactor);
+            double bendWeight = Math.Pow(tNorm, 1.15);
+            double nodeAngle = applied + (AngularDeflection * bendWeight);
             var dir = new Vector2D(Math.Cos(nodeAngle), Math.Sin(nodeAngle));
             p += dir * SegmentLength;
             Nodes[k].Position = p;

@@ -121,7 +121,7 @@ public sealed class ArticulatedCilium
         double axis = outwardAngle + deviation;
         
         // Only the visible wave excursion is limited; the flow signals below are unaffected.
-        double waveTime = 6.283185307179586 * Frequency * simTime + PhaseOffset;
+        double waveTime = Math.Tau * Frequency * simTime + PhaseOffset;
         double cycleRatio = Physics2D.FastMathLUT.Sin(waveTime);
         StrokeCycleRatio = cycleRatio;
         // Beat amplitude is held to 0.12-0.32 radians regardless of the stored Amplitude.

@@ -88,10 +88,10 @@ public sealed class CreatureAgent
     public bool HasFormedLiveBondThisEpoch = false;
     public int TotalLiveMatingBondsFormed = 0;
 
-    // System 14: Richer Behavior Descriptor (6D BC)
+    // Richer Behavior Descriptor (6D BC)
     public BehaviorDescriptor Behavior;
 
-    // System 1: General Foraging Competency (Pillar Tracking fields)
+    // General Foraging Competency (Pillar Tracking fields)
     public Evolution.Ecosystem.CreatureCompetencyPillars Competency;
 
     public double GetModuleThrust(int moduleIndex) => moduleIndex == 0 ? Module0ForwardThrust : Module1ForwardThrust;
@@ -107,7 +107,7 @@ public sealed class CreatureAgent
     public double Module1ActiveDuration = 0;
     public readonly double[] SmoothedModuleGating = new double[] { 1.0, 1.0 };
 
-    // System 13: Cumulative reward tracking
+    // Cumulative reward tracking
     public double CumulativeDenseReward = 0;
     public double AccumulatedForwardVelocity = 0;
     public double AccumulatedLateralVelocity = 0;
@@ -267,8 +267,7 @@ public sealed class CreatureAgent
         
         // The seed is deterministic per id, so two agents with the same id draw the same random
         // numbers. For example, id 3 gives seed 3034.
-        int agentRngSeed = id * 1009 + 7;
-        _agentRng = new Random(agentRngSeed);
+        _agentRng = new Random(id * 1009 + 7);
     }
 
     /// <summary>
@@ -499,7 +498,7 @@ public sealed class CreatureAgent
         int expectedOutputs = limbDetector.ExpectedNeatOutputs;
         // A fresh genome gets 41 base inputs plus 2 per muscle. For example, 6 muscles give 53
         // inputs.
-        NeatGenome actualGenome = genome ?? NeatGenome.CreateMinimal(41 + (muscles.Count * 2), expectedOutputs, new Random(id), new InnovationTracker(0), config);
+        NeatGenome actualGenome = genome ?? NeatGenome.CreateMinimal(EnvironmentalSensorCount + (muscles.Count * 2), expectedOutputs, new Random(id), new InnovationTracker(0), config);
         
         // Inherit/Assign lineage family name from parent genome's lineage ID if not explicitly assigned
         if (actualGenome.LineageId == -1)
@@ -595,12 +594,12 @@ public sealed class CreatureAgent
         var centroid = GetCentroid();
         for (int i = 0; i < Cilia.Count; i++)
         {
-            var cilia = Cilia[i];
-            if (cilia.JointIndex < Joints.Count && !Joints[cilia.JointIndex].IsIsolated)
+            var cilium = Cilia[i];
+            if (cilium.JointIndex < Joints.Count && !Joints[cilium.JointIndex].IsIsolated)
             {
-                cilia.StepPhysics(
-                    Joints[cilia.JointIndex].Position, 
-                    Joints[cilia.JointIndex].Velocity, 
+                cilium.StepPhysics(
+                    Joints[cilium.JointIndex].Position, 
+                    Joints[cilium.JointIndex].Velocity, 
                     bodyHeading, 
                     normal, 
                     Metabolism.Age, 
@@ -612,14 +611,14 @@ public sealed class CreatureAgent
             }
             else
             {
-                cilia.IsOperational = false;
+                cilium.IsOperational = false;
             }
         }
 
-        // System 13: Update sensory receptors (running at brain rate)
+        // Update sensory receptors (running at brain rate)
         Sensors.UpdateSensors(this, foodList, creatures, upwellings, obstacles, localFluidVelocity, config, foodGrid, creatureGrid, ambientLight);
 
-        // System 13 (Fix 2): Compute universal foraging brain proximity gain and directional circuit
+        // Compute universal foraging brain proximity gain and directional circuit
         ForagingBrain.EvaluateForaging(this, null, null, dt);
 
         // 4. Neural Integration Step (delegated to CreatureAgentNeuralIntegration) - strictly isolated at brain rate
@@ -663,9 +662,9 @@ public sealed class CreatureAgent
         Metabolism.ConsumeMetabolism(mass, activeCost, dt, config, thermalMultiplier * gracePeriodMetabolicScale, displayMult);
 
         var travelVel = GetCentroidVelocity();
-        var bodyHeading = GetForwardDirection();
+        var forward = GetForwardDirection();
         
-        double thrustComponent = Vector2D.Dot(travelVel, bodyHeading);
+        double thrustComponent = Vector2D.Dot(travelVel, forward);
         if (thrustComponent > 0) TotalForwardThrust += thrustComponent * dt;
 
         // --- Biomechanical Thrust Attribution per locomotor module ---
@@ -702,7 +701,7 @@ public sealed class CreatureAgent
             if (SmoothedModuleGating[1] > 0.25) Module1ActiveDuration += dt;
         }
         
-        // System 13: Accumulate cumulative dense metrics for structural fitness model
+        // Accumulate cumulative dense metrics for structural fitness model
         double instantSpeed = travelVel.Length;
         Metabolism.TotalDistanceTraveled += instantSpeed * dt;
         Metabolism.ApplyIdlePenalty(instantSpeed, dt, config);
@@ -761,7 +760,7 @@ public sealed class CreatureAgent
         }
     }
     
-    // System 13: Update cumulative dense metrics for structural fitness model
+    // Update cumulative dense metrics for structural fitness model
     public void StepDenseReward(double dt, SimulationConfig config, double energyExpended)
     {
         if (!IsAlive || Joints.Count == 0) return;
@@ -816,8 +815,8 @@ public sealed class CreatureAgent
             for (int i = 0; i < Joints.Count; i++)
             {
                 Vector2D currAccel = (Joints[i].Velocity - _prevJointVelocities[i]) * dtInv;
-                Vector2D prevAccel = (_prevJointAccelerations != null) ? (currAccel - _prevJointAccelerations[i]) * dtInv : Vector2D.Zero;
-                jerkMag += prevAccel.Length;
+                Vector2D jerk = (_prevJointAccelerations != null) ? (currAccel - _prevJointAccelerations[i]) * dtInv : Vector2D.Zero;
+                jerkMag += jerk.Length;
                 if (_prevJointAccelerations != null) _prevJointAccelerations[i] = currAccel;
                 _prevJointVelocities[i] = Joints[i].Velocity;
             }
@@ -853,18 +852,18 @@ public sealed class CreatureAgent
         // displacement of 1000.
         double explorationRadiusBonus = config.DenseW_ExplorationRadiusBonus * Math.Min(5.0, displacementFromSpawn * 0.005);
         
-        double instantSparseReward = config.DenseW_ForwardVelocity * Math.Max(0.0, forwardProjection) -
+        double instantDenseReward = config.DenseW_ForwardVelocity * Math.Max(0.0, forwardProjection) -
                                      config.DenseW_LateralPenalty * lateralProjection -
                                      config.DenseW_EnergyCost * energyExpended * 0.01 -
                                      config.DenseW_JerkPenalty * Math.Min(30.0, jerkMag * 0.005) + // Suppress unintended jerk
                                      config.DenseW_GaitSymmetryBonus * gaitSymmetryMag * 5.0 + // Boost gait synchronicity
                                      explorationRadiusBonus;
                                      
-        if (loopedInPlace) instantSparseReward *= 0.1;
+        if (loopedInPlace) instantDenseReward *= 0.1;
         
-        CumulativeDenseReward += instantSparseReward * dt + instantaneousForagingReward;
+        CumulativeDenseReward += instantDenseReward * dt + instantaneousForagingReward;
 
-        // --- Morphological Coordination Synergy Reward (v2.2.10 Cooperation Incentive) ---
+        // --- Morphological Coordination Synergy Reward (Cooperation Incentive) ---
         if ((LimbDetector?.IsHeterogeneousMorphology ?? false) && TicksAlive > 30)
         {
             double runDuration = TicksAlive * dt;
@@ -875,8 +874,8 @@ public sealed class CreatureAgent
             {
                 // Both modules cooperatively active. Apply geometric synergy multiplier to base thrust reward.
                 double coordinationSynergy = 2.0 * Math.Sqrt(activeRatio0 * activeRatio1);
-                double currentSparseScore = Math.Max(0, CumulativeDenseReward * 0.1);
-                double synergyReward = Math.Min(currentSparseScore, 120.0 * coordinationSynergy * dt);
+                double currentDenseScore = Math.Max(0, CumulativeDenseReward * 0.1);
+                double synergyReward = Math.Min(currentDenseScore, 120.0 * coordinationSynergy * dt);
                 CumulativeDenseReward += synergyReward;
             }
         }

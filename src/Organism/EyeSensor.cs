@@ -125,20 +125,20 @@ public sealed class EyeSensor
                     // cone gives about 0.67.
                     double ang = (alpha / halfFov) * sign;
                     
-                    double archetypeWeight = 0.0;
+                    double targetType = 0.0;
                     // Type codes: -1 predator threat, -0.5 prey for a carnivore, 0.5 receptive
                     // mate, 0 anything else.
-                    if (c.Mouth.Type == Organism.MouthType.Carnivore && self.Mouth.Type != Organism.MouthType.Carnivore) archetypeWeight = -1.0;
-                    else if (self.Mouth.Type == Organism.MouthType.Carnivore && c.Mouth.Type == Organism.MouthType.Herbivore) archetypeWeight = -0.5;
-                    else if (c.SpeciesId == self.SpeciesId && c.Metabolism.IsReceptiveToMating(config)) archetypeWeight = 0.5;
+                    if (c.Mouth.Type == Organism.MouthType.Carnivore && self.Mouth.Type != Organism.MouthType.Carnivore) targetType = -1.0;
+                    else if (self.Mouth.Type == Organism.MouthType.Carnivore && c.Mouth.Type == Organism.MouthType.Herbivore) targetType = -0.5;
+                    else if (c.SpeciesId == self.SpeciesId && c.Metabolism.IsReceptiveToMating(config)) targetType = 0.5;
 
                     // A threat replaces the current best, though only creatures closer than it
                     // reach here.
-                    if (archetypeWeight == -1.0 || distSq < bestDistSq)
+                    if (targetType == -1.0 || distSq < bestDistSq)
                     {
                         bestDistSq = distSq;
                         bestPolarAngle = ang;
-                        bestType = archetypeWeight;
+                        bestType = targetType;
                         detected = true;
                         bestTargetPos = cHead;
                     }
@@ -169,16 +169,16 @@ public sealed class EyeSensor
                         double sign = Vector2D.Cross(lookDir, dirToTarget) >= 0.0 ? 1.0 : -1.0;
                         double ang = (alpha / halfFov) * sign;
                         
-                        double archetypeWeight = 0.0;
-                        if (c.Mouth.Type == Organism.MouthType.Carnivore && self.Mouth.Type != Organism.MouthType.Carnivore) archetypeWeight = -1.0;
-                        else if (self.Mouth.Type == Organism.MouthType.Carnivore && c.Mouth.Type == Organism.MouthType.Herbivore) archetypeWeight = -0.5;
-                        else if (c.SpeciesId == self.SpeciesId && c.Metabolism.IsReceptiveToMating(config)) archetypeWeight = 0.5;
+                        double targetType = 0.0;
+                        if (c.Mouth.Type == Organism.MouthType.Carnivore && self.Mouth.Type != Organism.MouthType.Carnivore) targetType = -1.0;
+                        else if (self.Mouth.Type == Organism.MouthType.Carnivore && c.Mouth.Type == Organism.MouthType.Herbivore) targetType = -0.5;
+                        else if (c.SpeciesId == self.SpeciesId && c.Metabolism.IsReceptiveToMating(config)) targetType = 0.5;
                         
-                        if (archetypeWeight == -1.0 || distSq < bestDistSq)
+                        if (targetType == -1.0 || distSq < bestDistSq)
                         {
                             bestDistSq = distSq;
                             bestPolarAngle = ang;
-                            bestType = archetypeWeight;
+                            bestType = targetType;
                             detected = true;
                             bestTargetPos = cHead;
                         }

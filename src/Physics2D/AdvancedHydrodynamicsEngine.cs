@@ -55,30 +55,30 @@ public sealed partial class AdvancedHydrodynamicsEngine
 
         if (outflowRate > 0.0 && archetypeParams.JetThrustMultiplier > 0.0)
         {
-            double peakMuscleForceJoules = config.FluidDensity * archetypeParams.JetThrustMultiplier * outflowRate * archetypeParams.CavityCompressionScale;
+            double totalJetForce = config.FluidDensity * archetypeParams.JetThrustMultiplier * outflowRate * archetypeParams.CavityCompressionScale;
             if (strokePhase == BiomechanicalStrokePhase.PowerStroke && archetypeParams.BurstImpulseGain > 1.0)
             {
-                peakMuscleForceJoules *= archetypeParams.BurstImpulseGain;
+                totalJetForce *= archetypeParams.BurstImpulseGain;
             }
 
             // The cap at three times MaxMuscleForce bounds the total jet even when the burst gain
             // multiplies it.
-            peakMuscleForceJoules = System.Math.Clamp(peakMuscleForceJoules, 0.0, config.MaxMuscleForce * 3.0);
+            totalJetForce = System.Math.Clamp(totalJetForce, 0.0, config.MaxMuscleForce * 3.0);
 
             // The jet is split evenly over attached joints only, so the total thrust does not
             // depend on how many detached pieces remain.
-            int validFloaters = 0;
+            int attachedJointCount = 0;
             for (int i = 0; i < j.Length; i++)
             {
                 if (!j[i].IsIsolated)
                 {
-                    validFloaters++;
+                    attachedJointCount++;
                 }
             }
 
-            if (validFloaters > 0)
+            if (attachedJointCount > 0)
             {
-                Vector2D jetForce = forwardDirection * (peakMuscleForceJoules / validFloaters);
+                Vector2D jetForce = forwardDirection * (totalJetForce / attachedJointCount);
                 for (int i = 0; i < j.Length; i++)
                 {
                     if (!j[i].IsIsolated)
@@ -97,22 +97,22 @@ public sealed partial class AdvancedHydrodynamicsEngine
         double cdPar = config.CdParallel * recoveryScale;
         double cdPerp = config.CdPerpendicular * recoveryScale;
 
-        // Despite its name, this accumulates the mass-weighted mean velocity of attached joints,
-        // not a position. It stays zero if no attached joint has mass.
-        Vector2D centerOfMass = Vector2D.Zero;
-        double totalCoordinateMass = 0.0;
+        // Mass-weighted mean velocity of attached joints. It stays zero if no attached joint has
+        // mass.
+        Vector2D bodyMeanVelocity = Vector2D.Zero;
+        double attachedMass = 0.0;
         for (int i = 0; i < j.Length; i++)
         {
             if (!j[i].IsIsolated)
             {
-                centerOfMass += j[i].Velocity * j[i].Mass;
-                totalCoordinateMass += j[i].Mass;
+                bodyMeanVelocity += j[i].Velocity * j[i].Mass;
+                attachedMass += j[i].Mass;
             }
         }
 
-        if (totalCoordinateMass > 0.0)
+        if (attachedMass > 0.0)
         {
-            centerOfMass /= totalCoordinateMass;
+            bodyMeanVelocity /= attachedMass;
         }
 
         for (int i = 0; i < b.Length; i++)
@@ -123,12 +123,11 @@ public sealed partial class AdvancedHydrodynamicsEngine
                 continue;
             }
 
-            // This is the mean velocity of the two end joints, not a position. Drag uses it
-            // relative to the current, and thrust reaction uses it relative to the body's mean
-            // velocity.
-            Vector2D center = (bone.JointA.Velocity + bone.JointB.Velocity) * 0.5;
-            Vector2D effectiveVelocityAbsolute = center - ambientCurrent;
-            Vector2D effectiveVelocityRelativeCOM = center - centerOfMass;
+            // The mean velocity of the two end joints. Drag uses it relative to the current, and
+            // thrust reaction uses it relative to the body's mean velocity.
+            Vector2D boneVelocity = (bone.JointA.Velocity + bone.JointB.Velocity) * 0.5;
+            Vector2D effectiveVelocityAbsolute = boneVelocity - ambientCurrent;
+            Vector2D effectiveVelocityRelativeCOM = boneVelocity - bodyMeanVelocity;
 
             Vector2D delta = bone.JointB.Position - bone.JointA.Position;
             double distSq = delta.LengthSquared;
@@ -238,20 +237,20 @@ public sealed partial class AdvancedHydrodynamicsEngine
 
             for (int i = 0; i < m.Length; i++)
             {
-                DistanceConstraint.RelaxMuscle(m[i], 0.8);
+                DistanceConstraint.RelaxMuscle(m[i], DistanceConstraint.DefaultRelaxationAlpha);
             }
         }
 
         if (obstacles != null && obstacles.Count > 0 && j.Length > 0)
         {
             // The first joint is used as the reference point, even if it is detached.
-            Vector2D com = j[0].Position;
+            Vector2D referencePoint = j[0].Position;
             double maxChainDist = 20.0;
             for (int i = 1; i < j.Length; i++)
             {
                 if (!j[i].IsIsolated)
                 {
-                    double dist = Vector2D.Distance(com, j[i].Position);
+                    double dist = Vector2D.Distance(referencePoint, j[i].Position);
                     if (dist > maxChainDist) maxChainDist = dist;
                 }
             }
@@ -264,7 +263,7 @@ public sealed partial class AdvancedHydrodynamicsEngine
             {
                 OceanObstacle obstacle = obstacles[obstacleIdx];
                 double range = obstacle.Radius + maxChainDist;
-                if (Vector2D.DistanceSquared(com, obstacle.Position) > range * range) continue;
+                if (Vector2D.DistanceSquared(referencePoint, obstacle.Position) > range * range) continue;
 
                 for (int jIdx = 0; jIdx < j.Length; jIdx++)
                 {
@@ -278,10 +277,8 @@ public sealed partial class AdvancedHydrodynamicsEngine
                     // left alone.
                     if (distSq < combinedRadius * combinedRadius && distSq > 1e-8)
                     {
-                        // Despite the name, this holds the distance itself, so dividing by it
-                        // normalizes delta.
-                        double invDist = System.Math.Sqrt(distSq);
-                        Vector2D normal = delta / invDist;
+                        double dist = System.Math.Sqrt(distSq);
+                        Vector2D normal = delta / dist;
                         // The joint is pushed 0.1 beyond contact so it does not register as
                         // overlapping again next step.
                         pj.Position = obstacle.Position + normal * (combinedRadius + 0.1);

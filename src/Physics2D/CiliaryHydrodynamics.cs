@@ -176,7 +176,7 @@ public sealed class CiliaryHydrodynamics
             // The last joint has no successor, so it uses a fixed +X direction.
             Vector2D forward = (i < joints.Count - 1)
                 ? (joints[i + 1].Position - j.Position).Normalized
-                : new Vector2D(1.0, 0.0);
+                : Vector2D.UnitX;
 
             Vector2D dorsal = forward.Perpendicular;
             Vector2D ventral = -dorsal;

@@ -5,7 +5,7 @@ using Evolution.Config;
 using Evolution.Ecosystem;
 using Evolution.Organism;
 using Raylib_cs;
-using RelEngine = Evolution.Rendering;
+using Rendering = Evolution.Rendering;
 
 namespace Evolution.Physics2D;
 
@@ -26,7 +26,7 @@ public sealed class DismembermentEngine
     /// <summary>
     /// Applies bite damage at a bone contact, transfers energy to the predator and severs the bone when it breaks.
     /// </summary>
-    public bool ExecuteSurgicalBite(CreatureAgent predator, CreatureAgent prey, VerletBone targetBone, BoneContactInfo contact, double biteDamage, double siphonRate, RelEngine.ParticleSystem particleSystem, List<FoodPellet> foodPellets, SimulationConfig config, out bool boneAmputated)
+    public bool ExecuteSurgicalBite(CreatureAgent predator, CreatureAgent prey, VerletBone targetBone, BoneContactInfo contact, double biteDamage, double siphonRate, Rendering.ParticleSystem particleSystem, List<FoodPellet> foodPellets, SimulationConfig config, out bool boneAmputated)
     {
         boneAmputated = false;
         if (targetBone.IsSevered || !prey.IsAlive || prey.SpawnInvulnerabilityTimer > 0.0)
@@ -61,7 +61,7 @@ public sealed class DismembermentEngine
     /// <summary>
     /// Severs a bone, drops meat, emits a debris particle and recomputes which joints remain connected.
     /// </summary>
-    public void ProcessBoneSeverance(CreatureAgent prey, VerletBone severedBone, Vector2D severancePoint, Vector2D burstNormal, RelEngine.ParticleSystem particleSystem, List<FoodPellet> foodPellets, SimulationConfig config)
+    public void ProcessBoneSeverance(CreatureAgent prey, VerletBone severedBone, Vector2D severancePoint, Vector2D burstNormal, Rendering.ParticleSystem particleSystem, List<FoodPellet> foodPellets, SimulationConfig config)
     {
         severedBone.IsSevered = true;
         TotalAmputations++;
@@ -105,11 +105,11 @@ public sealed class DismembermentEngine
             }
         }
 
-        Vector2D inheritedTorque = new(
+        Vector2D inheritedVelocity = new(
             ((severedBone.JointA.Velocity.X + severedBone.JointB.Velocity.X) * 0.5) + ((System.Random.Shared.NextDouble() - 0.5) * 50.0),
             ((severedBone.JointA.Velocity.Y + severedBone.JointB.Velocity.Y) * 0.5) + ((System.Random.Shared.NextDouble() - 0.5) * 50.0));
 
-        ActiveParticles.Add(new SeveredBiomassParticle(severancePoint, inheritedTorque, baseEnergy, 5.0, prey.SpeciesId));
+        ActiveParticles.Add(new SeveredBiomassParticle(severancePoint, inheritedVelocity, baseEnergy, 5.0, prey.SpeciesId));
 
         // Connectivity must be recomputed before muscles are neutralized, because that step reads
         // the freshly updated IsIsolated flags.

@@ -24,7 +24,7 @@ namespace Evolution.Physics2D
             if (bones == null || bones.Count < 2) return bones != null && bones.Count == 1 ? 0.35 : 0.0;
 
             var spanBones = CollectionsMarshal.AsSpan(bones);
-            double maxAlignmentAlpha = 1.0;
+            double minAbsCos = 1.0;
             bool foundAdjacency = false;
 
             // This is O(n²) over all bone pairs, because adjacency is found by shared joint
@@ -65,9 +65,9 @@ namespace Evolution.Physics2D
 
                         // The least aligned adjacent pair is tracked, so the result is the single
                         // sharpest bend on the body.
-                        if (absCos < maxAlignmentAlpha)
+                        if (absCos < minAbsCos)
                         {
-                            maxAlignmentAlpha = absCos;
+                            minAbsCos = absCos;
                             foundAdjacency = true;
                         }
                     }
@@ -79,7 +79,7 @@ namespace Evolution.Physics2D
             if (!foundAdjacency) return 0.0;
             
             // Converte a unidade curvilínea alpha em desvio angular theta (rad)
-            return Math.Acos(Math.Clamp(maxAlignmentAlpha, 0.0, 1.0));
+            return Math.Acos(Math.Clamp(minAbsCos, 0.0, 1.0));
         }
 
         /// <summary>

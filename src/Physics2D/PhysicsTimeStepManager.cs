@@ -148,7 +148,7 @@ namespace Evolution.Physics2D
 
             double sum = 0.0;
             for (int i = 0; i < _historyCount; i++) sum += _recentSubStepsHistory[i];
-            ActualMeanSubSteps = _historyCount > 0 ? sum / _historyCount : (double)completedSteps;
+            ActualMeanSubSteps = _historyCount > 0 ? sum / _historyCount : completedSteps;
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace Evolution.Physics2D
 
             // Se ainda houver mais de dois passos de tempo acumulados,
             // zera o acumulador para prevenir o efeito de "Spiral of Death" sob frames com travadas grandes.
-            if (_accumulator > 1.0 / 30.0)
+            if (_accumulator > 2.0 * FixedDeltaTime)
             {
                 _accumulator = 0.0;
             }

@@ -66,7 +66,7 @@ namespace Evolution.Physics2D
             {
                 double dist = Math.Sqrt(Math.Max(1e-6, distSq));
                 // A mouth exactly on the bone axis gets an arbitrary +Y normal.
-                Vector2D normal = dist > 1e-4 ? diff / dist : new Vector2D(0.0, 1.0);
+                Vector2D normal = dist > 1e-4 ? diff / dist : Vector2D.UnitY;
                 // The penetration is at most combinedRadius and stays positive within the contact
                 // range.
                 double penetration = combinedRadius - dist;
