@@ -92,14 +92,14 @@ namespace Evolution.NeuralMotor
             {
                 // Both the chance of touching a gain and the size of the nudge shrink with alpha,
                 // so fit genomes keep their attention gains almost fixed.
-                double bias = 0.15 * alpha;
-                double noise = 0.15 * alpha;
+                double gainMutationChance = 0.15 * alpha;
+                double gainStep = 0.15 * alpha;
                 for (int i = 0; i < genome.SensorAttentionGains.Length; i++)
                 {
-                    if (rng.NextDouble() < bias)
+                    if (rng.NextDouble() < gainMutationChance)
                     {
                         genome.SensorAttentionGains[i] = Math.Clamp(
-                            genome.SensorAttentionGains[i] + ((rng.NextDouble() * 2.0 - 1.0) * noise),
+                            genome.SensorAttentionGains[i] + ((rng.NextDouble() * 2.0 - 1.0) * gainStep),
                             0.1, 2.0);
                     }
                 }

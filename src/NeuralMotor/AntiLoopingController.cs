@@ -107,7 +107,7 @@ public sealed class AntiLoopingController
         BabbleTimeRemaining = 1.4 + rng.NextDouble() * 1.6;
         
         // Seleciona estocasticamente um modo biomecânico de quebra de órbita.
-        CurrentMode = (BabblingMode)(byte)(rng.Next(4) + 1); // Seleciona entre Mode 1..4
+        CurrentMode = (BabblingMode)(rng.Next(4) + 1); // Seleciona entre Mode 1..4
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]

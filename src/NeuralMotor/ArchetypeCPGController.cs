@@ -7,7 +7,6 @@ namespace Evolution.NeuralMotor;
 
 /// <summary>
 /// Controlador Central Puro Multimorfológico (Gerador de Padrão Central CPG genérico).
-/// Elimina overrides posturais, direção exoesquelética, steering neural modulators e helicity override.
 /// Mapeia dinamicamente a fase mestre (master phase) diretamente para sinais ativos das células musculares do esqueleto
 /// usando as equações fisiológicas independentes de cada arquétipo.
 /// </summary>
@@ -26,7 +25,7 @@ public sealed partial class ArchetypeCPGController
     /// <summary>Fase mestre rítmica [0, 2π).</summary>
     public double MasterPhase { get; private set; } = 0.0;
 
-    // Métricas de monitoramento explorativo multimorfológico mantidas intactas
+    // Métricas de monitoramento explorativo multimorfológico
     public double PreviousCavityArea { get; set; }
     public double CurrentCavityArea { get; set; }
     public double CurrentThrustForce { get; set; }
@@ -197,7 +196,7 @@ public sealed partial class ArchetypeCPGController
             {
                 // A cosine gradient around the muscle index lets steering strengthen one side of
                 // the bell and weaken the other.
-                double gradient = Math.Cos((double)m / (double)agent.Muscles.Count * Math.PI * 2.0);
+                double gradient = Math.Cos((double)m / agent.Muscles.Count * Math.PI * 2.0);
                 moduLat = Math.Clamp(1.0 + gradient * steering * 0.6, 0.2, 1.8);
             }
             // Metachrony costal morfológico de estímulo: condicional de fase contrátil bidimensional
@@ -214,9 +213,9 @@ public sealed partial class ArchetypeCPGController
     private void ApplySiphonJetGait(CreatureAgent agent, double strokePhase, double tonicDrive, double steering, double dt)
     {
         // Seno da protração define a descarga do jato.
-        double discharge, discharge5, cosProtraction;
-        FastMathLUT.SinCos(strokePhase, out discharge5, out cosProtraction);
-        discharge = Math.Max(0.0, discharge5);
+        double discharge, sinStroke, cosProtraction;
+        FastMathLUT.SinCos(strokePhase, out sinStroke, out cosProtraction);
+        discharge = Math.Max(0.0, sinStroke);
         // The 2.5 power sharpens the peak. Example: 0.5 becomes about 0.177, which is below the
         // 0.1 threshold only for smaller values.
         discharge = Math.Pow(discharge, 2.5); // Amplifica o pico de ejeção do torso
@@ -232,7 +231,7 @@ public sealed partial class ArchetypeCPGController
             double moduLat = 1.0;
             if (Math.Abs(steering) > 0.05)
             {
-                double grad = (double)m / (double)agent.Muscles.Count * Math.PI * 2.0;
+                double grad = (double)m / agent.Muscles.Count * Math.PI * 2.0;
                 moduLat = Math.Clamp(1.0 + Math.Sin(grad) * steering * 0.7, 0.2, 1.8);
             }
             // Jatos modulados lateralmente pelo steering
@@ -255,7 +254,7 @@ public sealed partial class ArchetypeCPGController
 
             // The rank falls back to the muscle index over count - 1. The Max(1, …) keeps a single
             // muscle from dividing by zero.
-            double rostroCaudalFrac = m < _limbCount ? _limbs[m].RostroCaudalRank : (double)m / (double)Math.Max(1, agent.Muscles.Count - 1);
+            double rostroCaudalFrac = m < _limbCount ? _limbs[m].RostroCaudalRank : (double)m / Math.Max(1, agent.Muscles.Count - 1);
             double phaseLag = rostroCaudalFrac * Params.TotalLongitudinalPhaseLag;
             
             // TAIL AMPLITUDE GROWTH: envelope de propulsão cumulativa morfológica
@@ -282,13 +281,13 @@ public sealed partial class ArchetypeCPGController
             var muscle = agent.Muscles[m];
             var osc = agent.CPGOscillators[m];
 
-            double rostroCaudalFrac = m < _limbCount ? _limbs[m].RostroCaudalRank : (double)m / (double)Math.Max(1, agent.Muscles.Count - 1);
+            double rostroCaudalFrac = m < _limbCount ? _limbs[m].RostroCaudalRank : (double)m / Math.Max(1, agent.Muscles.Count - 1);
             // Crescimento multiplicativo elástico do envelope caudal para propulsão superior (PeakCurvature)
             double envelope = Math.Pow(rostroCaudalFrac, 1.5);
             double phaseLag = rostroCaudalFrac * Params.TotalLongitudinalPhaseLag;
             FastMathLUT.SinCos(masterPhase - phaseLag, out var sinPhase, out _);
-            double generatorDrive = steering * 0.6;
-            double rawDrive = Math.Clamp((sinPhase * envelope + generatorDrive) * Math.Clamp(tonicDrive, 0.4, 2.2), -1.0, 1.0);
+            double steerBias = steering * 0.6;
+            double rawDrive = Math.Clamp((sinPhase * envelope + steerBias) * Math.Clamp(tonicDrive, 0.4, 2.2), -1.0, 1.0);
             osc.Update(dt);
             // Blending de overlay com decaimento morfológico em 0
             muscle.NeuralSignal = Math.Clamp(muscle.NeuralSignal * (1.0 - adaptiveCpgWeight) + rawDrive * adaptiveCpgWeight, -1.0, 1.0);
@@ -326,7 +325,7 @@ public sealed partial class ArchetypeCPGController
             var osc = agent.CPGOscillators[m];
 
             int side = m < _limbCount ? _limbs[m].Side : 0;
-            double rostroCaudalFrac = m < _limbCount ? _limbs[m].RostroCaudalRank : (double)m / (double)Math.Max(1, agent.Muscles.Count - 1);
+            double rostroCaudalFrac = m < _limbCount ? _limbs[m].RostroCaudalRank : (double)m / Math.Max(1, agent.Muscles.Count - 1);
             double phaseShift;
             if (side != 0)
             {
@@ -393,10 +392,10 @@ public sealed partial class ArchetypeCPGController
             double sidePhaseModifier = Math.Clamp(1.0 + Math.Sin(relativeAngle) * steering * 0.45, 0.2, 1.8);
             
             double rawProtractionDrive = (currentProtraction * 0.65 + passiveRetraction * 0.35) * sidePhaseModifier;
-            double modulatedDrive = Math.Clamp(tonicDrive, 0.4, 1.5);
+            double clampedTonic = Math.Clamp(tonicDrive, 0.4, 1.5);
             // Positive drive is capped at 0.45; otherwise there is a constant slight relaxation of
             // -0.1.
-            double rawDrive = rawProtractionDrive > 0.0 ? Math.Clamp(rawProtractionDrive * modulatedDrive * 0.45, -0.15, 0.45) : -0.1;
+            double rawDrive = rawProtractionDrive > 0.0 ? Math.Clamp(rawProtractionDrive * clampedTonic * 0.45, -0.15, 0.45) : -0.1;
 
             osc.Update(dt);
             // Blending de overlay com decaimento morfológico em 0

@@ -1,9 +1,8 @@
 namespace Evolution.NeuralMotor;
 
 /// <summary>
-/// Proto babbling modes for Phase 1 music-dataset scaffolding.
-/// Each mode generates a distinct locomotion rhythm pattern
-/// that the MotorExperimentTelemetry observer will record and cluster.
+/// Motor babbling modes used by AntiLoopingController to break looping gaits.
+/// Each mode generates a distinct locomotion rhythm pattern.
 /// </summary>
 public enum BabblingMode : byte
 {

@@ -250,7 +250,7 @@ namespace Evolution.NeuralMotor
             
             // One global mix weight in [0.3, 0.7] favors the same parent across all genes, and
             // each gene adds jitter of ±0.05, clamped to [0.15, 0.85].
-            double globalLocus = 0.3 + rng.NextDouble() * 0.4;
+            double globalMixWeight = 0.3 + rng.NextDouble() * 0.4;
             
             for (int i = 0; i < max; i++)
             {
@@ -263,16 +263,16 @@ namespace Evolution.NeuralMotor
                     ref CPGMuscleGene gb = ref parentB.Genes[i];
                     
                     double localJitter = (rng.NextDouble() * 2 - 1) * 0.05;
-                    double megaLocus = Math.Clamp(globalLocus + localJitter, 0.15, 0.85);
+                    double geneMixWeight = Math.Clamp(globalMixWeight + localJitter, 0.15, 0.85);
                     
                     childGenes[i] = new CPGMuscleGene(
-                        frequency: ga.Frequency * megaLocus + gb.Frequency * (1.0 - megaLocus),
-                        phaseOffset: gb.PhaseOffset + Math.IEEERemainder(ga.PhaseOffset - gb.PhaseOffset, 2.0 * Math.PI) * megaLocus,
-                        amplitude: ga.Amplitude * megaLocus + gb.Amplitude * (1.0 - megaLocus),
-                        couplingWeight: ga.CouplingWeight * megaLocus + gb.CouplingWeight * (1.0 - megaLocus),
-                        couplingPhaseLag: ga.CouplingPhaseLag * megaLocus + gb.CouplingPhaseLag * (1.0 - megaLocus),
-                        stiffnessMultiplier: ga.StiffnessMultiplier * megaLocus + gb.StiffnessMultiplier * (1.0 - megaLocus),
-                        dampingMultiplier: ga.DampingMultiplier * megaLocus + gb.DampingMultiplier * (1.0 - megaLocus)
+                        frequency: ga.Frequency * geneMixWeight + gb.Frequency * (1.0 - geneMixWeight),
+                        phaseOffset: gb.PhaseOffset + Math.IEEERemainder(ga.PhaseOffset - gb.PhaseOffset, 2.0 * Math.PI) * geneMixWeight,
+                        amplitude: ga.Amplitude * geneMixWeight + gb.Amplitude * (1.0 - geneMixWeight),
+                        couplingWeight: ga.CouplingWeight * geneMixWeight + gb.CouplingWeight * (1.0 - geneMixWeight),
+                        couplingPhaseLag: ga.CouplingPhaseLag * geneMixWeight + gb.CouplingPhaseLag * (1.0 - geneMixWeight),
+                        stiffnessMultiplier: ga.StiffnessMultiplier * geneMixWeight + gb.StiffnessMultiplier * (1.0 - geneMixWeight),
+                        dampingMultiplier: ga.DampingMultiplier * geneMixWeight + gb.DampingMultiplier * (1.0 - geneMixWeight)
                     );
                 }
                 else if (aExists)

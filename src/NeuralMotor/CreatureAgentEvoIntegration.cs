@@ -33,7 +33,7 @@ namespace Evolution.NeuralMotor
             if (parentA != null)
             {
                 // parentB may be null here; only parentA is checked.
-                EpigeneticConsolidation.Consolidate(childGenome, parentA, parentB, config, 0.6);
+                EpigeneticConsolidation.Consolidate(childGenome, parentA, parentB, config, EpigeneticConsolidation.DefaultEpigeneticInheritanceRate);
             }
 
             // 2. Adaptive Gait Protection Monitoring

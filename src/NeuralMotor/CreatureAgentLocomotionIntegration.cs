@@ -62,9 +62,9 @@ namespace Evolution.NeuralMotor
             if (!agent.IsAlive) return;
 
             double cavityArea = agent.ArchetypeController.CurrentCavityArea;
-            // The current area is passed as the previous area by ref, and the solver writes the
-            // new area back into it.
-            double prevCavityArea = cavityArea;
+            // The current area is passed in as the previous area and, by ref, as newCavityArea;
+            // the solver writes the new area back into newCavityArea.
+            double newCavityArea = cavityArea;
             Vector2D forward = agent.GetForwardDirection();
 
             // Invoke advanced hydrodynamic solver (handles lift/drag, static/dynamic ground contacts,
@@ -78,7 +78,7 @@ namespace Evolution.NeuralMotor
                 agent.ArchetypeController.Params,
                 agent.ArchetypeController.CurrentStrokePhase,
                 cavityArea,
-                ref prevCavityArea,
+                ref newCavityArea,
                 forward,
                 dt,
                 config,
@@ -86,9 +86,9 @@ namespace Evolution.NeuralMotor
 
             // Save tracking state
             agent.ArchetypeController.PreviousCavityArea = cavityArea;
-            // After the call, prevCavityArea holds the solver's updated area, which becomes the
+            // After the call, newCavityArea holds the solver's updated area, which becomes the
             // current area. The old current area is kept as the previous one.
-            agent.ArchetypeController.CurrentCavityArea = prevCavityArea;
+            agent.ArchetypeController.CurrentCavityArea = newCavityArea;
         }
     }
 }

@@ -84,7 +84,7 @@ public static class HierarchicalMotorControl
             double cadenceScale = module.ModuleType == LocomotorModuleType.UndulatoryChain ? 0.8 : 0.55;
             // When not locked, drive is at least 0.65, so an unlocked wing module blends faster
             // than its locked 0.55.
-            double localDrive = lockGait ? cadenceScale : Math.Max(cadenceScale, 0.65);
+            double blendWeight = lockGait ? cadenceScale : Math.Max(cadenceScale, 0.65);
 
             for (int m = 0; m < module.MuscleIndices.Length; m++)
             {
@@ -109,8 +109,8 @@ public static class HierarchicalMotorControl
                 }
 
                 double gatedSignal = baseCpg * gating + steeringTerm;
-                // localDrive is the share of the new signal; the rest keeps the previous one.
-                double targetSignal = muscle.NeuralSignal * (1.0 - localDrive) + gatedSignal * localDrive;
+                // blendWeight is the share of the new signal; the rest keeps the previous one.
+                double targetSignal = muscle.NeuralSignal * (1.0 - blendWeight) + gatedSignal * blendWeight;
                 muscle.NeuralSignal = Math.Clamp(targetSignal, -1.0, 1.0);
             }
         }

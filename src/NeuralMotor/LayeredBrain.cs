@@ -28,7 +28,7 @@ public sealed class LayeredBrain
         Plasticity = new DopaminergicPlasticity(Network.FastConnectionCount, learningRate);
 
         _modulatedSensorsBuffer = new double[MaxSensorsWithPhase];
-        _predictedSensorsBuffer = new double[41];
+        _predictedSensorsBuffer = new double[SensoryArray.SensorCount];
     }
 
     /// <summary>

@@ -2,7 +2,7 @@ namespace Evolution.NeuralMotor;
 
 /// <summary>
 /// Categorical control strategies selectable by the CMA-ES optimizer.
-/// Replaces the old Optuna-style 5-parameter float vector with a single dispatch index.
+/// A single dispatch index selecting one of the probing gaits.
 ///
 /// Mapping to BabblingMode (for telemetry):
 ///   MetachronalWave  → BabblingMode.MetachronalPhaseShift

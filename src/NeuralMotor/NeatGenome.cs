@@ -41,7 +41,7 @@ namespace Evolution.NeuralMotor
             ParentBId = -1;
             LineageId = -1;
             Generation = 1;
-            SensorAttentionGains = new double[41];
+            SensorAttentionGains = new double[SensoryArray.SensorCount];
             Array.Fill(SensorAttentionGains, 1.0);
         }
 
@@ -142,7 +142,7 @@ namespace Evolution.NeuralMotor
             NodeType newNodeType = createMemory ? NodeType.Memory : NodeType.Hidden;
             // The cast relies on the first five ActivationType values being valid; Memory nodes
             // always use Tanh.
-            ActivationType newActivation = createMemory ? ActivationType.Tanh : (ActivationType)(byte)rng.Next(5);
+            ActivationType newActivation = createMemory ? ActivationType.Tanh : (ActivationType)rng.Next(5);
 
             double decayValue = 0.0;
             if (createMemory)
@@ -171,7 +171,7 @@ namespace Evolution.NeuralMotor
             if (hiddenNodes.Count == 0) return;
 
             var target = hiddenNodes[rng.Next(hiddenNodes.Count)];
-            target.Activation = (ActivationType)(byte)rng.Next(5);
+            target.Activation = (ActivationType)rng.Next(5);
         }
 
         public static NeatGenome Crossover(NeatGenome parent1, NeatGenome parent2, Random rng, SimulationConfig config)
@@ -331,7 +331,7 @@ namespace Evolution.NeuralMotor
                 }
             }
 
-            double n = (double)Math.Max(a.Connections.Count, b.Connections.Count);
+            double n = Math.Max(a.Connections.Count, b.Connections.Count);
             // Small genomes are not normalised: under 20 genes, N is 1, so the excess and disjoint
             // counts act directly.
             if (n < 20.0) n = 1.0; 
@@ -443,39 +443,39 @@ namespace Evolution.NeuralMotor
         {
             if (genome == null) return;
 
-            const int fixedSensorGains = 41;
+            const int fixedSensorGains = SensoryArray.SensorCount;
             // Two topology inputs per muscle, capped at 128 muscles; e.g. 10 muscles give 41 + 20
             // = 61 expected inputs.
-            int expectedTopology = 2 * Math.Min(128, muscleCount);
+            int expectedTopology = 2 * Math.Min(CentralPatternGenerator.MaxOscillators, muscleCount);
             int expectedInputs = fixedSensorGains + expectedTopology;
             // Resize SensorAttentionGains so foveal calibration is well-defined for any muscle count.
             if (genome.SensorAttentionGains == null || genome.SensorAttentionGains.Length < fixedSensorGains)
             {
-                var resized = genome.SensorAttentionGains;
+                var oldGains = genome.SensorAttentionGains;
                 genome.SensorAttentionGains = new double[fixedSensorGains];
                 Array.Fill(genome.SensorAttentionGains, 1.0);
-                if (resized != null)
+                if (oldGains != null)
                 {
-                    Array.Copy(resized, genome.SensorAttentionGains, Math.Min(resized.Length, fixedSensorGains));
+                    Array.Copy(oldGains, genome.SensorAttentionGains, Math.Min(oldGains.Length, fixedSensorGains));
                 }
             }
 
             // Collect existing input-layer nodes (Layer near 0, bias included).
-            var inputIdsByAscending = genome.Nodes
+            var inputNodesById = genome.Nodes
                 .Where(n => n.Layer <= 0.05)
                 .OrderBy(n => n.Id)
                 .ToList();
 
-            if (inputIdsByAscending.Count >= expectedInputs) return;
+            if (inputNodesById.Count >= expectedInputs) return;
 
             int maxId = genome.Nodes.Count > 0
                 ? genome.Nodes.Max(n => n.Id)
                 : 0;
 
-            int missing = expectedInputs - inputIdsByAscending.Count;
+            int missing = expectedInputs - inputNodesById.Count;
             // New inputs go after the fixed sensor block and before the topology inputs, never
             // beyond 41 or the list end.
-            int insertAt = Math.Clamp(Math.Min(inputIdsByAscending.Count - Math.Min(inputIdsByAscending.Count, expectedTopology), fixedSensorGains), 0, genome.Nodes.Count);
+            int insertAt = Math.Clamp(Math.Min(inputNodesById.Count - Math.Min(inputNodesById.Count, expectedTopology), fixedSensorGains), 0, genome.Nodes.Count);
             for (int i = 0; i < missing; i++)
             {
                 // New IDs continue after the highest ID in the genome without going through the

@@ -22,7 +22,7 @@ public sealed class NeuralMotorExploration
     public bool IsExperimenting { get; private set; }
     public double ExperimentTimer { get; private set; }
     public MotorExperimentStrategy CurrentStrategy { get; private set; }
-    public double SuccessfulThrustCount { get; private set; }
+    public double SuccessfulThrustSeconds { get; private set; }
     public int TotalExperimentsInitiated { get; private set; }
 
     private double _snapshotTimer = 0;
@@ -94,9 +94,9 @@ public sealed class NeuralMotorExploration
             // Boost exploration reward if net forward velocity increases during trial
             if (netForwardVel > 14.0)
             {
-                // Accumulates seconds spent above 14 forward speed, not a count of events; it is
-                // never reset by a new experiment, only by Reset.
-                SuccessfulThrustCount += dt;
+                // Accumulates seconds spent above 14 forward speed; it is never reset by a new
+                // experiment, only by Reset.
+                SuccessfulThrustSeconds += dt;
             }
 
             if (ExperimentTimer <= 0.0)
@@ -225,6 +225,6 @@ public sealed class NeuralMotorExploration
         _positionSnapshot = initialPos ?? Vector2D.Zero;
         _workSnapshot = 0;
         // CurrentStrategy and TotalExperimentsInitiated are kept across resets.
-        SuccessfulThrustCount = 0;
+        SuccessfulThrustSeconds = 0;
     }
 }

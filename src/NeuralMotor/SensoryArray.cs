@@ -95,7 +95,7 @@ namespace Evolution.NeuralMotor
 
             // [7, 8] NearestPelletVector: Optimal target food vector.
             double baseVisionRadius = 750.0;
-            double effectiveVisionRadiusFood = baseVisionRadius * Math.Clamp(ambientLight, 0.35, 1.0);
+            double effectiveVisionRadius = baseVisionRadius * Math.Clamp(ambientLight, 0.35, 1.0);
 
             double bestFoodDistSq = double.MaxValue;
             Vector2D bestFoodRel = Vector2D.Zero;
@@ -103,7 +103,7 @@ namespace Evolution.NeuralMotor
 
             if (foodGrid != null)
             {
-                int fc = foodGrid.QueryRadius(headPos, effectiveVisionRadiusFood, _queryBuffer);
+                int fc = foodGrid.QueryRadius(headPos, effectiveVisionRadius, _queryBuffer);
                 for (int k = 0; k < fc; k++)
                 {
                     int fi = _queryBuffer[k];
@@ -130,7 +130,7 @@ namespace Evolution.NeuralMotor
                     if (!f.IsConsumed && f.Type == targetFoodType)
                     {
                         double dSq = Vector2D.DistanceSquared(headPos, f.Position);
-                        if (dSq < bestFoodDistSq && dSq < effectiveVisionRadiusFood * effectiveVisionRadiusFood)
+                        if (dSq < bestFoodDistSq && dSq < effectiveVisionRadius * effectiveVisionRadius)
                         {
                             bestFoodDistSq = dSq;
                             bestFoodRel = f.Position - headPos;
@@ -142,11 +142,11 @@ namespace Evolution.NeuralMotor
             NearestFoodDistSq = bestFoodDistSq;
             NearestFoodRel = bestFoodRel;
 
-            if (bestFoodDistSq < effectiveVisionRadiusFood * effectiveVisionRadiusFood)
+            if (bestFoodDistSq < effectiveVisionRadius * effectiveVisionRadius)
             {
                 double d = Math.Sqrt(bestFoodDistSq);
                 var uv = bestFoodRel / Math.Max(0.0001, d);
-                double mag = 0.5 + 0.5 * Math.Clamp(1.0 - (d / effectiveVisionRadiusFood), 0.0, 1.0);
+                double mag = 0.5 + 0.5 * Math.Clamp(1.0 - (d / effectiveVisionRadius), 0.0, 1.0);
                 _sensors[7] = Math.Clamp(Vector2D.Dot(uv, headForward) * mag, -1.0, 1.0);
                 _sensors[8] = Math.Clamp(Vector2D.Dot(uv, headRight) * mag, -1.0, 1.0);
             }
@@ -166,7 +166,7 @@ namespace Evolution.NeuralMotor
 
             if (creatureGrid != null)
             {
-                int cc = creatureGrid.QueryRadius(headPos, effectiveVisionRadiusFood, _queryBuffer);
+                int cc = creatureGrid.QueryRadius(headPos, effectiveVisionRadius, _queryBuffer);
                 for (int k = 0; k < cc; k++)
                 {
                     int ci = _queryBuffer[k];
@@ -217,7 +217,7 @@ namespace Evolution.NeuralMotor
 
                     Vector2D oHead = other.GetHeadPosition();
                     double dSq = Vector2D.DistanceSquared(headPos, oHead);
-                    if (dSq > effectiveVisionRadiusFood * effectiveVisionRadiusFood) continue;
+                    if (dSq > effectiveVisionRadius * effectiveVisionRadius) continue;
 
                     Vector2D rel = oHead - headPos;
 
@@ -258,11 +258,11 @@ namespace Evolution.NeuralMotor
             NearestMateRel = bestMateRel;
 
             // [9, 10] NearestPreyVector
-            if (bestPreyDistSq < effectiveVisionRadiusFood * effectiveVisionRadiusFood)
+            if (bestPreyDistSq < effectiveVisionRadius * effectiveVisionRadius)
             {
                 double dPrey = Math.Sqrt(bestPreyDistSq);
                 var uvPrey = bestPreyRel / Math.Max(0.0001, dPrey);
-                double magPrey = 0.45 + 0.55 * Math.Clamp(1.0 - (dPrey / effectiveVisionRadiusFood), 0.0, 1.0);
+                double magPrey = 0.45 + 0.55 * Math.Clamp(1.0 - (dPrey / effectiveVisionRadius), 0.0, 1.0);
                 _sensors[9] = Math.Clamp(Vector2D.Dot(uvPrey, headForward) * magPrey, -1.0, 1.0);
                 _sensors[10] = Math.Clamp(Vector2D.Dot(uvPrey, headRight) * magPrey, -1.0, 1.0);
             }
@@ -273,11 +273,11 @@ namespace Evolution.NeuralMotor
             }
 
             // [11, 12] PredatorVector
-            if (bestPredatorDistSq < effectiveVisionRadiusFood * effectiveVisionRadiusFood)
+            if (bestPredatorDistSq < effectiveVisionRadius * effectiveVisionRadius)
             {
                 double dPred = Math.Sqrt(bestPredatorDistSq);
                 var uvPred = bestPredatorRel / Math.Max(0.0001, dPred);
-                double magPred = 0.50 + 0.50 * Math.Clamp(1.0 - (dPred / effectiveVisionRadiusFood), 0.0, 1.0);
+                double magPred = 0.50 + 0.50 * Math.Clamp(1.0 - (dPred / effectiveVisionRadius), 0.0, 1.0);
                 _sensors[11] = Math.Clamp(Vector2D.Dot(uvPred, headForward) * magPred, -1.0, 1.0);
                 _sensors[12] = Math.Clamp(Vector2D.Dot(uvPred, headRight) * magPred, -1.0, 1.0);
             }
@@ -288,11 +288,11 @@ namespace Evolution.NeuralMotor
             }
 
             // [13] MateVector Forward projection
-            if (bestMateDistSq < effectiveVisionRadiusFood * effectiveVisionRadiusFood)
+            if (bestMateDistSq < effectiveVisionRadius * effectiveVisionRadius)
             {
                 double dMate = Math.Sqrt(bestMateDistSq);
                 var uvMate = bestMateRel / Math.Max(0.0001, dMate);
-                double magMate = 0.40 + 0.60 * Math.Clamp(1.0 - (dMate / effectiveVisionRadiusFood), 0.0, 1.0);
+                double magMate = 0.40 + 0.60 * Math.Clamp(1.0 - (dMate / effectiveVisionRadius), 0.0, 1.0);
                 _sensors[13] = Math.Clamp(Vector2D.Dot(uvMate, headForward) * magMate, -1.0, 1.0);
             }
             else
@@ -310,8 +310,8 @@ namespace Evolution.NeuralMotor
                     var o = obstacles[i];
                     double dx = o.Position.X - headPos.X;
                     double dy = o.Position.Y - headPos.Y;
-                    double distRadiusSq = 300.0 + o.Radius;
-                    if (dx * dx + dy * dy >= distRadiusSq * distRadiusSq) continue;
+                    double searchRadius = 300.0 + o.Radius;
+                    if (dx * dx + dy * dy >= searchRadius * searchRadius) continue;
 
                     double dist = Math.Sqrt(dx * dx + dy * dy);
                     double clearance = dist - o.Radius;
@@ -445,12 +445,12 @@ namespace Evolution.NeuralMotor
             }
             _sensors[28] = Math.Clamp(maxAlarmPheromone, 0.0, 1.0);
             
-            double prevAttack = Math.Abs(_sensors[11]);
-            double prevEscape = Math.Abs(_sensors[12]);
+            double predatorForward = Math.Abs(_sensors[11]);
+            double predatorLateral = Math.Abs(_sensors[12]);
             double actTurn = Math.Abs(_sensors[3]);
             double fearVal = agent.LayeredBrain == null ? 0.0 : agent.LayeredBrain.Neuromodulation.Fear;
 
-            double instBurst = Math.Max(Math.Max(prevAttack, prevEscape), Math.Max(actTurn * 0.4, fearVal));
+            double instBurst = Math.Max(Math.Max(predatorForward, predatorLateral), Math.Max(actTurn * 0.4, fearVal));
             double dt = config.DeltaTime > 0.0 ? config.DeltaTime : 0.016;
             double alphaSlow = 1.0 - Math.Exp(-dt / 1.0);
             _recentBurstDemand += alphaSlow * (instBurst - _recentBurstDemand);
