@@ -307,7 +307,7 @@ public sealed class EcosystemManager
         ActiveTemplate.CachedLimbDetector = activeDetector;
         // Input count is 41 plus two inputs per muscle for at most 32 muscles. Example: 10 muscles
         // give 61 and 40 muscles give 105.
-        int inputCount = 41 + Math.Min(32, ActiveTemplate.Muscles.Count) * 2;
+        int inputCount = CreatureAgent.EnvironmentalSensorCount + Math.Min(32, ActiveTemplate.Muscles.Count) * 2;
         int outputCount = activeDetector.ExpectedNeatOutputs;
 
         // Spawn Player Guided Creatures using active anatomical template
@@ -364,7 +364,7 @@ public sealed class EcosystemManager
                 var nativeLimbDetector = archetypeTemplate.CachedLimbDetector as LimbGroupDetector
                                          ?? new LimbGroupDetector(archetypeTemplate, Config.AxialLimbSubgroups);
                 archetypeTemplate.CachedLimbDetector = nativeLimbDetector;
-                int nativeInputCount = 41 + Math.Min(32, archetypeTemplate.Muscles.Count) * 2;
+                int nativeInputCount = CreatureAgent.EnvironmentalSensorCount + Math.Min(32, archetypeTemplate.Muscles.Count) * 2;
                 int nativeOutputCount = nativeLimbDetector.ExpectedNeatOutputs;
 
                 for (int i = 0; i < count && spawnedNatives < nativeCountToSpawn; i++, spawnedNatives++)
@@ -393,7 +393,7 @@ public sealed class EcosystemManager
     {
         if (count <= 0) return;
         var activeDetector = new LimbGroupDetector(ActiveTemplate, Config.AxialLimbSubgroups);
-        int inputCount = 41 + Math.Min(32, ActiveTemplate.Muscles.Count) * 2;
+        int inputCount = CreatureAgent.EnvironmentalSensorCount + Math.Min(32, ActiveTemplate.Muscles.Count) * 2;
         int outputCount = activeDetector.ExpectedNeatOutputs;
         var newPositions = DistributedSpawner.GeneratePoissonDisk(count, Config.PoissonDiskMinDistance,
             Config.BoundaryDampingMargin, Config.BoundaryDampingMargin, Config.WorldWidth - Config.BoundaryDampingMargin, Config.WorldHeight - Config.BoundaryDampingMargin, _rng);
@@ -427,7 +427,7 @@ public sealed class EcosystemManager
             int speciesId = archetypeIndex switch { 3 => 15, 2 => 14, _ => (archetypeIndex + 1) % 16 };
 
             var activeDetector = new LimbGroupDetector(archetypeTemplate, Config.AxialLimbSubgroups);
-            int inputCount = 41 + Math.Min(32, archetypeTemplate.Muscles.Count) * 2;
+            int inputCount = CreatureAgent.EnvironmentalSensorCount + Math.Min(32, archetypeTemplate.Muscles.Count) * 2;
             int outputCount = activeDetector.ExpectedNeatOutputs;
             var cpg = CPGGenome.CreateDefault(archetypeTemplate.Muscles.Count, 1.5, Config.CPG_PhaseGradient);
             var genome = NeatGenome.CreateMinimal(inputCount, outputCount, _rng, NeatController.Tracker, Config, cpg);
@@ -611,7 +611,7 @@ public sealed class EcosystemManager
             HandleEcologicalRescue();
         }
 
-        WrapBoundaries();
+        ClampToWorldBounds();
 
         // Speciation every 180 ticks and stagnation every 360 ticks, counted from TickCount before
         // it is incremented.
@@ -1032,8 +1032,8 @@ public sealed class EcosystemManager
     private void HandleFeedingWithGrid()
     {
         // 1. Creature mouth feeding located in control-flow branch (no delegate allocation)
-        int aliveCount = Creatures.Count;
-        for (int c_idx = 0; c_idx < aliveCount; c_idx++)
+        int creatureCount = Creatures.Count;
+        for (int c_idx = 0; c_idx < creatureCount; c_idx++)
         {
             var creature = Creatures[c_idx];
             if (!creature.IsAlive) continue;
@@ -1042,8 +1042,8 @@ public sealed class EcosystemManager
 
             int found = FoodSpatialGrid.QueryRadius(mouthPos, feedRad, _spatialQueryBuffer);
 
-            bool diet_h_match = creature.Mouth.Type == MouthType.Herbivore;
-            bool diet_c_match = creature.Mouth.Type == MouthType.Carnivore;
+            bool isHerbivore = creature.Mouth.Type == MouthType.Herbivore;
+            bool isCarnivore = creature.Mouth.Type == MouthType.Carnivore;
 
             for (int i = 0; i < found; i++)
             {
@@ -1055,22 +1055,22 @@ public sealed class EcosystemManager
                 if (pellet.IsConsumed) continue;
 
                 // Diet compliance filter verification
-                bool dietMatch = (diet_h_match && pellet.Type == FoodType.Phytoplankton) ||
-                                 (diet_c_match && pellet.Type == FoodType.Meat);
+                bool dietMatch = (isHerbivore && pellet.Type == FoodType.Phytoplankton) ||
+                                 (isCarnivore && pellet.Type == FoodType.Meat);
 
                 if (!dietMatch) continue;
 
                 // Absorb nutritional energy
-                creature.Metabolism.GainEnergy(pellet.Energy, diet_c_match);
+                creature.Metabolism.GainEnergy(pellet.Energy, isCarnivore);
                 pellet.IsConsumed = true;
                 TotalPelletsConsumedThisGeneration++;
                 TotalBiomassGainedThisGeneration += pellet.Energy;
                 
-                if (diet_h_match)
+                if (isHerbivore)
                 {
                     TotalBiomassGainedHerbivoresThisGeneration += pellet.Energy;
                 }
-                else if (diet_c_match)
+                else if (isCarnivore)
                 {
                     creature.TotalMeatConsumed++;
                     TotalMeatPelletsConsumedThisGeneration++;
@@ -1088,7 +1088,7 @@ public sealed class EcosystemManager
         {
             // Only 16 slots, so at most 16 nearby creatures are considered per particle; any
             // further creatures in range are not seen for that particle this tick.
-            Span<int> carnivoreFoundIndices = stackalloc int[16];
+            Span<int> nearbyCreatureIndices = stackalloc int[16];
 
             for (int p_idx = 0; p_idx < particleCount; p_idx++)
             {
@@ -1096,13 +1096,13 @@ public sealed class EcosystemManager
                 if (p.IsConsumed) continue;
 
                 // Query creatures within radius 80
-                var foundCount = CreatureSpatialGrid.QueryRadius(p.Position, 80.0, carnivoreFoundIndices);
+                var foundCount = CreatureSpatialGrid.QueryRadius(p.Position, 80.0, nearbyCreatureIndices);
                 
                 for (int k = 0; k < foundCount; k++)
                 {
-                    int carnivoreIdx = carnivoreFoundIndices[k];
-                    if (carnivoreIdx >= Creatures.Count) continue;
-                    var creature = Creatures[carnivoreIdx];
+                    int creatureIdx = nearbyCreatureIndices[k];
+                    if (creatureIdx >= Creatures.Count) continue;
+                    var creature = Creatures[creatureIdx];
                     if (!creature.IsAlive) continue;
 
                     var mouthPos = creature.Mouth.AttachedJoint.Position;
@@ -1729,7 +1729,7 @@ public sealed class EcosystemManager
             int speciesId = archetype.Id;
 
             var nativeDetector = new LimbGroupDetector(nativeTemplate, Config.AxialLimbSubgroups);
-            int inputCount = 41 + Math.Min(32, nativeTemplate.Muscles.Count) * 2;
+            int inputCount = CreatureAgent.EnvironmentalSensorCount + Math.Min(32, nativeTemplate.Muscles.Count) * 2;
             int outputCount = nativeDetector.ExpectedNeatOutputs;
             var cpg = CPGGenome.CreateDefault(nativeTemplate.Muscles.Count, 1.5, Config.CPG_PhaseGradient);
             var genome = NeatGenome.CreateMinimal(inputCount, outputCount, _rng, NeatController.Tracker, Config, cpg);
@@ -1742,7 +1742,7 @@ public sealed class EcosystemManager
         }
     }
 
-    private void WrapBoundaries()
+    private void ClampToWorldBounds()
     {
         // Hard safe bounds for all active vertices to prevent spatial excursions outside the ocean world bounds
         double minX = 25.0;

@@ -140,8 +140,8 @@ namespace Evolution.Ecosystem
         {
             if (!agent.IsAlive) return;
 
-            Vector2D sizeDiff = agent.GetCentroid() - Position;
-            double distSq = sizeDiff.LengthSquared;
+            Vector2D toAgent = agent.GetCentroid() - Position;
+            double distSq = toAgent.LengthSquared;
             // Contact range is the hazard radius plus 15, giving the creature's centroid a margin.
             double collisionRadius = Radius + 15.0;
             
@@ -153,7 +153,7 @@ namespace Evolution.Ecosystem
 
                 // Repulsion force direction (away from hazard center)
                 double dist = Math.Max(1.0, Math.Sqrt(distSq));
-                Vector2D repulsion = (sizeDiff / dist) * 350.0;
+                Vector2D repulsion = (toAgent / dist) * 350.0;
                 // The same push of 350 goes to every joint, so creatures with more joints receive
                 // more total force.
                 foreach (var joint in agent.Joints)

@@ -62,19 +62,19 @@ public sealed class NeatEvolutionEngine
         meanFitness = creatures.Average(c => c.Genome.Fitness);
         MeanDisplayIntensity = creatures.Average(c => c.Genome.CPG?.DisplayIntensity ?? 0.5);
 
-        // Species id 3 is the player species, and both pools are sorted best-first. fishPool[0]
+        // Species id 3 is the player species, and both pools are sorted best-first. playerPool[0]
         // below is taken as the champion.
-        List<CreatureAgent> fishPool = creatures.Where(c => c.SpeciesId == 3).OrderByDescending(c => c.Genome.Fitness).ToList();
-        List<CreatureAgent> nonFishPool = creatures.Where(c => c.SpeciesId != 3).OrderByDescending(c => c.Genome.Fitness).ToList();
+        List<CreatureAgent> playerPool = creatures.Where(c => c.SpeciesId == 3).OrderByDescending(c => c.Genome.Fitness).ToList();
+        List<CreatureAgent> nativePool = creatures.Where(c => c.SpeciesId != 3).OrderByDescending(c => c.Genome.Fitness).ToList();
 
         // A jump of 50% or more over a previous best above 50 starts two generations of elite
         // seeding. For example, a previous best of 60 needs a new best of at least 90.
         if (PreviousBestFitness > 50.0 && bestFitness >= PreviousBestFitness * 1.5)
         {
             _eliteSeedingGenerations[activeTemplate.Name] = 2;
-            if (fishPool.Count > 0)
+            if (playerPool.Count > 0)
             {
-                _championLineagePerTemplate[activeTemplate.Name] = fishPool[0].Genome.LineageId;
+                _championLineagePerTemplate[activeTemplate.Name] = playerPool[0].Genome.LineageId;
             }
         }
 
@@ -110,7 +110,7 @@ public sealed class NeatEvolutionEngine
 
         if (playerMax > 0)
         {
-            int playerGen = fishPool.Count > 0 ? fishPool.Max(c => c.Genome.Generation) : 1;
+            int playerGen = playerPool.Count > 0 ? playerPool.Max(c => c.Genome.Generation) : 1;
             // A template with no entry gets no seeding and no champion (-1). The countdown is read
             // before it is decremented, so the value passed in is the pre-decrement one.
             int currentSeedGen = _eliteSeedingGenerations.TryGetValue(activeTemplate.Name, out int seedGen) ? seedGen : 0;
@@ -121,7 +121,7 @@ public sealed class NeatEvolutionEngine
             }
 
             SoftElitismProtection.ReproduceLineageWithSoftElitism(
-                fishPool,
+                playerPool,
                 activeTemplate.Name,
                 3,
                 activeTemplate,
@@ -164,16 +164,16 @@ public sealed class NeatEvolutionEngine
                 // species, assuming each call fills its allocation.
                 int allocation = i == otherSpeciesDefs.Length - 1
                     ? (nativeMax - nativeSpecies.Count)
-                    : System.Math.Max(1, (int)System.Math.Round((double)nativeMax * weight));
+                    : System.Math.Max(1, (int)System.Math.Round(nativeMax * weight));
 
                 if (allocation > 0)
                 {
-                    List<CreatureAgent> speciesCohortPool = new List<CreatureAgent>(nonFishPool.Count);
-                    for (int j = 0; j < nonFishPool.Count; j++)
+                    List<CreatureAgent> speciesCohortPool = new List<CreatureAgent>(nativePool.Count);
+                    for (int j = 0; j < nativePool.Count; j++)
                     {
-                        if (nonFishPool[j].SpeciesId == id)
+                        if (nativePool[j].SpeciesId == id)
                         {
-                            speciesCohortPool.Add(nonFishPool[j]);
+                            speciesCohortPool.Add(nativePool[j]);
                         }
                     }
 

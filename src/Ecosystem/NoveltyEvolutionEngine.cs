@@ -202,7 +202,7 @@ public sealed class NoveltyEvolutionEngine
                 _eliteSeedingGenerations[activeTemplate.Name] = elitePlayerThisEpoch - 1;
             }
 
-            // Stage 3-A: Elite Injection from QD Archive
+            // Elite Injection from QD Archive
             int eliteInjectCount = config.EliteInjectionRate > 0.0 && QDGrid.FilledNichesCount > 0 ? Math.Min((int)Math.Round(playerSlots * config.EliteInjectionRate), playerSlots / 3) : 0;
             for (int j = 0; j < eliteInjectCount; j++)
             {
@@ -309,7 +309,7 @@ public sealed class NoveltyEvolutionEngine
                     _eliteSeedingGenerations[activeDynamicNative.Name] = nativeSpeciesElites - 1;
                 }
 
-                // Stage 3-A: Elite Injection from QD Archive for Native
+                // Elite Injection from QD Archive for Native
                 int nativeEliteInject = config.EliteInjectionRate > 0.0 && QDGrid.FilledNichesCount > 0 ? Math.Min((int)Math.Round(nativeSlots_k * config.EliteInjectionRate), nativeSlots_k / 2) : 0;
                 for (int m = 0; m < nativeEliteInject; m++)
                 {
@@ -377,10 +377,9 @@ public sealed class NoveltyEvolutionEngine
         // 6. REPLACE POPULATION
         creatures.Clear();
 
-        double marginFrac = config.BoundaryDampingMargin;
         DistributedSpawner.GenerateDecoupledSpawnPositions(
             newOffspringsPlayer.Count, newOffspringsNative.Count,
-            config.PoissonDiskMinDistance, marginFrac,
+            config.PoissonDiskMinDistance, config.BoundaryDampingMargin,
             config.WorldWidth, config.WorldHeight,
             _rng, out var playerPositions, out var nativePositions);
 

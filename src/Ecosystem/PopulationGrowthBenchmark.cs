@@ -160,14 +160,14 @@ namespace Evolution.Ecosystem
             // limb grouping.
             var groupDetector = new LimbGroupDetector(template, config.AxialLimbSubgroups);
             // Calcula inputs e outputs do template
-            int axialInputs = 41 + Math.Min(32, template.Muscles.Count) * 2;
+            int inputCount = CreatureAgent.EnvironmentalSensorCount + Math.Min(32, template.Muscles.Count) * 2;
             int expectedOutputs = groupDetector.ExpectedNeatOutputs;
 
             for (int i = 0; i < 30; i++)
             {
                 // A fresh CPG per creature so clones do not share one genome instance.
                 var cpg = CPGGenome.CreateDefault(template.Muscles.Count, 1.5, config.CPG_PhaseGradient);
-                var neatGenome = NeatGenome.CreateMinimal(axialInputs, expectedOutputs, rng, manager.NeatController.Tracker, config, cpg);
+                var neatGenome = NeatGenome.CreateMinimal(inputCount, expectedOutputs, rng, manager.NeatController.Tracker, config, cpg);
 
                 // Poisson sampling may return fewer than 30 points; the rest fall back to uniform
                 // random positions inside the margins.

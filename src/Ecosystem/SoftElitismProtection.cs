@@ -117,7 +117,7 @@ namespace Evolution.Ecosystem
 
                     // Inputs are 41 fixed sensors plus two per muscle, capped at 32 muscles; a
                     // 10-muscle body gives 61, a 50-muscle body gives 105.
-                    int inputSize = 41 + Math.Min(32, template.Muscles.Count) * 2;
+                    int inputSize = CreatureAgent.EnvironmentalSensorCount + Math.Min(32, template.Muscles.Count) * 2;
                     int outputSize = detector.ExpectedNeatOutputs;
 
                     var cpg = CPGGenome.CreateDefault(template.Muscles.Count, 1.5, config.CPG_PhaseGradient);
@@ -283,7 +283,7 @@ namespace Evolution.Ecosystem
                         ?? new LimbGroupDetector(template, config.AxialLimbSubgroups);
                     template.CachedLimbDetector = detector;
 
-                    int inputSize = 41 + Math.Min(32, template.Muscles.Count) * 2;
+                    int inputSize = CreatureAgent.EnvironmentalSensorCount + Math.Min(32, template.Muscles.Count) * 2;
                     int outputSize = detector.ExpectedNeatOutputs;
 
                     var cpg = CPGGenome.CreateDefault(template.Muscles.Count, 1.5, config.CPG_PhaseGradient);

@@ -237,17 +237,17 @@ public static class StressTestBenchmark
         agentB.SpeciesId = 10;
 
         // Place them near each other
-        Vector2D dist = new Vector2D(500, 500) - agentA.GetCentroid();
+        Vector2D offsetA = new Vector2D(500, 500) - agentA.GetCentroid();
         for (int j = 0; j < agentA.Joints.Count; j++)
         {
             var joint = agentA.Joints[j];
-            joint.Position = joint.Position + dist;
+            joint.Position = joint.Position + offsetA;
         }
-        Vector2D dist2 = new Vector2D(550, 500) - agentB.GetCentroid();
+        Vector2D offsetB = new Vector2D(550, 500) - agentB.GetCentroid();
         for (int j = 0; j < agentB.Joints.Count; j++)
         {
             var joint = agentB.Joints[j];
-            joint.Position = joint.Position + dist2;
+            joint.Position = joint.Position + offsetB;
         }
         // The grids are rebuilt after the teleport. Without this, the sensor query would still use
         // the old positions, and B might not find A.
@@ -289,13 +289,13 @@ public static class StressTestBenchmark
         const int MuscleCount = 4;
         // The legacy genome is built with the old 28 environmental inputs plus 2 phase channels
         // per muscle. With 4 muscles that is 36 inputs.
-        const int NewSensorCount = OldSensorCount + MuscleCount * 2; // 36 inputs
+        const int LegacyInputCount = OldSensorCount + MuscleCount * 2; // 36 inputs
         const int OutputCount = 3;
 
         var tracker = new InnovationTracker(0, 0);
-        NeatGenome legacyGenome = NeatGenome.CreateMinimal(NewSensorCount, OutputCount, random, tracker, config);
+        NeatGenome legacyGenome = NeatGenome.CreateMinimal(LegacyInputCount, OutputCount, random, tracker, config);
         int originalNodeCount = legacyGenome.Nodes.Count;
-        Console.WriteLine($"  - Genoma Legado Pré-Part-4: {originalNodeCount} nós ({NewSensorCount} entradas, {OutputCount} saídas)");
+        Console.WriteLine($"  - Genoma Legado Pré-Part-4: {originalNodeCount} nós ({LegacyInputCount} entradas, {OutputCount} saídas)");
 
         // Reconcile!
         NeatGenome.ReconcileGenomeSensors(legacyGenome, MuscleCount);
@@ -373,7 +373,7 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - Carregar Sessão (QuickLoad): {(loaded2 ? "SUCESSO ✅" : "FALHA ❌")}");
 
         // --------------------------------------------------------------------
-        // 4. VALIDAÇÃO DE DIVERSIDADE GENÉTICA & ENDOGAMIA (Novo!)
+        // 4. VALIDAÇÃO DE DIVERSIDADE GENÉTICA & ENDOGAMIA
         // --------------------------------------------------------------------
         Console.WriteLine("\n================================================================================");
         Console.WriteLine("🧬 VALIDAÇÃO: DIVERSIDADE GENÉTICA & DEPRESSÃO POR ENDOGAMIA (INBREEDING)");
@@ -476,7 +476,7 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - Integridade do JSON (Contém 'nodes' & 'connections'): {jsonContent.Contains("\"nodes\"") && jsonContent.Contains("\"connections\"") && jsonContent.Contains("\"cpg\"")}");
 
         // --------------------------------------------------------------------
-        // 8. VALIDAÇÃO DE DISRUPÇÕES AMBIENTAIS & EXTINÇÃO EM MASSA (Novo!)
+        // 8. VALIDAÇÃO DE DISRUPÇÕES AMBIENTAIS & EXTINÇÃO EM MASSA
         // --------------------------------------------------------------------
         Console.WriteLine("\n[TESTE 6] Validação de Eventos de Disrupção Ambiental & Resiliência:");
         int aliveBefore = ecosystem.Creatures.Count(c => c.IsAlive);
@@ -618,46 +618,46 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - Preservação de Biodiversidade Multigeracional (>=6 espécies): {(preserved ? "SUCESSO ✅" : "FALHA ❌")}");
 
         // --------------------------------------------------------------------
-        // 12. VALIDAÇÃO DIRETA DAS CORREÇÕES DE LOCOMOÇÃO (Bugs 1, 2 e 3)
+        // 12. VALIDAÇÃO DIRETA DAS CORREÇÕES DE LOCOMOÇÃO
         // --------------------------------------------------------------------
         Console.WriteLine("\n[TESTE 11] Validação Isolada das Correções de Locomoção (Bugs 1, 2 e 3):");
 
         var exploreAgent = ecosystem.Creatures.First(c => c.IsAlive);
 
-        // Bug 1: Detector de movimento (Stuck-Detector)
+        // Detector de movimento (Stuck-Detector)
         exploreAgent.Exploration.Reset(exploreAgent.GetCentroid());
         exploreAgent.Metabolism.ConsumeMetabolism(1.0, 100.0, 2.5, config, 1.0, 0.0);
         exploreAgent.Exploration.ApplyExplorationStimuli(exploreAgent, 2.1, config, new Random(42));
         Console.WriteLine($"  - [Bug 1] Detector de Travamento (Stuck-Detector Trigger): IsExperimenting={exploreAgent.Exploration.IsExperimenting} (Esperado: True) ✅");
 
-        // Bug 1: Gating de eficiência no disparo espontâneo
+        // Gating de eficiência no disparo espontâneo
         double highEfficiencyRate = 0.15 * (1.0 - 0.85);
         double lowEfficiencyRate = 0.15;
         Console.WriteLine($"  - [Bug 1] Taxa Espontânea com Alta Eficiência: {highEfficiencyRate:P2} (Supressão ~85% para marchas maduras)");
         Console.WriteLine($"  - [Bug 1] Taxa Espontânea com Baixa Eficiência: {lowEfficiencyRate:P2} (Exploração máxima mantida)");
 
-        // Bug 2: Referência espacial de deslocamento (EMA)
+        // Referência espacial de deslocamento (EMA)
         exploreAgent.StepDenseReward(1.0 / 60.0, config, 1.0);
         Console.WriteLine($"  - [Bug 2] Direção Suavizada de Referência (EMA Tau={config.TravelDirectionSmoothingTau}s): Ativa e Estável ✅");
 
-        // Bug 3: Fórmula de Fitness e teste qualitativo
-        var fitnessSwimmerGenome = NeatGenome.CreateMinimal(47, 3, new Random(1), new InnovationTracker(0, 0), config);
-        var fitnessVibratorGenome = NeatGenome.CreateMinimal(47, 3, new Random(2), new InnovationTracker(0, 0), config);
+        // Fórmula de Fitness e teste qualitativo
+        var fitnessVibratorGenome = NeatGenome.CreateMinimal(47, 3, new Random(1), new InnovationTracker(0, 0), config);
+        var fitnessSwimmerGenome = NeatGenome.CreateMinimal(47, 3, new Random(2), new InnovationTracker(0, 0), config);
 
-        var swimmerAgent = CreatureAgent.FromTemplate(998, CreatureTemplate.CreateFish(), fitnessSwimmerGenome, new Vector2D(500, 500), 280.0, config);
-        var vibratorAgent = CreatureAgent.FromTemplate(999, CreatureTemplate.CreateFish(), fitnessVibratorGenome, new Vector2D(500, 500), 280.0, config);
+        var vibratorAgent = CreatureAgent.FromTemplate(998, CreatureTemplate.CreateFish(), fitnessVibratorGenome, new Vector2D(500, 500), 280.0, config);
+        var swimmerAgent = CreatureAgent.FromTemplate(999, CreatureTemplate.CreateFish(), fitnessSwimmerGenome, new Vector2D(500, 500), 280.0, config);
 
         // Simulate vibrating in place: high work, 0 displacement, clutter penalty
-        swimmerAgent.Metabolism.TotalDistanceTraveled = 300.0;
-        swimmerAgent.CumulativeDenseReward = -10.0;
-        swimmerAgent.UpdateMetabolism(1.0 / 60.0, config, 1.0);
-        double vibratorFitness = swimmerAgent.Genome.Fitness;
+        vibratorAgent.Metabolism.TotalDistanceTraveled = 300.0;
+        vibratorAgent.CumulativeDenseReward = -10.0;
+        vibratorAgent.UpdateMetabolism(1.0 / 60.0, config, 1.0);
+        double vibratorFitness = vibratorAgent.Genome.Fitness;
 
         // Simulate swimming forward: high displacement, longer duration, lower energy expenditure
-        vibratorAgent.Joints[0].Position = new Vector2D(650, 500); // +150px horizontal displacement
-        vibratorAgent.CumulativeDenseReward = 80.0;
-        vibratorAgent.UpdateMetabolism(1.0 / 60.0, config, 1.0);
-        double swimmerFitness = vibratorAgent.Genome.Fitness;
+        swimmerAgent.Joints[0].Position = new Vector2D(650, 500); // +150px horizontal displacement
+        swimmerAgent.CumulativeDenseReward = 80.0;
+        swimmerAgent.UpdateMetabolism(1.0 / 60.0, config, 1.0);
+        double swimmerFitness = swimmerAgent.Genome.Fitness;
 
         Console.WriteLine($"  - [Bug 3] Fitness de Organismo que apenas Vibrado no Lugar: {vibratorFitness:F2}");
         Console.WriteLine($"  - [Bug 3] Fitness de Organismo com Natação Direcional Real: {swimmerFitness:F2}");
@@ -793,7 +793,7 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - Validação dos Arquétipos Biomecânicos & Hidrodinâmica: SUCESSO COMPLETO ✅");
 
         // --------------------------------------------------------------------
-        // 15. VALIDAÇÃO DO RECOZIMENTO ADAPTATIVO (Annealing), ELITISMO E ROLLBACK (Novo!)
+        // 15. VALIDAÇÃO DO RECOZIMENTO ADAPTATIVO (Annealing), ELITISMO E ROLLBACK
         // --------------------------------------------------------------------
         Console.WriteLine("\n[TESTE 14] Validação de Recozimento Adaptativo, Elitismo Suave & Proteção de Linhagem:");
 
@@ -833,8 +833,8 @@ public static class StressTestBenchmark
 
         // Elitism Mutation Validation
         var newGenomes = new List<(NeatGenome, string, int, CreatureTemplate, CreatureAgent, CreatureAgent)>();
-        int spawnCount = 0;
-        int evolInd = 0;
+        int eliteCourtshipAttempts = 0;
+        int eliteCourtshipSuccesses = 0;
 
         var bestAgents = new List<CreatureAgent>() { fishAgent };
         fishAgent.Genome.Fitness = 6000.0; // High fitness for elitism capping
@@ -842,7 +842,7 @@ public static class StressTestBenchmark
         SoftElitismProtection.ReproduceLineageWithSoftElitism(
             bestAgents, "FishLineage", 1, CreatureTemplate.CreateFish(), 10, 16, 1000.0,
             config, new Random(42), new InnovationTracker(0, 0), rollbackManager,
-            newGenomes, ref spawnCount, ref evolInd);
+            newGenomes, ref eliteCourtshipAttempts, ref eliteCourtshipSuccesses);
 
         bool mutatedElitism = false;
         if (newGenomes.Count > 0)
@@ -864,7 +864,7 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - Validação do Recozimento, Rollback & Elitismo Suave: SUCESSO COMPLETO ✅");
 
         // --------------------------------------------------------------------
-        // 16. VALIDAÇÃO DA CONSOLIDAÇÃO EPIGENÉTICA (BALDWIN), BUSCA POR NOVIDADE E CPG (Novo!)
+        // 16. VALIDAÇÃO DA CONSOLIDAÇÃO EPIGENÉTICA (BALDWIN), BUSCA POR NOVIDADE E CPG
         // --------------------------------------------------------------------
         Console.WriteLine("\n[TESTE 15] Validação de Consolidação Epigenética (Baldwin), Busca por Novidade Alinhada & Desacoplamento CPG:");
 
@@ -892,28 +892,28 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - [Baldwin/Epigenética] Peso Herdado pelo Filho: {inheritedWeight:F4} (Esperado: {expectedInheritedWeight:F4}) {(Math.Abs(inheritedWeight - expectedInheritedWeight) < 1e-4 ? "✅" : "❌")}");
 
         // Novelty Search antigaming
-        var noveltyAgent = CreatureAgent.FromTemplate(2002, CreatureTemplate.CreateFish(), baldwinGenome.Clone(), new Vector2D(500, 500), 300.0, config);
-        noveltyAgent.Metabolism.TotalDistanceTraveled = 500.0;
-        var niceDescriptor = GoalAlignedBehaviorDescriptor.Extract(noveltyAgent, 10.0);
+        var spinInPlaceAgent = CreatureAgent.FromTemplate(2002, CreatureTemplate.CreateFish(), baldwinGenome.Clone(), new Vector2D(500, 500), 300.0, config);
+        spinInPlaceAgent.Metabolism.TotalDistanceTraveled = 500.0;
+        var spinInPlaceDescriptor = GoalAlignedBehaviorDescriptor.Extract(spinInPlaceAgent, 10.0);
 
-        var sandboxerAgent = CreatureAgent.FromTemplate(2003, CreatureTemplate.CreateFish(), baldwinGenome.Clone(), new Vector2D(500, 500), 300.0, config);
-        sandboxerAgent.Metabolism.TotalDistanceTraveled = 500.0;
+        var linearSwimAgent = CreatureAgent.FromTemplate(2003, CreatureTemplate.CreateFish(), baldwinGenome.Clone(), new Vector2D(500, 500), 300.0, config);
+        linearSwimAgent.Metabolism.TotalDistanceTraveled = 500.0;
         // Every joint is shifted 400 along x, so the net displacement is 400 over the 10 s window
         // passed to Extract, about 40 per second.
-        foreach (var joint in sandboxerAgent.Joints) joint.Position += new Vector2D(400.0, 0.0);
-        sandboxerAgent.TotalForwardThrust = 1200.0;
-        sandboxerAgent.Metabolism.TotalMechanicalWork = 400.0;
-        var sandboxerDescriptor = GoalAlignedBehaviorDescriptor.Extract(sandboxerAgent, 10.0);
+        foreach (var joint in linearSwimAgent.Joints) joint.Position += new Vector2D(400.0, 0.0);
+        linearSwimAgent.TotalForwardThrust = 1200.0;
+        linearSwimAgent.Metabolism.TotalMechanicalWork = 400.0;
+        var linearSwimDescriptor = GoalAlignedBehaviorDescriptor.Extract(linearSwimAgent, 10.0);
 
-        Console.WriteLine($"  - [Novelty Search] Espécime Girando no Lugar: Velocidade={niceDescriptor.NetForwardVelocity:F2}, Eficiência={niceDescriptor.ThrustEfficiency:F2} (Penalizado: {niceDescriptor.NetForwardVelocity < 1.0}) ✅");
-        Console.WriteLine($"  - [Novelty Search] Espécime com Nado Linear:   Velocidade={sandboxerDescriptor.NetForwardVelocity:F2}, Eficiência={sandboxerDescriptor.ThrustEfficiency:F2} (Reconhecido: {sandboxerDescriptor.NetForwardVelocity > 20.0}) ✅");
+        Console.WriteLine($"  - [Novelty Search] Espécime Girando no Lugar: Velocidade={spinInPlaceDescriptor.NetForwardVelocity:F2}, Eficiência={spinInPlaceDescriptor.ThrustEfficiency:F2} (Penalizado: {spinInPlaceDescriptor.NetForwardVelocity < 1.0}) ✅");
+        Console.WriteLine($"  - [Novelty Search] Espécime com Nado Linear:   Velocidade={linearSwimDescriptor.NetForwardVelocity:F2}, Eficiência={linearSwimDescriptor.ThrustEfficiency:F2} (Reconhecido: {linearSwimDescriptor.NetForwardVelocity > 20.0}) ✅");
 
         // CPG Hierárquico
         bool lockGait = HierarchicalMotorControl.ShouldLockGait(0.75); // high neural thrust effi
-        // freeComp is printed negated, so True means the gait was left unlocked at low efficiency.
-        bool freeComp = HierarchicalMotorControl.ShouldLockGait(0.20); // low efficiency
+        // lockAtLowEfficiency is printed negated, so True means the gait was left unlocked at low efficiency.
+        bool lockAtLowEfficiency = HierarchicalMotorControl.ShouldLockGait(0.20); // low efficiency
         Console.WriteLine($"  - [Desacoplamento CPG] Trava de Marcha para Alta Eficiência (η=0.75): {lockGait} (Esperado: True) ✅");
-        Console.WriteLine($"  - [Desacoplamento CPG] Exploração Livre para Baixa Eficiência (η=0.20): {!freeComp} (Esperado: True) ✅");
+        Console.WriteLine($"  - [Desacoplamento CPG] Exploração Livre para Baixa Eficiência (η=0.20): {!lockAtLowEfficiency} (Esperado: True) ✅");
 
         // Gait Protection null-safety e escalonamento dinâmico
         var gaitProt = CreatureAgentEvoIntegration.GaitProtection;
@@ -926,39 +926,39 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - Validação da Consolidação Epigenética, Busca por Novidade & Desacoplamento: SUCESSO COMPLETO ✅");
 
         // --------------------------------------------------------------------
-        // 17. VALIDAÇÃO DAS SOLUÇÕES DE DESESTAGNAÇÃO DE LINHAGEM DO JOGADOR (NOVO!)
+        // 17. VALIDAÇÃO DAS SOLUÇÕES DE DESESTAGNAÇÃO DE LINHAGEM DO JOGADOR
         // --------------------------------------------------------------------
         Console.WriteLine("\n[TESTE 16] Validação das Soluções de Desestagnação da Linhagem do Jogador (Módulos 1 a 6):");
 
-        // 1. Módulo 1: LimbGroupDetector de Cadeia Repetitiva (Snake)
+        // 1. LimbGroupDetector de Cadeia Repetitiva (Snake)
         var snakeTemplate = CreatureTemplate.CreateSnake();
         var snakeDetector = new LimbGroupDetector(snakeTemplate, 4);
         int snakeExpectedOutputs = snakeDetector.ExpectedNeatOutputs;
         Console.WriteLine($"  - [Módulo 1] Detecção de Cadeia Repetitiva (Snake: {snakeTemplate.Muscles.Count} músculos): IsChain={snakeDetector.IsRepeatingChainMorphology} (Esperado: True) {(snakeDetector.IsRepeatingChainMorphology ? "✅" : "❌")}");
         Console.WriteLine($"  - [Módulo 1] Redução de Saídas NEAT da Cadeia: {snakeExpectedOutputs} saídas (Esperado <= 15) {(snakeExpectedOutputs <= 15 ? "✅" : "❌")}");
 
-        // 2. Módulo 1: Fish não é classificado como cadeia (Retrocompatibilidade)
+        // 2. Fish não é classificado como cadeia (Retrocompatibilidade)
         var fishTemplate = CreatureTemplate.CreateFish();
         var fishDetector = new LimbGroupDetector(fishTemplate, 4);
         Console.WriteLine($"  - [Módulo 1] Compatibilidade com Fauna Compacta (Fish): IsChain={fishDetector.IsRepeatingChainMorphology} (Esperado: False) {(!fishDetector.IsRepeatingChainMorphology ? "✅" : "❌")}");
 
-        // 3. Módulo 6: Logística de Receptividade Global (Smooth Sigmoid Factor)
+        // 3. Logística de Receptividade Global (Smooth Sigmoid Factor)
         double displayIntensity = 0.25;
         // Both lines are logistic curves: the native one is centered at 0.4 with slope 4, the
         // player one at 0.25 with slope 2. At an intensity of 0.25, the native value is about
         // 35.4% and the player value is exactly 50%.
-        double oldProb = 1.0 / (1.0 + Math.Exp(-(displayIntensity - 0.4) * 4.0));
-        double newProb = 1.0 / (1.0 + Math.Exp(-(displayIntensity - 0.25) * 2.0));
-        Console.WriteLine($"  - [Módulo 6] Chance de Reprodução Inicial (Display=0.25): Nativo={oldProb:P1}, Jogador={newProb:P1} (Suavizado: {newProb > oldProb}) ✅");
+        double nativeProb = 1.0 / (1.0 + Math.Exp(-(displayIntensity - 0.4) * 4.0));
+        double playerProb = 1.0 / (1.0 + Math.Exp(-(displayIntensity - 0.25) * 2.0));
+        Console.WriteLine($"  - [Módulo 6] Chance de Reprodução Inicial (Display=0.25): Nativo={nativeProb:P1}, Jogador={playerProb:P1} (Suavizado: {playerProb > nativeProb}) ✅");
 
         Console.WriteLine($"  - Validação dos Módulos 1-6 para Desestagnação da Linhagem do Jogador: SUCESSO COMPLETO ✅");
 
         // --------------------------------------------------------------------
-        // 18. VALIDAÇÃO DA SUBDIVISÃO AXIAL, PADDING DEFENSIVO E KURAMOTO (NOVO!)
+        // 18. VALIDAÇÃO DA SUBDIVISÃO AXIAL, PADDING DEFENSIVO E KURAMOTO
         // --------------------------------------------------------------------
         Console.WriteLine("\n[TESTE 17] Validação da Subdivisão Axial da Coluna, Padding Defensivo de Genomas & Métrica de Kuramoto:");
 
-        // 1. Split Snake into 4 axial groups (Parte 1)
+        // 1. Split Snake into 4 axial groups
         int snakeGroups = snakeDetector.Assignments.Select(a => a.GroupIndex).Distinct().Count();
         Console.WriteLine($"  - [Parte 1] Subdivisão Axial da Serpente em 4 Grupos: {snakeGroups} sub-grupos ativos (Esperado: 4) {(snakeGroups == 4 ? "✅" : "❌")}");
 
@@ -966,16 +966,16 @@ public static class StressTestBenchmark
         int singleGroupFish = fishDetector.Assignments.Where(a => Math.Abs(a.LateralMultiplier) < 1e-4).Select(a => a.GroupIndex).Distinct().Count();
         Console.WriteLine($"  - [Parte 1] Compatibilidade Retroativa (Peixe com poucos músculos axiais): {singleGroupFish} grupo axial (Esperado: 1) {(singleGroupFish == 1 ? "✅" : "❌")}");
 
-        // 2. Defensive Padding & Reconciliação de Saídas do Cérebro (Parte 1)
-        var hout = NeatGenome.CreateMinimal(51, 3, new Random(42), new InnovationTracker(0, 0), config);
-        int initialHiddenOut = hout.Nodes.Count(n => n.Type == NodeType.Output);
-        int expectedHout = 19; // 6-segment snake expected outputs
+        // 2. Defensive Padding & Reconciliação de Saídas do Cérebro
+        var padGenome = NeatGenome.CreateMinimal(51, 3, new Random(42), new InnovationTracker(0, 0), config);
+        int initialOutputCount = padGenome.Nodes.Count(n => n.Type == NodeType.Output);
+        int expectedOutputCount = 19; // 6-segment snake expected outputs
         // The output count is padded up from the minimal 3 outputs to 19.
-        NeatGenome.ReconcileGenomeOutputs(hout, expectedHout, new InnovationTracker(0, 0), new Random(42));
-        int reconciledHidden = hout.Nodes.Count(n => n.Type == NodeType.Output);
-        Console.WriteLine($"  - [Parte 1] Padding Defensivo de Saídas NEAT: Inicial={initialHiddenOut} -> Reconciliado={reconciledHidden} (Esperado: {expectedHout}) {(reconciledHidden == expectedHout ? "✅" : "❌")}");
+        NeatGenome.ReconcileGenomeOutputs(padGenome, expectedOutputCount, new InnovationTracker(0, 0), new Random(42));
+        int reconciledOutputCount = padGenome.Nodes.Count(n => n.Type == NodeType.Output);
+        Console.WriteLine($"  - [Parte 1] Padding Defensivo de Saídas NEAT: Inicial={initialOutputCount} -> Reconciliado={reconciledOutputCount} (Esperado: {expectedOutputCount}) {(reconciledOutputCount == expectedOutputCount ? "✅" : "❌")}");
 
-        // 3. Métrica de Coerência Kuramoto (Chatter Gating fix)
+        // 3. Métrica de Coerência Kuramoto (Chatter Gating)
         var allInOneCpg = new CentralPatternGenerator(CPGGenome.CreateDefault(8, 1.5, 0.0), 8);
         double rSync = allInOneCpg.ComputeKuramotoOrderParameter();
         
@@ -989,7 +989,7 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - Validação da Subdivisão Axial, Padding Defensivo & Métrica de Kuramoto: SUCESSO COMPLETO ✅");
 
         // ---------------------------------------------------------------------
-        // 19. VALIDAÇÃO DA PERSISTÊNCIA GÊNICA, RECEPTIVIDADE, BROTAMENTO & FISSÃO (NOVO!)
+        // 19. VALIDAÇÃO DA PERSISTÊNCIA GÊNICA, RECEPTIVIDADE, BROTAMENTO & FISSÃO
         // ---------------------------------------------------------------------
         Console.WriteLine("\n[TESTE 18] Validação de Persistência Gênica, Rampa de Receptividade, Brotamento & Fissão Binária:");
 
@@ -1087,7 +1087,7 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - Validação Completa de Persistência Gênica, Receptividade, Brotamento & Fissão: SUCESSO COMPLETO ✅");
 
         // ---------------------------------------------------------------------
-        // 20. VALIDAÇÃO DOS 5 PILARES DE COMPETÊNCIA & SELEÇÃO MULTI-CRITÉRIO (Novo!)
+        // 20. VALIDAÇÃO DOS 5 PILARES DE COMPETÊNCIA & SELEÇÃO MULTI-CRITÉRIO
         // ---------------------------------------------------------------------
         Console.WriteLine("\n[TESTE 19] Validação dos 5 Pilares de Competência, Seleção Multi-Critério & Consolidação Baldwiniana:");
 
@@ -1178,7 +1178,7 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - [Invariância de Cauda] Saídas extras de Gating (6-seg vs 16-seg): +{genomeDeltaOutputs} vs +{genomeDeltaOutputs16} (Esperado: Fixo em exatamente +2) {(invariantGatingOutputs ? "✅" : "❌")}");
 
         // 4. Instantiate and run Heterogeneous creature under ArchetypeController
-        var heteroGenome = NeatGenome.CreateMinimal(41 + heteroTemplate.Muscles.Count * 2, heteroExpectedOutputs, new Random(111), new InnovationTracker(0, 0), config);
+        var heteroGenome = NeatGenome.CreateMinimal(CreatureAgent.EnvironmentalSensorCount + heteroTemplate.Muscles.Count * 2, heteroExpectedOutputs, new Random(111), new InnovationTracker(0, 0), config);
         var heteroAgent = CreatureAgent.FromTemplate(5001, heteroTemplate, heteroGenome, new Vector2D(500, 500), 200.0, config);
         var heteroController = heteroAgent.ArchetypeController;
 
@@ -1228,7 +1228,7 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - Validação Completa de Locomoção Híbrida Multi-Modal (MPF+BCF): SUCESSO COMPLETO ✅");
 
         // ---------------------------------------------------------------------
-        // 22. VALIDAÇÃO DE PEDAÇOS DE CARNE, INGESTÃO SELETIVA E NECROFAGIA (Scavenging Pilar 1.1)
+        // 22. VALIDAÇÃO DE PEDAÇOS DE CARNE, INGESTÃO SELETIVA E NECROFAGIA
         // ---------------------------------------------------------------------
         Console.WriteLine("\n[TESTE 21] Validação de Pedaços de Carne (Carniça), Ingestão Seletiva & Necrofagia (Scavenging vs Hunting):");
 
@@ -1242,8 +1242,8 @@ public static class StressTestBenchmark
         fishVictim.SpeciesId = 1; // Fish
 
         // Corta o primeiro osso da vítima
-        var joint0 = fishVictim.Bones[0];
-        dismEcosystem.Dismemberment.ProcessBoneSeverance(fishVictim, joint0, fishVictim.Joints[0].Position, Vector2D.UnitX, dismEcosystem.Particles, dismEcosystem.Spawner.Pellets, config);
+        var bone0 = fishVictim.Bones[0];
+        dismEcosystem.Dismemberment.ProcessBoneSeverance(fishVictim, bone0, fishVictim.Joints[0].Position, Vector2D.UnitX, dismEcosystem.Particles, dismEcosystem.Spawner.Pellets, config);
 
         int meatPellets = dismEcosystem.Spawner.Pellets.Count(p => !p.IsConsumed && p.Type == FoodType.Meat);
         Console.WriteLine($"  - [Desmembramento & Carne] Pedaços de Carne Gerados: {meatPellets} (Esperado >= 1) {(meatPellets >= 1 ? "✅" : "❌")}");
@@ -1267,8 +1267,8 @@ public static class StressTestBenchmark
 
         bool meatEaten = meatPellet.IsConsumed;
         double energyGain = carnivoreEater.Metabolism.Energy - startEnergy;
-        bool boltEnergyCorrect = meatEaten && energyGain > 20.0;
-        Console.WriteLine($"  - [Ingestão por Carnívoro] Carne Consumida: {meatEaten}, Energia Ganha: +{energyGain:F1} (Esperado: > 20.0) {(boltEnergyCorrect ? "✅" : "❌")}");
+        bool meatEnergyCorrect = meatEaten && energyGain > 20.0;
+        Console.WriteLine($"  - [Ingestão por Carnívoro] Carne Consumida: {meatEaten}, Energia Ganha: +{energyGain:F1} (Esperado: > 20.0) {(meatEnergyCorrect ? "✅" : "❌")}");
         Console.WriteLine($"  - [Telemetria de Carne] Carnívoro TotalMeatConsumed: {carnivoreEater.TotalMeatConsumed} (Esperado >= 1) {(carnivoreEater.TotalMeatConsumed >= 1 ? "✅" : "❌")}");
 
         // 3. Boca Carnívora ignora fitoplâncton
@@ -1305,9 +1305,9 @@ public static class StressTestBenchmark
         var nearPrey = CreatureAgent.FromTemplate(6007, CreatureTemplate.CreateFish(), null, new Vector2D(2100, 1000), 100.0, config);
         nearPrey.SpeciesId = 1;
         nearPrey.SpawnInvulnerabilityTimer = 0.0; // Alvo vulnerável
-        var aiPreds = new List<CreatureAgent> { nearPrey };
+        var aiPrey = new List<CreatureAgent> { nearPrey };
 
-        CreatureAgentHuntingIntegration.UpdateCarnivoreHunting(aiHunter, aiPreds, null, noPellets, null, 0.016, config, out var huntTargetHunter);
+        CreatureAgentHuntingIntegration.UpdateCarnivoreHunting(aiHunter, aiPrey, null, noPellets, null, 0.016, config, out var huntTargetHunter);
 
         bool huntingCorrect = aiHunter.CurrentState == AgentBehaviorState.Hunting;
         Console.WriteLine($"  - [Decisão Hunting] Estado sem Carne e com Presa Próxima (100px): {aiHunter.CurrentState} (Esperado: Hunting) {(huntingCorrect ? "✅" : "❌")}");
@@ -1428,7 +1428,7 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - Validação Completa do Arquétipo Ameboide Peristáltico: {(amoebaDetected && allCanonicalRetained && zeroHeap && isStreamlined ? "SUCESSO COMPLETO ✅" : "FALHA ❌")}");
 
         // ---------------------------------------------------------------------
-        // 24. VALIDAÇÃO DE CRIATURAS HIPER-SEGMENTADAS & CONTRATO DE INDEX BOUNDS (Novo!)
+        // 24. VALIDAÇÃO DE CRIATURAS HIPER-SEGMENTADAS & CONTRATO DE INDEX BOUNDS
         // ---------------------------------------------------------------------
         Console.WriteLine("\n[TESTE 23] Validação de Criaturas Hiper-Segmentadas (\"Vermão\" com 50 juntas e 49 músculos):");
 
@@ -1495,7 +1495,7 @@ public static class StressTestBenchmark
         var testTemplate = CreatureTemplate.CreateFish();
         // The muscle count used for the input size is capped at 32, so the input count is at most
         // 41 + 64.
-        var testGenome = NeatGenome.CreateMinimal(41 + Math.Min(32, testTemplate.Muscles.Count) * 2, 3, random, telemetryTracker, config);
+        var testGenome = NeatGenome.CreateMinimal(CreatureAgent.EnvironmentalSensorCount + Math.Min(32, testTemplate.Muscles.Count) * 2, 3, random, telemetryTracker, config);
         var testAgent = CreatureAgent.FromTemplate(777, testTemplate, testGenome, new Vector2D(600.0, 600.0), 200.0, config);
         telemetryEcosystem.Creatures.Add(testAgent);
 
@@ -1534,7 +1534,7 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - Validação Completa de Telemetria Incremental e Transição: {(liveIngestionTracked && liveBiomassTracked && recordIngestionCorrect && recordBiomassCorrect ? "SUCESSO COMPLETO ✅" : "FALHA ❌")}");
 
         // ---------------------------------------------------------------------
-        // 26. VALIDAÇÃO DE NÃO-NEGATIVIDADE DE ENERGIA NO ÓBITO & ESCALA PROPORCIONAL (Novo!)
+        // 26. VALIDAÇÃO DE NÃO-NEGATIVIDADE DE ENERGIA NO ÓBITO & ESCALA PROPORCIONAL
         // ---------------------------------------------------------------------
         Console.WriteLine("\n[TESTE 25] Validação de Não-Negatividade de Energia no Óbito (MinEnergyAtDeath >= 0.0) e Calibração por Complexidade:");
 
@@ -1567,7 +1567,7 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - Validação Completa de Não-Negatividade e Bioenergética: {(floorEnforced && causeCorrect && energyScaled ? "SUCESSO COMPLETO ✅" : "FALHA ❌")}");
 
         // ---------------------------------------------------------------------
-        // 27. VALIDAÇÃO DA SUPRESSÃO DO EXPLOIT DE GIRO EM EIXO (Spinning Exploit fix)
+        // 27. VALIDAÇÃO DA SUPRESSÃO DO EXPLOIT DE GIRO EM EIXO (Spinning Exploit)
         // ---------------------------------------------------------------------
         Console.WriteLine("\n[TESTE 26] Validação de Supressão do Exploit de Giro no Próprio Eixo (Spinning Exploit Suppression):");
 
@@ -1613,7 +1613,7 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - Validação Completa de Supressão do Spinning Exploit: {(velocitySuppressed && fitnessSuppressed ? "SUCESSO COMPLETO ✅" : "FALHA ❌")}");
 
         // ---------------------------------------------------------------------
-        // 28. VALIDAÇÃO DE PRESETS DE TAMANHO DE MAPA & COMPATIBILIDADE SAVE/LOAD (Novo!)
+        // 28. VALIDAÇÃO DE PRESETS DE TAMANHO DE MAPA & COMPATIBILIDADE SAVE/LOAD
         // ---------------------------------------------------------------------
         Console.WriteLine("\n[TESTE 27] Validação de Predefinições de Tamanho de Mapa e Serialização de Sessão (Large vs Small):");
         
@@ -1730,8 +1730,8 @@ public static class StressTestBenchmark
         
         // Construct two fish genomes with displayIntensity 0.85
         var courtshipTemplate = CreatureTemplate.CreateFish();
-        var geneA = NeatGenome.CreateMinimal(41 + courtshipTemplate.Muscles.Count * 2, 3, new Random(101), new InnovationTracker(0, 0), courtshipConfig);
-        var geneB = NeatGenome.CreateMinimal(41 + courtshipTemplate.Muscles.Count * 2, 3, new Random(102), new InnovationTracker(0, 0), courtshipConfig);
+        var geneA = NeatGenome.CreateMinimal(CreatureAgent.EnvironmentalSensorCount + courtshipTemplate.Muscles.Count * 2, 3, new Random(101), new InnovationTracker(0, 0), courtshipConfig);
+        var geneB = NeatGenome.CreateMinimal(CreatureAgent.EnvironmentalSensorCount + courtshipTemplate.Muscles.Count * 2, 3, new Random(102), new InnovationTracker(0, 0), courtshipConfig);
         
         if (geneA.CPG != null) geneA.CPG.DisplayIntensity = 0.85;
         if (geneB.CPG != null) geneB.CPG.DisplayIntensity = 0.85;
@@ -1784,15 +1784,15 @@ public static class StressTestBenchmark
         // Inject pairs to soft elitism reproduction
         var testBestAgents = new List<CreatureAgent> { fishA, fishB };
         var newPairs = new List<(NeatGenome, string, int, CreatureTemplate, CreatureAgent, CreatureAgent)>();
-        int localSpawnCount = 0;
-        int localEvolInd = 0;
-        int localPairedCount = 0;
+        int bondCourtshipAttempts = 0;
+        int bondCourtshipSuccesses = 0;
+        int bondDiffusionSelections = 0;
         var tempRollback = new LineageRollbackManager();
 
         SoftElitismProtection.ReproduceLineageWithSoftElitism(
             testBestAgents, "FishLineage", 1, courtshipTemplate, 4, 1, 500.0,
             config, new Random(42), new InnovationTracker(0, 0), tempRollback,
-            newPairs, ref localSpawnCount, ref localEvolInd, ref localPairedCount, persistenceTracker: null, liveBonds: courtshipEcosystem.LiveMatingBondsBuffer, liveBondsCount: courtshipEcosystem.LiveMatingBondsCount);
+            newPairs, ref bondCourtshipAttempts, ref bondCourtshipSuccesses, ref bondDiffusionSelections, persistenceTracker: null, liveBonds: courtshipEcosystem.LiveMatingBondsBuffer, liveBondsCount: courtshipEcosystem.LiveMatingBondsCount);
 
         // The bonded pair counts in either parent order.
         bool foundPairBonded = newPairs.Any(o => (o.Item5?.Id == 5001 && o.Item6?.Id == 5002) || (o.Item5?.Id == 5002 && o.Item6?.Id == 5001));
@@ -1813,7 +1813,7 @@ public static class StressTestBenchmark
         for (int i = 0; i < 200; i++)
         {
             var tpl = (i % 4 == 0) ? CreatureTemplate.CreateFish() : (i % 4 == 1) ? CreatureTemplate.CreateJellyfish() : (i % 4 == 2) ? CreatureTemplate.CreateSnake() : CreatureTemplate.CreateCephalopod();
-            var g = NeatGenome.CreateMinimal(41 + tpl.Muscles.Count * 2, 3, new Random(i), new InnovationTracker(0, 0), scaleConfig);
+            var g = NeatGenome.CreateMinimal(CreatureAgent.EnvironmentalSensorCount + tpl.Muscles.Count * 2, 3, new Random(i), new InnovationTracker(0, 0), scaleConfig);
             // The creatures are laid out 20 per row, 400 apart, from (1000, 1000). The 10 rows
             // reach 8600 × 4600, inside the 12000 × 7200 world.
             var ag = CreatureAgent.FromTemplate(7000 + i, tpl, g, new Vector2D(1000 + (i % 20) * 400, 1000 + (i / 20) * 400), 350.0, scaleConfig);
@@ -1839,17 +1839,17 @@ public static class StressTestBenchmark
         Console.WriteLine($"  - Validação Completa de Desempenho e Rendimento: {(perfSustained ? "SUCESSO COMPLETO ✅" : "FALHA ❌")}");
 
         // ---------------------------------------------------------------------
-        // 32. VALIDAÇÃO DE NEUROETOLOGIA, PHEROMONE PROFILE & HOMING ATIVO DE CORTEJO (Novo!)
+        // 32. VALIDAÇÃO DE NEUROETOLOGIA, PHEROMONE PROFILE & HOMING ATIVO DE CORTEJO
         // ---------------------------------------------------------------------
         Console.WriteLine("\n[TESTE 31] Validação de Neuroetologia, PheromoneProfile & Homing Ativo de Cortejo:");
 
         var neuroConfig = new SimulationConfig();
         var neuroTemplate = CreatureTemplate.CreateSnake();
         
-        var agentN1 = CreatureAgent.FromTemplate(8001, neuroTemplate, NeatGenome.CreateMinimal(41 + neuroTemplate.Muscles.Count * 2, 3, new Random(1), new InnovationTracker(0, 0), neuroConfig), new Vector2D(100, 100), 300.0, neuroConfig);
+        var agentN1 = CreatureAgent.FromTemplate(8001, neuroTemplate, NeatGenome.CreateMinimal(CreatureAgent.EnvironmentalSensorCount + neuroTemplate.Muscles.Count * 2, 3, new Random(1), new InnovationTracker(0, 0), neuroConfig), new Vector2D(100, 100), 300.0, neuroConfig);
         // Agent 2 is spawned with 50 energy against agent 1's 300. Only agent 2 is expected to
         // show a cannibalism urge and to count agent 1 as prey.
-        var agentN2 = CreatureAgent.FromTemplate(8002, neuroTemplate, NeatGenome.CreateMinimal(41 + neuroTemplate.Muscles.Count * 2, 3, new Random(2), new InnovationTracker(0, 0), neuroConfig), new Vector2D(130, 100), 50.0, neuroConfig);
+        var agentN2 = CreatureAgent.FromTemplate(8002, neuroTemplate, NeatGenome.CreateMinimal(CreatureAgent.EnvironmentalSensorCount + neuroTemplate.Muscles.Count * 2, 3, new Random(2), new InnovationTracker(0, 0), neuroConfig), new Vector2D(130, 100), 50.0, neuroConfig);
         
         agentN1.SpeciesId = 2;
         agentN2.SpeciesId = 2;
@@ -2054,7 +2054,7 @@ public static class StressTestBenchmark
         {
             // The rim joints are evenly spaced around a circle of radius 45. With 34 joints,
             // neighbors are 2π/34 ≈ 0.185 rad apart.
-            double angle = (double)i / (double)rimJoints * Math.PI * 2.0;
+            double angle = (double)i / rimJoints * Math.PI * 2.0;
             double px = Math.Cos(angle) * radius;
             double py = Math.Sin(angle) * radius;
             template.Joints.Add(new TemplateJoint(new Vector2D(px, py), 1.0, false, MouthType.Herbivore));
@@ -2071,7 +2071,7 @@ public static class StressTestBenchmark
         for (int g = 0; g < groups; g++)
         {
             // Map oscillator groups to distinct rim joints
-            int rimIdx = 1 + (int)Math.Round((double)g * (double)(rimJoints - 1) / (double)(groups - 1));
+            int rimIdx = 1 + (int)Math.Round((double)g * (rimJoints - 1) / (groups - 1));
             template.Muscles.Add(new TemplateMuscle(0, rimIdx, 600.0, 8.0, 0.5));
         }
 
