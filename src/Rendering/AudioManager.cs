@@ -504,8 +504,7 @@ public static class AudioManager
 
             if (File.Exists(fullPath))
             {
-                Sound sound = Raylib.LoadSound(fullPath);
-                _loadedSounds[type] = sound;
+                _loadedSounds[type] = Raylib.LoadSound(fullPath);
             }
         }
         catch (Exception ex)

@@ -506,8 +506,8 @@ public sealed class CreatureInspectorModal
         int activeSynapses = c.Genome.Connections.Count(cn => cn.Enabled && cn.Weight >= 0);
         int inhibitedSynapses = c.Genome.Connections.Count(cn => cn.Enabled && cn.Weight < 0);
 
-        // The sensor count of 41 is a fixed literal and is not derived from the genome.
-        UITheme.DrawText(Localization.Loc.T($"Cérebro NEAT: {c.Genome.Nodes.Count} nós ({memoryNodes} memórias CTRNN, {41} sensores) | {activeSynapses} (+) / {inhibitedSynapses} (-)", $"NEAT Brain: {c.Genome.Nodes.Count} nodes ({memoryNodes} CTRNN memories, {41} sensors) | {activeSynapses} (+) / {inhibitedSynapses} (-)"),
+        // The sensor count is SensoryArray.SensorCount and is not derived from the genome.
+        UITheme.DrawText(Localization.Loc.T($"Cérebro NEAT: {c.Genome.Nodes.Count} nós ({memoryNodes} memórias CTRNN, {SensoryArray.SensorCount} sensores) | {activeSynapses} (+) / {inhibitedSynapses} (-)", $"NEAT Brain: {c.Genome.Nodes.Count} nodes ({memoryNodes} CTRNN memories, {SensoryArray.SensorCount} sensors) | {activeSynapses} (+) / {inhibitedSynapses} (-)"),
             x + 12, outY, 10, UITheme.TextMuted);
     }
 
@@ -554,7 +554,7 @@ public sealed class CreatureInspectorModal
         Raylib.DrawRectangleRounded(new Rectangle(barX, y + 3, fillW, 11), 0.3f, 4, accent);
 
         // Label on the right end
-        UITheme.DrawText(statusText, (int)(barX + barW - 80), y + 2, 10, accent);
+        UITheme.DrawText(statusText, barX + barW - 80, y + 2, 10, accent);
     }
 
     // --- NEURAL GRAPH PLOTTING ---
@@ -792,8 +792,7 @@ public sealed class CreatureInspectorModal
 
         // 5. Neural network topology stats
         IconSystem.DrawIcon(IconType.Brain, new Vector2(x + 7, cy + 7), 12, UITheme.TextPrimary);
-        string nnt = $"Cérebro NEAT: {c.Genome.Nodes.Count} Nós ({c.Genome.Nodes.Count(n => n.Type == NodeType.Memory)} Memórias CTRNN), {c.Genome.Connections.Count} Sinapses";
-        UITheme.DrawText(Localization.Loc.T(nnt, $"NEAT Brain: {c.Genome.Nodes.Count} Nodes ({c.Genome.Nodes.Count(n => n.Type == NodeType.Memory)} CTRNN Memories), {c.Genome.Connections.Count} Synapses"), x + 18, cy, android ? UITheme.FontSizeSmall : 11, UITheme.TextPrimary);
+        UITheme.DrawText(Localization.Loc.T($"Cérebro NEAT: {c.Genome.Nodes.Count} Nós ({c.Genome.Nodes.Count(n => n.Type == NodeType.Memory)} Memórias CTRNN), {c.Genome.Connections.Count} Sinapses", $"NEAT Brain: {c.Genome.Nodes.Count} Nodes ({c.Genome.Nodes.Count(n => n.Type == NodeType.Memory)} CTRNN Memories), {c.Genome.Connections.Count} Synapses"), x + 18, cy, android ? UITheme.FontSizeSmall : 11, UITheme.TextPrimary);
     }
 
     // --- HISTORICAL RECORD RENDERING ---

@@ -190,8 +190,8 @@ public sealed class EventLogModal
 
         // Footer
         int footerY = boxY + boxH - 48;
-        // The "Last 100" count is a fixed value here and is not read from eventLog.
-        UITheme.DrawText(Loc.T($"Total de Eventos: {entries.Count} (Últimos {100})", $"Total Events: {entries.Count} (Last {100})"), contentX + 10, footerY + 8, UITheme.FontSizeSmall, UITheme.TextSecondary);
+        // The "Last N" figure is the log's capacity, EventLogManager.MaxEntries.
+        UITheme.DrawText(Loc.T($"Total de Eventos: {entries.Count} (Últimos {EventLogManager.MaxEntries})", $"Total Events: {entries.Count} (Last {EventLogManager.MaxEntries})"), contentX + 10, footerY + 8, UITheme.FontSizeSmall, UITheme.TextSecondary);
 
         int closeW = 130;
         int closeH = 32;

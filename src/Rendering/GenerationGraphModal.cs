@@ -368,9 +368,9 @@ namespace Evolution.Rendering
             }
             maxFit = Math.Ceiling(maxFit * 1.15);
 
-            UITheme.DrawText($"{maxFit:F0}", (int)bounds.X + (int)8, plotY - 6, 10, UITheme.TextMuted);
-            UITheme.DrawText($"{maxFit * 0.5:F0}", (int)bounds.X + (int)8, plotY + plotH / 2 - 6, 10, UITheme.TextMuted);
-            UITheme.DrawText("0", (int)bounds.X + (int)24, plotY + plotH - 6, 10, UITheme.TextMuted);
+            UITheme.DrawText($"{maxFit:F0}", (int)bounds.X + 8, plotY - 6, 10, UITheme.TextMuted);
+            UITheme.DrawText($"{maxFit * 0.5:F0}", (int)bounds.X + 8, plotY + plotH / 2 - 6, 10, UITheme.TextMuted);
+            UITheme.DrawText("0", (int)bounds.X + 24, plotY + plotH - 6, 10, UITheme.TextMuted);
 
             int count = history.Count;
             // A single record would make count - 1 zero in the spacing formula below, so it is
@@ -461,7 +461,7 @@ namespace Evolution.Rendering
             maxVal = (int)Math.Ceiling(maxVal * 1.2);
 
             UITheme.DrawText($"{maxVal}", (int)bounds.X + 14, plotY - 4, 10, UITheme.TextMuted);
-            UITheme.DrawText("0", (int)bounds.X + (int)24, plotY + plotH - 6, 10, UITheme.TextMuted);
+            UITheme.DrawText("0", (int)bounds.X + 24, plotY + plotH - 6, 10, UITheme.TextMuted);
 
             int count = history.Count;
             if (count == 1)

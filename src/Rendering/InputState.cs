@@ -341,9 +341,9 @@ namespace Evolution.Rendering
                     // A single-frame tap is when both the down and up edges arrived between two
                     // updates and no finger is left down. Without this check, the lift would zero
                     // the count before any frame saw the touch, and the tap would be lost.
-                    bool androidSinglePress = touchDown && touchUp && TouchCount == 0 && s_multiTouchCooldown <= 0f && !_isMultiTouchActive;
+                    bool singleFrameTap = touchDown && touchUp && TouchCount == 0 && s_multiTouchCooldown <= 0f && !_isMultiTouchActive;
 
-                    if (androidSinglePress)
+                    if (singleFrameTap)
                     {
                         IsTapOccurred = true;
                         TapPosition = s_nativeTouch0Pos;
@@ -702,7 +702,7 @@ namespace Evolution.Rendering
             // 1. Pause / Play
             Rectangle pauseRect = new Rectangle(currentX, barY, btnWD, btnHD);
             string pauseTip = Evolution.Localization.Loc.T("Pausar / Retomar Simulação [Space]", "Pause / Resume Simulation [Space]");
-            if (UIButton.Draw(pauseRect, "", IconType.ButtonStart, false, false, (Color?)null, pauseTip, 0, ButtonLayout.IconAndText))
+            if (UIButton.Draw(pauseRect, "", IconType.ButtonStart, false, false, null, pauseTip, 0, ButtonLayout.IconAndText))
             {
                 onTriggerAction("Pause");
             }
@@ -712,7 +712,7 @@ namespace Evolution.Rendering
             // 2. Speed Cycle
             Rectangle speedRect = new Rectangle(currentX, barY, btnWD, btnHD);
             string speedTip = Evolution.Localization.Loc.T("Acelerar Simulação (1x..20x)", "Accelerate Simulation (1x..20x)");
-            if (UIButton.Draw(speedRect, "", IconType.ButtonSelect, false, false, (Color?)null, speedTip, 0, ButtonLayout.IconAndText))
+            if (UIButton.Draw(speedRect, "", IconType.ButtonSelect, false, false, null, speedTip, 0, ButtonLayout.IconAndText))
             {
                 onTriggerAction("SpeedCycle");
             }
@@ -722,7 +722,7 @@ namespace Evolution.Rendering
             // 3. Zoom In
             Rectangle zoomInRect = new Rectangle(currentX, barY, btnWD, btnHD);
             string zoomInTip = Evolution.Localization.Loc.T("Aproximar Câmera (Zoom +)", "Zoom In (Zoom +)");
-            if (UIButton.Draw(zoomInRect, "", IconType.ButtonRB, false, false, (Color?)null, zoomInTip, 0, ButtonLayout.IconAndText))
+            if (UIButton.Draw(zoomInRect, "", IconType.ButtonRB, false, false, null, zoomInTip, 0, ButtonLayout.IconAndText))
             {
                 onTriggerAction("ZoomIn");
             }
@@ -732,7 +732,7 @@ namespace Evolution.Rendering
             // 4. Zoom Out
             Rectangle zoomOutRect = new Rectangle(currentX, barY, btnWD, btnHD);
             string zoomOutTip = Evolution.Localization.Loc.T("Afastar Câmera (Zoom -)", "Zoom Out (Zoom -)");
-            if (UIButton.Draw(zoomOutRect, "", IconType.ButtonLB, false, false, (Color?)null, zoomOutTip, 0, ButtonLayout.IconAndText))
+            if (UIButton.Draw(zoomOutRect, "", IconType.ButtonLB, false, false, null, zoomOutTip, 0, ButtonLayout.IconAndText))
             {
                 onTriggerAction("ZoomOut");
             }
@@ -742,7 +742,7 @@ namespace Evolution.Rendering
             // 5. Recenter Camera
             Rectangle rehomeRect = new Rectangle(currentX, barY, btnWD, btnHD);
             string rehomeTip = Evolution.Localization.Loc.T("Recentralizar Câmera [R]", "Recenter Camera [R]");
-            if (UIButton.Draw(rehomeRect, "", IconType.ButtonBack, false, false, (Color?)null, rehomeTip, 0, ButtonLayout.IconAndText))
+            if (UIButton.Draw(rehomeRect, "", IconType.ButtonBack, false, false, null, rehomeTip, 0, ButtonLayout.IconAndText))
             {
                 onTriggerAction("ResetCamera");
             }
@@ -752,7 +752,7 @@ namespace Evolution.Rendering
             // 6. Follow Selected Creature
             Rectangle followRect = new Rectangle(currentX, barY, btnWD, btnHD);
             string followTip = Evolution.Localization.Loc.T("Seguir Criatura Selecionada [F]", "Follow Selected Creature [F]");
-            if (UIButton.Draw(followRect, "", IconType.ButtonY, false, false, (Color?)null, followTip, 0, ButtonLayout.IconAndText))
+            if (UIButton.Draw(followRect, "", IconType.ButtonY, false, false, null, followTip, 0, ButtonLayout.IconAndText))
             {
                 onTriggerAction("Follow");
             }
@@ -762,7 +762,7 @@ namespace Evolution.Rendering
             // 7. Toggle HUD
             Rectangle hudRect = new Rectangle(currentX, barY, btnWD, btnHD);
             string hudTip = Evolution.Localization.Loc.T("Ocultar/Exibir HUD (Modo Cinemático) [F1]", "Hide/Show HUD (Cinematic Mode) [F1]");
-            if (UIButton.Draw(hudRect, "", IconType.IconCamera, false, false, (Color?)null, hudTip, 0, ButtonLayout.IconAndText))
+            if (UIButton.Draw(hudRect, "", IconType.IconCamera, false, false, null, hudTip, 0, ButtonLayout.IconAndText))
             {
                 onTriggerAction("ToggleHud");
             }
@@ -772,7 +772,7 @@ namespace Evolution.Rendering
             // 8. Inspect
             Rectangle inspectRect = new Rectangle(currentX, barY, btnWD, btnHD);
             string inspectTip = Evolution.Localization.Loc.T("Abrir Inspetor Neural [I/Tab]", "Open Neural Inspector [I/Tab]");
-            if (UIButton.Draw(inspectRect, "", IconType.NeuroBreed, false, false, (Color?)null, inspectTip, 0, ButtonLayout.IconAndText))
+            if (UIButton.Draw(inspectRect, "", IconType.NeuroBreed, false, false, null, inspectTip, 0, ButtonLayout.IconAndText))
             {
                 onTriggerAction("Inspect");
             }
@@ -782,7 +782,7 @@ namespace Evolution.Rendering
             // 9. Legend
             Rectangle legendRect = new Rectangle(currentX, barY, btnWD, btnHD);
             string legendTip = Evolution.Localization.Loc.T("Guia de Legendas & Controles [H]", "Legends & Controls Guide [H]");
-            if (UIButton.Draw(legendRect, "", IconType.IconStats, false, false, (Color?)null, legendTip, 0, ButtonLayout.IconAndText))
+            if (UIButton.Draw(legendRect, "", IconType.IconStats, false, false, null, legendTip, 0, ButtonLayout.IconAndText))
             {
                 onTriggerAction("Legend");
             }
@@ -792,7 +792,7 @@ namespace Evolution.Rendering
             // 10. Pause Menu
             Rectangle pauseMenuRect = new Rectangle(currentX, barY, btnWD, btnHD);
             string pauseMenuTip = Evolution.Localization.Loc.T("Menu de Pausa & Configurações [ESC]", "Pause Menu & Settings [ESC]");
-            if (UIButton.Draw(pauseMenuRect, "", IconType.IconSettings, false, false, (Color?)null, pauseMenuTip, 0, ButtonLayout.IconAndText))
+            if (UIButton.Draw(pauseMenuRect, "", IconType.IconSettings, false, false, null, pauseMenuTip, 0, ButtonLayout.IconAndText))
             {
                 onTriggerAction("Menu");
             }

@@ -452,10 +452,10 @@ public sealed class OptimizedRenderer
         if (mouth == null || mouth.AttachedJoint == null || mouth.AttachedJoint.IsIsolated) return;
 
         var jointPos = ToRayVec(mouth.AttachedJoint.Position);
-        var dirVec3 = creature.GetForwardDirection();
+        var rawForward = creature.GetForwardDirection();
         // The forward vector is read raw, without the NaN guard in ToRayVec. Near-zero vectors
         // default to +X so that Normalize cannot return NaN.
-        var facing = new Vector2((float)dirVec3.X, (float)dirVec3.Y);
+        var facing = new Vector2((float)rawForward.X, (float)rawForward.Y);
         if (facing.LengthSquared() < 0.01f)
             facing = new Vector2(1.0f, 0.0f);
         else

@@ -160,8 +160,8 @@ public sealed class PauseMenuModal
 
             currentY += SimulationConfig.IsAndroidRuntime ? 48 : 36;
 
-            int togglesCard = SimulationConfig.IsAndroidRuntime ? 240 : 195;
-            Rectangle fxPanel = new Rectangle(leftCol, currentY, contentWidth, togglesCard);
+            int togglesCardH = SimulationConfig.IsAndroidRuntime ? 240 : 195;
+            Rectangle fxPanel = new Rectangle(leftCol, currentY, contentWidth, togglesCardH);
             Raylib.DrawRectangleRounded(fxPanel, 0.05f, 6, UITheme.BgCard);
             Raylib.DrawRectangleRoundedLines(fxPanel, 0.05f, 6, 1, UITheme.BorderSubtle);
 
@@ -198,7 +198,7 @@ public sealed class PauseMenuModal
             if (UIButton.Draw(new Rectangle(leftCol + 12, fxY, contentWidth - 24, fxH), foodLabel, IconType.Food, graphics.RenderFoodPulsing, false, UITheme.AccentGreen))
                 graphics.RenderFoodPulsing = !graphics.RenderFoodPulsing;
 
-            currentY += togglesCard + 12;
+            currentY += togglesCardH + 12;
 
             // FPS Cap Selection
             UITheme.DrawText(Evolution.Localization.Loc.T("TAXA DE QUADROS ALVO (FPS):", "TARGET FRAME RATE (FPS):"), leftCol, currentY + 4, UITheme.FontSizeSmall, UITheme.AccentGold);
@@ -534,7 +534,7 @@ public sealed class PauseMenuModal
         {
             // Speed up follows the same ladder as the speed buttons, 1,2,4,8,16,20. A value off
             // the ladder, such as 5 from elsewhere, moves by 1. The result never goes past 20.
-            stepsPerFrame = Math.Min(20, stepsPerFrame switch
+            stepsPerFrame = Math.Min(Evolution.Physics2D.PhysicsTimeStepManager.MaxSubStepsPerFrame, stepsPerFrame switch
             {
                 1 => 2,
                 2 => 4,

@@ -268,7 +268,7 @@ public sealed class PhylogenyTreeModal
         _ = recordsToRender.Max(r => r.Generation); // não utilizado no renderizador vertical
 
         // Dimensionadores físicos da árvore
-        float walkMargin = 135f; // Espaçamento horizontal (X) por geração
+        float generationSpacingX = 135f; // Espaçamento horizontal (X) por geração
         
         // Otimização vertical para estabilidade com centenas de linhagens:
         // Apenas 75 unidades de espaçamento vertical base por linhagem, com empilhamento de irmãos de 24 unidades.
@@ -306,7 +306,7 @@ public sealed class PhylogenyTreeModal
 
                 // X depends only on generation relative to the oldest rendered one. Example: with
                 // minGen 5, generation 8 sits at (8 - 5) * 135 = 405.
-                float worldX = (r.Generation - minGen) * walkMargin;
+                float worldX = (r.Generation - minGen) * generationSpacingX;
                 float worldY = baseY + stackOffsetY;
 
                 treeNodes[r.CreatureId] = new Vector2(worldX, worldY);

@@ -484,11 +484,11 @@ namespace Evolution.Rendering
                 }
                 if (Raylib.IsKeyPressed(KeyboardKey.F12) || Raylib.IsKeyPressed(KeyboardKey.PrintScreen))
                 {
-                    string savesDir = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Screenshots");
-                    if (!System.IO.Directory.Exists(savesDir)) System.IO.Directory.CreateDirectory(savesDir);
+                    string screenshotsDir = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Screenshots");
+                    if (!System.IO.Directory.Exists(screenshotsDir)) System.IO.Directory.CreateDirectory(screenshotsDir);
                     // The file name has one-second resolution, so two captures in the same second
                     // share a name.
-                    string fileName = System.IO.Path.Combine(savesDir, $"Screenshot_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}.png");
+                    string fileName = System.IO.Path.Combine(screenshotsDir, $"Screenshot_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}.png");
                     // TakeScreenshot keeps only the file name and writes into the working
                     // directory, so the screen is exported to the full path instead.
                     Image shot = Raylib.LoadImageFromScreen();
@@ -778,7 +778,7 @@ namespace Evolution.Rendering
             {
                 // + steps along the ladder 1→2→4→8→16→20. A value off the ladder, such as 3 from
                 // the bar's + button, moves up by one, and the result never exceeds 20.
-                _stepsPerFrame = Math.Min(20, _stepsPerFrame switch
+                _stepsPerFrame = Math.Min(PhysicsTimeStepManager.MaxSubStepsPerFrame, _stepsPerFrame switch
                 {
                     1 => 2,
                     2 => 4,
@@ -910,11 +910,11 @@ namespace Evolution.Rendering
             {
                 // Ambiente cinemático leve de ciência e aprendizado (Dy dinâmico de Pulso Solar)
                 float light = (float)eco.EnvironmentCycles.LightLevel;
-                Color bgColorDay = new Color(2, 6, 16, 255);
-                Color bgColorNight = new Color(5, 14, 28, 255);
+                Color bgColorNight = new Color(2, 6, 16, 255);
+                Color bgColorDay = new Color(5, 14, 28, 255);
                 // Background and ocean colors blend by light level, clamped to [0,1] inside
                 // ColorLerp.
-                Color clearBackground = ColorLerp(bgColorDay, bgColorNight, light);
+                Color clearBackground = ColorLerp(bgColorNight, bgColorDay, light);
 
                 Raylib.ClearBackground(clearBackground);
 
@@ -1134,19 +1134,19 @@ namespace Evolution.Rendering
 
             // C. Ciclos Circadianos de Luz Solar (Noite vs Dia Bioluminescente)
             float light = (float)eco.EnvironmentCycles.LightLevel;
-            Color surfaceColorDay = new Color(4, 12, 28, 255);
-            Color surfaceColorNight = new Color(14, 38, 72, 255);
-            Color abyssColorDay = new Color(2, 6, 16, 255);
-            Color abyssColorNight = new Color(5, 14, 28, 255);
+            Color surfaceColorNight = new Color(4, 12, 28, 255);
+            Color surfaceColorDay = new Color(14, 38, 72, 255);
+            Color abyssColorNight = new Color(2, 6, 16, 255);
+            Color abyssColorDay = new Color(5, 14, 28, 255);
 
-            Color surfaceColor = ColorLerp(surfaceColorDay, surfaceColorNight, light);
-            Color abyssColor = ColorLerp(abyssColorDay, abyssColorNight, light);
+            Color surfaceColor = ColorLerp(surfaceColorNight, surfaceColorDay, light);
+            Color abyssColor = ColorLerp(abyssColorNight, abyssColorDay, light);
 
             // On Android a flat world-space rectangle replaces the vertical gradient.
             if (OperatingSystem.IsAndroid())
             {
                 // OTIMIZAÇÃO GPU MOBILE: DrawRectangleGradientV é cego à câmera 2D e desperdiça
-                // fill-rate de GPU no Android desenhando toda a tela (até 1280x720). Substituímos por
+                // fill-rate de GPU no Android desenhando toda a tela (até 1280x720). Usa-se
                 // um fundo sólido do mundo que respeita a câmera 2D (pan/zoom).
                 Raylib.DrawRectangle(0, 0, w, h, surfaceColor);
             }
@@ -1287,7 +1287,7 @@ namespace Evolution.Rendering
 
                 if (p.Type == FoodType.Meat)
                 {
-                    float meatPulse = Graphics.RenderFoodPulsing ? FastMathLUT.Sin((float)(_animationTime * 5.5f)) * 0.8f : 0f;
+                    float meatPulse = Graphics.RenderFoodPulsing ? FastMathLUT.Sin(_animationTime * 5.5f) * 0.8f : 0f;
                     // Meat radius grows with energy, clamped to [3.5, 10.5]. At energy 20: 20 ×
                     // 0.14 + 3.2 = 6.0, drawn as a 13.2-unit square.
                     float r = Math.Clamp((float)(p.Energy * 0.14) + 3.2f + meatPulse, 3.5f, 10.5f);
@@ -1382,7 +1382,7 @@ namespace Evolution.Rendering
         private void DrawWorldBounds(SimulationConfig config)
         {
             Rectangle worldRect = new Rectangle(0f, 0f, (float)config.WorldWidth, (float)config.WorldHeight);
-            float strobeAlpha = FastMathLUT.Sin((float)(_animationTime * 1.8f)) * 0.15f + 0.85f;
+            float strobeAlpha = FastMathLUT.Sin(_animationTime * 1.8f) * 0.15f + 0.85f;
             Raylib.DrawRectangleLinesEx(worldRect, 2.5f, new Color(0, 200, 245, (int)(110 * strobeAlpha)));
 
             // Corner brackets are 4% of world width, capped at 120.
@@ -1467,7 +1467,7 @@ namespace Evolution.Rendering
             int x = Math.Clamp(startX, 8, screenW - width - 8);
             int y = startY;
 
-            Rectangle bgRect = new Rectangle((float)x, (float)y, width, height);
+            Rectangle bgRect = new Rectangle(x, y, width, height);
 
             // Evita que o clique que abriu/renderizou este popup feche-o na mesma passagem de desenho da GPU
             if (_moreActionsJustOpenedFrames > 0)
@@ -1715,18 +1715,18 @@ namespace Evolution.Rendering
 
             if (UIButton.Draw(new Rectangle(currentX, ctrlY, spdPlusW, controlH), "+", IconType.None, false, dimmed, default, Localization.Loc.T("Aumentar velocidade [+]", "Increase speed [+]"), 0, ButtonLayout.IconAndText))
             {
-                _stepsPerFrame = Math.Min(20, _stepsPerFrame + 1);
+                _stepsPerFrame = Math.Min(PhysicsTimeStepManager.MaxSubStepsPerFrame, _stepsPerFrame + 1);
             }
             currentX += spdPlusW + gap;
 
             // --- Popover Expansible "MAIS" (Mobile) ou Botões Diretos (PC Laptop / PC Desktop) ---
-            int moreBtnW = 0;
+            int moreBtnX = 0;
 
             if (isCompact)
             {
                 int moreW = isMobileHUD ? 104 : 58;
                 // The MORE button's left edge is stored so the popover opens aligned under it.
-                moreBtnW = currentX;
+                moreBtnX = currentX;
                 if (UIButton.Draw(new Rectangle(currentX, ctrlY, moreW, controlH), Localization.Loc.T("MAIS", "MORE"), IconType.List, _isMoreActionsOpen, dimmed, UITheme.AccentCyan, Localization.Loc.T("Mais Ações do Ecossistema", "More Ecosystem Actions"), 0, ButtonLayout.IconAndText))
                 {
                     _isMoreActionsOpen = !_isMoreActionsOpen;
@@ -1918,7 +1918,7 @@ namespace Evolution.Rendering
             if (isCompact && _isMoreActionsOpen)
             {
                 // The popover is drawn last in the bar so it sits on top of the telemetry.
-                DrawMoreActionsPopover(eco, config, moreBtnW, isMobileHUD ? 78 : 56);
+                DrawMoreActionsPopover(eco, config, moreBtnX, isMobileHUD ? 78 : 56);
             }
         }
 
@@ -2000,7 +2000,7 @@ namespace Evolution.Rendering
 
             Raylib.DrawCircleV(center, radius, btnBg);
             Raylib.DrawCircleLines((int)center.X, (int)center.Y, radius, btnBorder);
-            IconSystem.DrawIcon(IconType.Eye, center, 18f, btnIcon, 2.0f); // Olho icon is semantically correct (show/hide visibility)
+            IconSystem.DrawIcon(IconType.Eye, center, 18f, btnIcon, 2.0f); // Eye icon: show/hide
 
             if (hovered)
             {
@@ -2013,10 +2013,10 @@ namespace Evolution.Rendering
             // Android shows a shorter three-line summary and returns before the desktop layout.
             if (OperatingSystem.IsAndroid())
             {
-                int hudW = 380; // Aumentado de 290 para comportar os textos em português sem corte súbito
+                int hudW = 380; // Largura que comporta os textos em português sem corte
                 int hudH = 148;
                 int hudX = 12;
-                int hudY = 82; // Abaixado de 72 para 82 para evitar sobreposição com a barra no Mobile
+                int hudY = 82; // Abaixo da barra superior no Mobile, sem sobreposição
 
                 Rectangle hudRect = new Rectangle(hudX, hudY, hudW, hudH);
                 Raylib.DrawRectangleRounded(hudRect, 0.08f, 6, UITheme.BgPanel);
@@ -2027,10 +2027,9 @@ namespace Evolution.Rendering
                 int textOffset = 22;
 
                 int fsh = UITheme.FontSizeSmall;
-                int fontBold = UITheme.FontSizeRegular;
 
                 IconSystem.DrawIcon(IconType.Dna, new System.Numerics.Vector2(tx + 6, ty + 8), 18f, UITheme.AccentCyan, 2.0f);
-                UITheme.DrawTextBold(Localization.Loc.T("ECOSSISTEMA AQUÁTICO", "AQUATIC ECOSYSTEM"), tx + 22, ty, fontBold, UITheme.AccentCyan);
+                UITheme.DrawTextBold(Localization.Loc.T("ECOSSISTEMA AQUÁTICO", "AQUATIC ECOSYSTEM"), tx + 22, ty, UITheme.FontSizeRegular, UITheme.AccentCyan);
                 ty += textOffset + 4;
 
                 // Separação taxa Herbívora / Carnívora
@@ -2058,7 +2057,7 @@ namespace Evolution.Rendering
             }
 
             int hudW_PC = 360;
-            int hudH_PC = 315; // Aumentado para 9 linhas de informações sem cortes
+            int hudH_PC = 315; // Altura para 9 linhas de informações sem cortes
             int hudX_PC = 12;
             int hudY_PC = 64;
 
@@ -2142,53 +2141,53 @@ namespace Evolution.Rendering
 
             int tx = x + 14;
             int ty = y + 10;
-            int fsh = isMobile ? 25 : 19;
+            int lineStep = isMobile ? 25 : 19;
 
             string feedTag = c.Mouth.Type == MouthType.Herbivore ? Localization.Loc.T("Herbívora (Plâncton)", "Herbivore (Plankton)") : Localization.Loc.T("Carnívora (Predador)", "Carnivore (Predator)");
             string origin = c.SpeciesId == 3 ? Localization.Loc.T("Linhagem do Jogador", "Player Lineage") : Localization.Loc.T("Fauna Nativa", "Native Fauna");
 
             IconSystem.DrawIcon(IconType.Eye, new System.Numerics.Vector2(tx + 6, ty + 6), 16f, UITheme.AccentGold, 2.0f);
             UITheme.DrawTextBold($"{Localization.Loc.T("ESPÉCIME", "SPECIMEN")} #{c.Id} ({Localization.Loc.TranslateSpeciesName(c.LineageName)})", tx + 20, ty, UITheme.FontSizeRegular, UITheme.AccentGold);
-            ty += fsh;
+            ty += lineStep;
             UITheme.DrawText($"{Localization.Loc.T("Origem", "Origin")}: {origin} | {feedTag}", tx, ty, UITheme.FontSizeSmall, UITheme.AccentCyan);
-            ty += fsh;
+            ty += lineStep;
             UITheme.DrawText($"{Localization.Loc.T("Energia", "Energy")}: {c.Metabolism.Energy:F1} / {c.Metabolism.MaxEnergy:F0} J", tx, ty, UITheme.FontSizeSmall, UITheme.TextPrimary);
-            ty += fsh;
+            ty += lineStep;
             bool ready = c.Metabolism.IsReceptiveToMating(config);
             // Reproduction status priority is: courting, receptive, cooldown, immature or low
             // energy.
             string maturityStr = c.CurrentMatingPartnerId != -1 ? $"{Localization.Loc.T("Em Corte com", "Courting")} #{c.CurrentMatingPartnerId}" : ready ? Localization.Loc.T("Receptivo (Procurando Par)", "Receptive (Seeking Mate)") : c.MatingCooldownTimer > 0 ? $"{Localization.Loc.T("Recarga", "Cooldown")} ({c.MatingCooldownTimer:F1}s)" : Localization.Loc.T("Imaturo / Baixa Energia", "Immature / Low Energy");
             Color matColor = c.CurrentMatingPartnerId != -1 ? UITheme.AccentGold : ready ? UITheme.AccentGreen : UITheme.TextMuted;
             UITheme.DrawTextBold($"{Localization.Loc.T("Aptidão NEAT", "NEAT Fitness")}: {c.Genome.Fitness:F1}", tx, ty, UITheme.FontSizeRegular, UITheme.AccentGreen);
-            ty += fsh;
+            ty += lineStep;
 
             // Métricas Tróficas e Predatórias
             UITheme.DrawText(Localization.Loc.T("-- Telemetria Alimentícia & Predatória --", "-- Feeding & Predatory Telemetry --"), tx, ty, UITheme.FontSizeSmall, UITheme.TextMuted);
-            ty += fsh - 2;
+            ty += lineStep - 2;
             if (c.Mouth.Type == MouthType.Herbivore)
             {
                 UITheme.DrawText($"{Localization.Loc.T("Pellets Coletados", "Pellets Collected")}: {c.Metabolism.TotalPelletsEaten} ({c.Metabolism.TotalBiomassGained:F0} J)", tx, ty, UITheme.FontSizeSmall, UITheme.AccentGold);
-                ty += fsh - 2;
+                ty += lineStep - 2;
             }
             else
             {
                 UITheme.DrawText($"{Localization.Loc.T("Caça", "Hunting")}: {c.Metabolism.TotalPreyBitten} {Localization.Loc.T("mordidas", "bites")} ({c.Metabolism.TotalPredatoryEnergyGained:F0} J)", tx, ty, UITheme.FontSizeSmall, UITheme.AccentCrimson);
-                ty += fsh - 2;
+                ty += lineStep - 2;
             }
 
             // Métricas Locômotoras e Bioenergéticas
             UITheme.DrawText(Localization.Loc.T("-- Telemetria Bioenergética & Locomotora --", "-- Bioenergetic & Locomotor Telemetry --"), tx, ty, UITheme.FontSizeSmall, UITheme.TextMuted);
-            ty += fsh - 2;
+            ty += lineStep - 2;
             UITheme.DrawText($"{Localization.Loc.T("Distância", "Distance")}: {c.Metabolism.TotalDistanceTraveled:F0} px | {Localization.Loc.T("Empuxo", "Thrust")}: {c.TotalForwardThrust:F0} px", tx, ty, UITheme.FontSizeSmall, UITheme.AccentCyan);
-            ty += fsh - 2;
+            ty += lineStep - 2;
             UITheme.DrawText($"{Localization.Loc.T("Gasto Muscular", "Muscle Cost")}: {c.Metabolism.TotalWorkEnergyBurned:F0} J | {Localization.Loc.T("Basal", "Basal")}: {c.Metabolism.TotalBasalEnergyBurned:F0} J", tx, ty, UITheme.FontSizeSmall, UITheme.TextSecondary);
-            ty += fsh - 2;
+            ty += lineStep - 2;
 
             UITheme.DrawText($"{Localization.Loc.T("Reprodução", "Reproduction")}: {maturityStr} | {Localization.Loc.T("Vínculos", "Bonds")}: {c.TotalLiveMatingBondsFormed}", tx, ty, UITheme.FontSizeSmall, matColor);
-            ty += fsh - 2;
+            ty += lineStep - 2;
 
             UITheme.DrawText($"{Localization.Loc.T("Dano Sofrido", "Damage Taken")}: {c.TotalDamageTaken:F1} | {Localization.Loc.T("Imóvel", "Idle")}: {c.Metabolism.TotalIdleTime:F1}s", tx, ty, UITheme.FontSizeSmall, UITheme.AccentCrimson);
-            ty += fsh;
+            ty += lineStep;
             UITheme.DrawText(isMobile ? Localization.Loc.T("Toque no oceano para desmarcar", "Tap ocean to deselect") : Localization.Loc.T("Clique direito no oceano para desmarcar", "Right click ocean to deselect"), tx, ty, UITheme.FontSizeSmall, UITheme.TextMuted);
         }
 

@@ -62,12 +62,12 @@ public sealed class SpeciesPanelModal
 
         bool isMobile = OperatingSystem.IsAndroid();
         int panelWidth = isMobile ? 340 : 320;
-        int rowHeight = isMobile ? 46 : 38;
-        int headerHeight = isMobile ? 34 : 28;
+        int headerHeight = isMobile ? 46 : 38;
+        int rowHeight = isMobile ? 34 : 28;
         // Collapsed, the panel is only the header row. Expanded, it reserves at least one row so
         // the empty-state message fits, plus 16 px padding. For example, three species on desktop
         // give 38 + 3*28 + 16 = 138 px.
-        int panelHeight = IsCollapsed ? rowHeight : rowHeight + Math.Max(1, speciesGroups.Count) * headerHeight + 16;
+        int panelHeight = IsCollapsed ? headerHeight : headerHeight + Math.Max(1, speciesGroups.Count) * rowHeight + 16;
         // The panel is anchored to the right edge with a 16 px margin, so it follows window
         // resizes.
         int panelX = screenWidth - panelWidth - 16;
@@ -78,9 +78,9 @@ public sealed class SpeciesPanelModal
         Raylib.DrawRectangleRoundedLines(panelRect, 0.05f, 6, 1.0f, UITheme.BorderSubtle);
 
         // Header
-        Rectangle headerRect = new Rectangle(panelX, panelY, panelWidth, rowHeight);
+        Rectangle headerRect = new Rectangle(panelX, panelY, panelWidth, headerHeight);
         Raylib.DrawRectangleRounded(headerRect, 0.05f, 6, UITheme.BgPanelAlt);
-        IconSystem.DrawIcon(IconType.Dna, new Vector2(panelX + 18, panelY + rowHeight * 0.5f), isMobile ? 20f : UITheme.IconSizeSmall, UITheme.AccentCyan);
+        IconSystem.DrawIcon(IconType.Dna, new Vector2(panelX + 18, panelY + headerHeight * 0.5f), isMobile ? 20f : UITheme.IconSizeSmall, UITheme.AccentCyan);
 
         UITheme.DrawTextBold(Loc.T($"ESPÉCIES ATIVAS ({speciesGroups.Count})", $"ACTIVE SPECIES ({speciesGroups.Count})"), panelX + 34, panelY + (isMobile ? 13 : 10), UITheme.FontSizeRegular, UITheme.AccentCyan);
 
@@ -102,7 +102,7 @@ public sealed class SpeciesPanelModal
         // skipped.
         if (IsCollapsed) return;
 
-        int currentY = panelY + rowHeight + 6;
+        int currentY = panelY + headerHeight + 6;
         if (speciesGroups.Count == 0)
         {
             UITheme.DrawText(Loc.T("Nenhum organismo vivo", "No living organisms"), panelX + 20, currentY + 6, UITheme.FontSizeSmall, UITheme.TextMuted);
@@ -131,7 +131,7 @@ public sealed class SpeciesPanelModal
             string deltaStr = delta > 0 ? $"+{delta}" : (delta < 0 ? $"{delta}" : "=");
             Color changeColor = delta > 0 ? UITheme.AccentGreen : (delta < 0 ? UITheme.AccentCrimson : UITheme.TextMuted);
 
-            Rectangle rowRect = new Rectangle(panelX + 6, currentY, panelWidth - 12, headerHeight);
+            Rectangle rowRect = new Rectangle(panelX + 6, currentY, panelWidth - 12, rowHeight);
             // Hover highlight and selection use the unexpanded row rectangle. A press selects the
             // first member of the group in enumeration order, not any particular creature.
             if (Raylib.CheckCollisionPointRec(mousePos, rowRect))
@@ -156,7 +156,7 @@ public sealed class SpeciesPanelModal
             UITheme.DrawText($"{count} ({popPct:F0}%)", panelX + (isMobile ? 180 : 175), currentY + (isMobile ? 8 : 5), labelFontSize, UITheme.TextSecondary);
             UITheme.DrawTextBold(deltaStr, panelX + panelWidth - (isMobile ? 40 : 38), currentY + (isMobile ? 8 : 5), labelFontSize, changeColor);
 
-            currentY += headerHeight;
+            currentY += rowHeight;
         }
     }
 
