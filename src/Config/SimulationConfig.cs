@@ -398,12 +398,12 @@ public sealed class SimulationConfig
     public double EliteInjectionRate { get; set; } = 0.08;
 
     /// <summary>
-    /// Divisões discretas do eixo Kuramoto na grade QuES.
+    /// Divisões discretas do eixo Kuramoto na grade QD (MAP-Elites).
     /// </summary>
     public int QDGridKuramotoBins { get; set; } = 3;
 
     /// <summary>
-    /// Divisões discretas do eixo velocidade term na grade QuES.
+    /// Divisões discretas do eixo velocidade term na grade QD (MAP-Elites).
     /// </summary>
     public int QDGridVelocityBins { get; set; } = 3;
 
@@ -536,7 +536,7 @@ public sealed class SimulationConfig
     public double PlasticityGainMax { get; set; } = 9.0;
 
     // =========================================================
-    // GEOGRAFIA E CRUZAMENTO HyperENA T
+    // GEOGRAFIA E CRUZAMENTO HyperNEAT
     // =========================================================
 
     /// <summary>

@@ -232,12 +232,12 @@ public sealed class CreatureEditor
             }
         }
 
-        bool evolutionWindowsOffset = OperatingSystem.IsAndroid();
+        bool isAndroid = OperatingSystem.IsAndroid();
         // Clicks over the toolbar, top bar and bottom panel are excluded from canvas editing. The
         // Android margins are larger to match the larger Android UI sizes used when drawing.
-        bool uiHovered = mousePos.X < (evolutionWindowsOffset ? 190 : 145)
-            || mousePos.Y < (evolutionWindowsOffset ? 104 : 85)
-            || mousePos.Y > screenH - (evolutionWindowsOffset ? 120 : 110)
+        bool uiHovered = mousePos.X < (isAndroid ? 190 : 145)
+            || mousePos.Y < (isAndroid ? 104 : 85)
+            || mousePos.Y > screenH - (isAndroid ? 120 : 110)
             || IsNativeProportionsModalOpen
             || IsSavedListOpen;
 
@@ -743,7 +743,7 @@ public sealed class CreatureEditor
                 {
                     float t = (float)i / segments;
                     var basePoint = pA + unit * (t * len);
-                    float side = (i % 2 == 1) ? (float)1.0 : (float)-1.0;
+                    float side = (i % 2 == 1) ? 1f : -1f;
                     // The sine envelope brings the wave amplitude to 0 at both ends, so the muscle
                     // meets its joints.
                     float envelope = (float)Math.Sin(t * Math.PI);
@@ -905,19 +905,19 @@ public sealed class CreatureEditor
                     // Range and eyeball radius are in canvas units, so dividing by 0.45
                     // (EditorLimbScale) and multiplying by zoom converts them to screen pixels, as
                     // CanvasToScreen does.
-                    float scope = (float)(s.Range / 0.45f) * _canvasZoom;
+                    float scope = (float)(s.Range / EditorLimbScale) * _canvasZoom;
                     var dirLeft = new Vector2((float)Math.Cos(currentAngle - halfFov), (float)Math.Sin(currentAngle - halfFov));
                     var dirRight = new Vector2((float)Math.Cos(currentAngle + halfFov), (float)Math.Sin(currentAngle + halfFov));
 
-                    var endTip = tipScreen + dirLeft * scope;
-                    var endBottom = tipScreen + dirRight * scope;
+                    var endLeft = tipScreen + dirLeft * scope;
+                    var endRight = tipScreen + dirRight * scope;
                     var endCenter = tipScreen + dir * scope;
 
-                    Raylib.DrawLineEx(tipScreen, endTip, 1.2f * _canvasZoom, new Color(255, 200, 40, 160));
-                    Raylib.DrawLineEx(tipScreen, endBottom, 1.2f * _canvasZoom, new Color(255, 200, 40, 160));
-                    Raylib.DrawLineEx(endTip, endBottom, 1.0f * _canvasZoom, new Color(255, 200, 40, 100));
+                    Raylib.DrawLineEx(tipScreen, endLeft, 1.2f * _canvasZoom, new Color(255, 200, 40, 160));
+                    Raylib.DrawLineEx(tipScreen, endRight, 1.2f * _canvasZoom, new Color(255, 200, 40, 160));
+                    Raylib.DrawLineEx(endLeft, endRight, 1.0f * _canvasZoom, new Color(255, 200, 40, 100));
 
-                    float visEyeball = (float)(s.EyeballRadius / 0.45f) * _canvasZoom;
+                    float visEyeball = (float)(s.EyeballRadius / EditorLimbScale) * _canvasZoom;
                     Raylib.DrawCircleV(tipScreen, visEyeball, Color.White);
                     Raylib.DrawCircleLines((int)tipScreen.X, (int)tipScreen.Y, visEyeball, JointOutline);
                     Raylib.DrawCircleV(tipScreen + dir * (visEyeball * EditorLimbScale), visEyeball * EditorLimbScale, new Color(20, 25, 35, 255));
@@ -927,8 +927,8 @@ public sealed class CreatureEditor
                         Raylib.DrawCircleLines((int)tipScreen.X, (int)tipScreen.Y, visEyeball + 3 * _canvasZoom, UITheme.AccentGold);
                         Raylib.DrawCircleV(tipScreen, 4 * _canvasZoom, UITheme.AccentGold);
                         Raylib.DrawCircleV(endCenter, 5 * _canvasZoom, UITheme.AccentCyan);
-                        Raylib.DrawCircleV(endTip, 4.5f * _canvasZoom, UITheme.AccentGold);
-                        Raylib.DrawCircleV(endBottom, 4.5f * _canvasZoom, UITheme.AccentGold);
+                        Raylib.DrawCircleV(endLeft, 4.5f * _canvasZoom, UITheme.AccentGold);
+                        Raylib.DrawCircleV(endRight, 4.5f * _canvasZoom, UITheme.AccentGold);
                         UITheme.DrawText(Localization.Loc.T($"FOV: {s.FOV:F0}° | Alcance: {s.Range:F0}px | Haste: {s.StalkLength:F0}px", $"FOV: {s.FOV:F0}° | Range: {s.Range:F0}px | Stalk: {s.StalkLength:F0}px"), (int)tipScreen.X - 60, (int)tipScreen.Y - (int)(visEyeball + 16 * _canvasZoom), 11, TextDark);
                     }
                     break;
@@ -936,7 +936,7 @@ public sealed class CreatureEditor
 
                 case SensorOrganType.Antenna:
                 {
-                    var currentWait = baseScreen;
+                    var currentPoint = baseScreen;
                     int segs = Math.Max(2, s.SegmentCount);
                     // Each segment is StalkLength / segs in canvas units, converted to screen
                     // pixels by dividing by EditorLimbScale and multiplying by zoom.
@@ -944,17 +944,17 @@ public sealed class CreatureEditor
 
                     for (int k = 1; k <= segs; k++)
                     {
-                        var nextWait = baseScreen + dir * (k * segLen);
-                        Raylib.DrawLineEx(currentWait, nextWait, 2.4f * _canvasZoom, new Color(0, 230, 190, 240));
-                        Raylib.DrawCircleV(nextWait, 2.2f * _canvasZoom, new Color(0, 255, 220, 255));
-                        currentWait = nextWait;
+                        var nextPoint = baseScreen + dir * (k * segLen);
+                        Raylib.DrawLineEx(currentPoint, nextPoint, 2.4f * _canvasZoom, new Color(0, 230, 190, 240));
+                        Raylib.DrawCircleV(nextPoint, 2.2f * _canvasZoom, new Color(0, 255, 220, 255));
+                        currentPoint = nextPoint;
                     }
 
-                    Raylib.DrawCircleV(currentWait, 4 * _canvasZoom, UITheme.AccentGold);
+                    Raylib.DrawCircleV(currentPoint, 4 * _canvasZoom, UITheme.AccentGold);
                     if (isSelected)
                     {
-                        Raylib.DrawCircleLines((int)currentWait.X, (int)currentWait.Y, 7 * _canvasZoom, UITheme.AccentGold);
-                        UITheme.DrawText(Localization.Loc.T($"Antena: {s.StalkLength:F0}px ({segs} nós)", $"Antenna: {s.StalkLength:F0}px ({segs} nodes)"), (int)currentWait.X - 35, (int)currentWait.Y - 18, 11, TextDark);
+                        Raylib.DrawCircleLines((int)currentPoint.X, (int)currentPoint.Y, 7 * _canvasZoom, UITheme.AccentGold);
+                        UITheme.DrawText(Localization.Loc.T($"Antena: {s.StalkLength:F0}px ({segs} nós)", $"Antenna: {s.StalkLength:F0}px ({segs} nodes)"), (int)currentPoint.X - 35, (int)currentPoint.Y - 18, 11, TextDark);
                     }
                     break;
                 }
@@ -967,23 +967,23 @@ public sealed class CreatureEditor
                     float harmonicAngle = AppendageTransform.ResolveCiliaHarmonicAngle(0f, currentAngle, _editorAnimationTime, (float)s.Frequency, (float)s.Amplitude, (float)s.PhaseOffset);
                     var tDir = new Vector2(MathF.Cos(harmonicAngle), MathF.Sin(harmonicAngle));
 
-                    var currentWait = baseScreen;
+                    var currentPoint = baseScreen;
                     int segs = Math.Max(2, s.SegmentCount);
                     float segLen = (float)(s.StalkLength / (segs * EditorLimbScale)) * _canvasZoom;
 
                     for (int k = 1; k <= segs; k++)
                     {
-                        var nextWait = baseScreen + tDir * (k * segLen);
-                        Raylib.DrawLineEx(currentWait, nextWait, 2.0f * _canvasZoom, new Color(0, 200, 255, 200));
-                        Raylib.DrawCircleV(nextWait, 1.5f * _canvasZoom, new Color(100, 255, 240, 255));
-                        currentWait = nextWait;
+                        var nextPoint = baseScreen + tDir * (k * segLen);
+                        Raylib.DrawLineEx(currentPoint, nextPoint, 2.0f * _canvasZoom, new Color(0, 200, 255, 200));
+                        Raylib.DrawCircleV(nextPoint, 1.5f * _canvasZoom, new Color(100, 255, 240, 255));
+                        currentPoint = nextPoint;
                     }
 
-                    Raylib.DrawCircleV(currentWait, 3.5f * _canvasZoom, isSelected ? UITheme.AccentGold : UITheme.AccentCyan);
+                    Raylib.DrawCircleV(currentPoint, 3.5f * _canvasZoom, isSelected ? UITheme.AccentGold : UITheme.AccentCyan);
                     if (isSelected)
                     {
-                        Raylib.DrawCircleLines((int)currentWait.X, (int)currentWait.Y, 7 * _canvasZoom, UITheme.AccentGold);
-                        UITheme.DrawText(Localization.Loc.T($"Pelo: {s.StalkLength:F0}px (Harmônico {s.Frequency:F1}Hz)", $"Cilium: {s.StalkLength:F0}px (Harmonic {s.Frequency:F1}Hz)"), (int)currentWait.X - 45, (int)currentWait.Y - 18, 11, TextDark);
+                        Raylib.DrawCircleLines((int)currentPoint.X, (int)currentPoint.Y, 7 * _canvasZoom, UITheme.AccentGold);
+                        UITheme.DrawText(Localization.Loc.T($"Pelo: {s.StalkLength:F0}px (Harmônico {s.Frequency:F1}Hz)", $"Cilium: {s.StalkLength:F0}px (Harmonic {s.Frequency:F1}Hz)"), (int)currentPoint.X - 45, (int)currentPoint.Y - 18, 11, TextDark);
                     }
                     break;
                 }
@@ -994,15 +994,15 @@ public sealed class CreatureEditor
 
     private void DrawToolbar()
     {
-        bool uiPortraitOffset = OperatingSystem.IsAndroid();
-        int panelX = uiPortraitOffset ? 14 : 12;
-        int panelY = uiPortraitOffset ? 104 : 88;
-        int btnW = uiPortraitOffset ? 168 : 125;
-        int btnH = uiPortraitOffset ? 48 : 34;
-        int gap = uiPortraitOffset ? 5 : 6;
+        bool isAndroid = OperatingSystem.IsAndroid();
+        int panelX = isAndroid ? 14 : 12;
+        int panelY = isAndroid ? 104 : 88;
+        int btnW = isAndroid ? 168 : 125;
+        int btnH = isAndroid ? 48 : 34;
+        int gap = isAndroid ? 5 : 6;
 
-        int panelW = uiPortraitOffset ? 182 : 138;
-        int panelH = uiPortraitOffset ? 590 : 465;
+        int panelW = isAndroid ? 182 : 138;
+        int panelH = isAndroid ? 590 : 465;
         Raylib.DrawRectangleRounded(
             new Rectangle(panelX - 6, panelY - 8, panelW, panelH),
             0.05f, 6, UITheme.BgPanel);
@@ -1011,12 +1011,7 @@ public sealed class CreatureEditor
             0.05f, 6, 1.2f, UITheme.BorderSubtle);
 
         var moveBtnRect = new Rectangle(panelX, panelY, btnW, btnH);
-        string moveLabel = Localization.Loc.T("Mover", "Move");
-        IconType moveIcon = IconType.Move;
-        bool moveIsActive = CurrentTool == EditorTool.Move;
-        bool moveIsHot = false;
-        string moveTooltip = Localization.Loc.T("Mover juntas e ajustar hastes/cones de sensores", "Move joints and adjust sensor stalks/cones");
-        if (UIButton.Draw(moveBtnRect, moveLabel, moveIcon, moveIsActive, moveIsHot, tooltip: moveTooltip, layout: ButtonLayout.IconAndText))
+        if (UIButton.Draw(moveBtnRect, Localization.Loc.T("Mover", "Move"), IconType.Move, CurrentTool == EditorTool.Move, false, tooltip: Localization.Loc.T("Mover juntas e ajustar hastes/cones de sensores", "Move joints and adjust sensor stalks/cones"), layout: ButtonLayout.IconAndText))
         {
             CurrentTool = EditorTool.Move;
             _linkStartJointIndex = -1;
@@ -1090,11 +1085,11 @@ public sealed class CreatureEditor
 
         Raylib.DrawLine(panelX, panelY, panelX + btnW, panelY, UITheme.BorderSubtle);
         panelY += 4;
-        UITheme.DrawText(Localization.Loc.T("ESCALA GERAL", "OVERALL SCALE"), panelX + 16, panelY, uiPortraitOffset ? 14 : 9, UITheme.TextMuted);
-        panelY += uiPortraitOffset ? 15 : 13;
+        UITheme.DrawText(Localization.Loc.T("ESCALA GERAL", "OVERALL SCALE"), panelX + 16, panelY, isAndroid ? 14 : 9, UITheme.TextMuted);
+        panelY += isAndroid ? 15 : 13;
         
         int halfW = (btnW - 4) / 2;
-        int scaleBtnH = uiPortraitOffset ? 34 : 26;
+        int scaleBtnH = isAndroid ? 34 : 26;
         
         var minusScaleBtn = new Rectangle(panelX, panelY, halfW, scaleBtnH);
         if (UIButton.Draw(minusScaleBtn, "-10%", IconType.None, false, false, UITheme.AccentCyan, tooltip: Localization.Loc.T("Reduzir escala de todos os membros (-10%)", "Reduce morphology scale (-10%)"), layout: ButtonLayout.IconAndText))
@@ -1115,9 +1110,9 @@ public sealed class CreatureEditor
 
     private void DrawTopBar(int screenW, int screenH)
     {
-        bool uiPortraitOffset = OperatingSystem.IsAndroid();
-        int topBarH = uiPortraitOffset ? 104 : 78;
-        int topBarFieldH = uiPortraitOffset ? 48 : 28;
+        bool isAndroid = OperatingSystem.IsAndroid();
+        int topBarH = isAndroid ? 104 : 78;
+        int topBarFieldH = isAndroid ? 48 : 28;
 
         // Top bar clean white instead of gray
         Raylib.DrawRectangle(0, 0, screenW, topBarH, new Color(255, 255, 255, 245));
@@ -1153,13 +1148,13 @@ public sealed class CreatureEditor
         
         Raylib.DrawRectangleRec(nameRect, _isEditingName ? new Color(240, 248, 255, 255) : new Color(245, 245, 248, 255));
         Raylib.DrawRectangleLinesEx(nameRect, 1.2f, _isEditingName ? UITheme.AccentCyan : new Color(200, 205, 215, 255));
-        UITheme.DrawText(Template.Name + (_isEditingName ? "_" : ""), 18, uiPortraitOffset ? 20 : 18, uiPortraitOffset ? 19 : 14, TextDark);
+        UITheme.DrawText(Template.Name + (_isEditingName ? "_" : ""), 18, isAndroid ? 20 : 18, isAndroid ? 19 : 14, TextDark);
 
         // Biochemical palettes slider
         int pX = 12;
-        int cellSize = uiPortraitOffset ? 34 : 24;
-        int cellH = uiPortraitOffset ? 34 : 22;
-        int paletteY = uiPortraitOffset ? 62 : 46;
+        int cellSize = isAndroid ? 34 : 24;
+        int cellH = isAndroid ? 34 : 22;
+        int paletteY = isAndroid ? 62 : 46;
         for (int i = 0; i < BioluminescentPalettes.Length; i++)
         {
             var pal = BioluminescentPalettes[i];
@@ -1177,7 +1172,7 @@ public sealed class CreatureEditor
         // BUTTON CLUSTER START
         int btnStart = nameInputW + 24;
 
-        int saveBtnW = uiPortraitOffset ? 128 : 82;
+        int saveBtnW = isAndroid ? 128 : 82;
         if (UIButton.Draw(new Rectangle(btnStart, 10, saveBtnW, topBarFieldH), Localization.Loc.T("Salvar", "Save"), IconType.Save, false, false, new Color(35, 145, 100, 255), Localization.Loc.T("Salvar criatura no catálogo", "Save creature to catalog"), layout: ButtonLayout.IconAndText))
         {
             if (!Template.IsValid())
@@ -1197,7 +1192,7 @@ public sealed class CreatureEditor
         
         var allTemplates = Repository.GetAll();
         string catalogLabel = $"{Localization.Loc.T("Criaturas", "Creatures")} ({allTemplates.Count})";
-        int catalogBtnW = uiPortraitOffset ? 186 : 135;
+        int catalogBtnW = isAndroid ? 186 : 135;
         if (UIButton.Draw(new Rectangle(savedListBtnX, 10, catalogBtnW, topBarFieldH), catalogLabel, IconType.List, false, false, UITheme.AccentCyan, Localization.Loc.T("Abrir catálogo de criaturas salvas", "Open saved creature catalog"), layout: ButtonLayout.IconAndText))
         {
             IsSavedListOpen = true;
@@ -1205,7 +1200,7 @@ public sealed class CreatureEditor
         }
 
         int resetBtnX = savedListBtnX + (catalogBtnW + 8);
-        int resetBtnW = uiPortraitOffset ? 116 : 78;
+        int resetBtnW = isAndroid ? 116 : 78;
         if (UIButton.Draw(new Rectangle(resetBtnX, 10, resetBtnW, topBarFieldH), Localization.Loc.T("Limpar", "Clear"), IconType.Trash, false, false, UITheme.AccentCrimson, Localization.Loc.T("Limpar o modelo anatômico atual", "Clear current anatomical model"), layout: ButtonLayout.IconAndText))
         {
             Template.Clear();
@@ -1214,8 +1209,8 @@ public sealed class CreatureEditor
             _selectedSensorIndex = -1;
         }
 
-        int langBtnW = uiPortraitOffset ? 86 : 68;
-        int langBtnH = uiPortraitOffset ? 48 : 28;
+        int langBtnW = isAndroid ? 86 : 68;
+        int langBtnH = isAndroid ? 48 : 28;
         int langBtnX = screenW - langBtnW - 12;
         int langBtnY = 10;
         Rectangle langBtnRect = new Rectangle(langBtnX, langBtnY, langBtnW, langBtnH);
@@ -1230,7 +1225,7 @@ public sealed class CreatureEditor
         Raylib.DrawRectangleRec(langBtnRect, isLangHovered ? new Color(235, 244, 255, 255) : new Color(245, 247, 250, 255));
         Raylib.DrawRectangleLinesEx(langBtnRect, 1.4f, isLangHovered ? UITheme.AccentCyan : new Color(190, 205, 220, 255));
         
-        int langFontSize = uiPortraitOffset ? 18 : 13;
+        int langFontSize = isAndroid ? 18 : 13;
         int langTextY = (int)(langBtnRect.Y + (langBtnRect.Height - langFontSize) / 2f);
         int ptWidth = UITheme.MeasureText("PT", langFontSize);
         int slashWidth = UITheme.MeasureText("/", langFontSize);
@@ -1262,7 +1257,7 @@ public sealed class CreatureEditor
         }
 
         // Right of the top bar: persistence mode toggle
-        int persistWButton = uiPortraitOffset ? 280 : 210;
+        int persistWButton = isAndroid ? 280 : 210;
         int persistX = audioBtnX - persistWButton - 8;
         Rectangle persistRect = new Rectangle(persistX, 10, persistWButton, topBarFieldH);
         if (Raylib.CheckCollisionPointRec(mousePosLang, persistRect) && IsPointerClick())
@@ -1280,18 +1275,18 @@ public sealed class CreatureEditor
         }
         UITheme.DrawText(
             Template.AddToNativePool ? Localization.Loc.T("Spawna na Simulação", "Spawns in Simulation") : Localization.Loc.T("Só Criatura do Jogador", "Player Only"),
-            persistX + 28, uiPortraitOffset ? 20 : 18, uiPortraitOffset ? 17 : 11,
+            persistX + 28, isAndroid ? 20 : 18, isAndroid ? 17 : 11,
             Template.AddToNativePool ? new Color(20, 120, 60, 255) : TextDark);
 
         int presetBtnX = nameInputW + 24;
-        int presetBtnH = uiPortraitOffset ? 36 : 22;
-        int presetY = uiPortraitOffset ? 62 : 46;
+        int presetBtnH = isAndroid ? 36 : 22;
+        int presetY = isAndroid ? 62 : 46;
         string[] presetNames = Evolution.Localization.Loc.IsEnglish ? new[] { "Fish", "Snake", "Manta", "Jellyfish", "Eel", "Trilobite", "Cephalopod" } : new[] { "Peixe", "Serpente", "Manta", "Medusa", "Enguia", "Trilobita", "Cefalópode" };
         for (int i = 0; i < presetNames.Length; i++)
         {
             // Each preset button width is shared across the remaining presets, kept between 52 and
             // 70/104 px. The loop stops once a button would overlap the persistence toggle.
-            int btnW = Math.Min(uiPortraitOffset ? 104 : 70, Math.Max(52, (persistX - presetBtnX - 20) / (presetNames.Length - i)));
+            int btnW = Math.Min(isAndroid ? 104 : 70, Math.Max(52, (persistX - presetBtnX - 20) / (presetNames.Length - i)));
             if (presetBtnX + btnW > persistX - 10) break;
             
             if (DrawTextButton(presetNames[i], presetBtnX, presetY, btnW, presetBtnH))
@@ -1313,58 +1308,58 @@ public sealed class CreatureEditor
 
     private void DrawBottomEvolvePanel(int screenW, int screenH)
     {
-        bool uiPortraitOffset = OperatingSystem.IsAndroid();
-        int bottomBarH = uiPortraitOffset ? 118 : 96;
+        bool isAndroid = OperatingSystem.IsAndroid();
+        int bottomBarH = isAndroid ? 118 : 96;
         int panelY = screenH - bottomBarH;
         Raylib.DrawRectangle(0, panelY, screenW, bottomBarH, new Color(255, 255, 255, 245));
         Raylib.DrawLine(0, panelY, screenW, panelY, new Color(210, 215, 225, 255));
 
         int startX = 15;
-        int playerFontSize = uiPortraitOffset ? 18 : 12;
-        int labelFontSize = uiPortraitOffset ? 20 : 14;
-        int playerRowH = uiPortraitOffset ? 28 : 18;
-        int labelRowH = uiPortraitOffset ? 30 : 20;
+        int playerFontSize = isAndroid ? 18 : 12;
+        int labelFontSize = isAndroid ? 20 : 14;
+        int playerRowH = isAndroid ? 28 : 18;
+        int labelRowH = isAndroid ? 30 : 20;
 
         UITheme.DrawText($"{Localization.Loc.T("Jogador", "Player")}: {PlayerSpawnCount} {Localization.Loc.T("seres", "orgs")}", startX + 6, panelY + 8, playerFontSize, new Color(200, 80, 20, 255));
         // Player count stays in [1, 120] and native count in [0, 180].
-        if (DrawTextButton("-5", startX + (uiPortraitOffset ? 120 : 112), panelY + 6, 24, playerRowH)) PlayerSpawnCount = Math.Max(1, PlayerSpawnCount - 5);
-        if (DrawTextButton("+5", startX + (uiPortraitOffset ? 148 : 136), panelY + 6, 24, playerRowH)) PlayerSpawnCount = Math.Min(120, PlayerSpawnCount + 5);
+        if (DrawTextButton("-5", startX + (isAndroid ? 120 : 112), panelY + 6, 24, playerRowH)) PlayerSpawnCount = Math.Max(1, PlayerSpawnCount - 5);
+        if (DrawTextButton("+5", startX + (isAndroid ? 148 : 136), panelY + 6, 24, playerRowH)) PlayerSpawnCount = Math.Min(120, PlayerSpawnCount + 5);
 
-        int cursorX = startX + (uiPortraitOffset ? 180 : 164);
+        int cursorX = startX + (isAndroid ? 180 : 164);
         int[] playerPresets = { 10, 20, 30, 50, 80 };
         for (int i = 0; i < playerPresets.Length; i++)
         {
             bool selected = PlayerSpawnCount == playerPresets[i];
-            if (DrawTextButton(playerPresets[i].ToString(), cursorX, panelY + 6, uiPortraitOffset ? 30 : 27, labelRowH, selected ? new Color(220, 140, 30, 255) : ButtonNormal, selected ? TextLight : TextDark))
+            if (DrawTextButton(playerPresets[i].ToString(), cursorX, panelY + 6, isAndroid ? 30 : 27, labelRowH, selected ? new Color(220, 140, 30, 255) : ButtonNormal, selected ? TextLight : TextDark))
             {
                 PlayerSpawnCount = playerPresets[i];
             }
-            cursorX += uiPortraitOffset ? 34 : 30;
+            cursorX += isAndroid ? 34 : 30;
         }
 
-        UITheme.DrawTextBold($"{Localization.Loc.T("Nativos", "Natives")}: {NativeSpawnCount} {Localization.Loc.T("seres", "orgs")}", startX + 6, panelY + (uiPortraitOffset ? 38 : 34), labelFontSize, new Color(20, 110, 160, 255));
-        if (DrawTextButton("-5", startX + (uiPortraitOffset ? 126 : 120), panelY + (uiPortraitOffset ? 36 : 32), 24, labelRowH)) NativeSpawnCount = Math.Max(0, NativeSpawnCount - 5);
-        if (DrawTextButton("+5", startX + (uiPortraitOffset ? 154 : 144), panelY + (uiPortraitOffset ? 36 : 32), 24, labelRowH)) NativeSpawnCount = Math.Min(180, NativeSpawnCount + 5);
+        UITheme.DrawTextBold($"{Localization.Loc.T("Nativos", "Natives")}: {NativeSpawnCount} {Localization.Loc.T("seres", "orgs")}", startX + 6, panelY + (isAndroid ? 38 : 34), labelFontSize, new Color(20, 110, 160, 255));
+        if (DrawTextButton("-5", startX + (isAndroid ? 126 : 120), panelY + (isAndroid ? 36 : 32), 24, labelRowH)) NativeSpawnCount = Math.Max(0, NativeSpawnCount - 5);
+        if (DrawTextButton("+5", startX + (isAndroid ? 154 : 144), panelY + (isAndroid ? 36 : 32), 24, labelRowH)) NativeSpawnCount = Math.Min(180, NativeSpawnCount + 5);
 
-        cursorX = startX + (uiPortraitOffset ? 186 : 172);
+        cursorX = startX + (isAndroid ? 186 : 172);
         int[] nativePresets = { 0, 25, 50, 80, 100 };
         for (int i = 0; i < nativePresets.Length; i++)
         {
             bool selected = NativeSpawnCount == nativePresets[i];
-            if (DrawTextButton(nativePresets[i].ToString(), cursorX, panelY + (uiPortraitOffset ? 36 : 32), uiPortraitOffset ? 30 : 27, labelRowH, selected ? ButtonActive : ButtonNormal, selected ? TextLight : TextDark))
+            if (DrawTextButton(nativePresets[i].ToString(), cursorX, panelY + (isAndroid ? 36 : 32), isAndroid ? 30 : 27, labelRowH, selected ? ButtonActive : ButtonNormal, selected ? TextLight : TextDark))
             {
                 NativeSpawnCount = nativePresets[i];
             }
-            cursorX += uiPortraitOffset ? 34 : 30;
+            cursorX += isAndroid ? 34 : 30;
         }
 
-        UITheme.DrawTextBold($"{Localization.Loc.T("Total no Mar", "Total at Sea")}: {TotalSpawnCount} {Localization.Loc.T("seres", "orgs")}", startX + 6, panelY + (uiPortraitOffset ? 70 : 64), labelFontSize, TextDark);
+        UITheme.DrawTextBold($"{Localization.Loc.T("Total no Mar", "Total at Sea")}: {TotalSpawnCount} {Localization.Loc.T("seres", "orgs")}", startX + 6, panelY + (isAndroid ? 70 : 64), labelFontSize, TextDark);
 
         string speciesModeText = NativeSpawnCount == 0 ? Localization.Loc.T("Modo: Só Jogador", "Mode: Player Only") : Localization.Loc.T("Modo: Misto", "Mode: Mixed");
         var speciesModeColor = NativeSpawnCount == 0 ? new Color(220, 110, 30, 255) : new Color(40, 140, 200, 255);
-        int species1W = uiPortraitOffset ? 85 : 72;
-        int species1H = uiPortraitOffset ? 26 : 22;
-        if (DrawTextButton(speciesModeText, startX + (uiPortraitOffset ? 186 : 172), panelY + (uiPortraitOffset ? 66 : 60), species1W, species1H, speciesModeColor, TextLight))
+        int modeBtnW = isAndroid ? 85 : 72;
+        int modeBtnH = isAndroid ? 26 : 22;
+        if (DrawTextButton(speciesModeText, startX + (isAndroid ? 186 : 172), panelY + (isAndroid ? 66 : 60), modeBtnW, modeBtnH, speciesModeColor, TextLight))
         {
             // The mode button switches between no natives and 50 natives.
             if (NativeSpawnCount > 0)
@@ -1378,18 +1373,18 @@ public sealed class CreatureEditor
         }
         string worldSizeText = SelectedWorldSize == SimulationConfig.WorldSizePreset.Large ? Localization.Loc.T("Mapa: Grande", "Map: Large") : Localization.Loc.T("Mapa: Pequeno", "Map: Small");
         var worldSizeColor = SelectedWorldSize == SimulationConfig.WorldSizePreset.Large ? new Color(40, 120, 180, 255) : new Color(160, 100, 40, 255);
-        int worldSizeBtnW = uiPortraitOffset ? 104 : 92;
-        if (DrawTextButton(worldSizeText, startX + (uiPortraitOffset ? 186 : 172) + species1W + 6, panelY + (uiPortraitOffset ? 66 : 60), worldSizeBtnW, species1H, worldSizeColor, TextLight))
+        int worldSizeBtnW = isAndroid ? 104 : 92;
+        if (DrawTextButton(worldSizeText, startX + (isAndroid ? 186 : 172) + modeBtnW + 6, panelY + (isAndroid ? 66 : 60), worldSizeBtnW, modeBtnH, worldSizeColor, TextLight))
         {
             SelectedWorldSize = SelectedWorldSize == SimulationConfig.WorldSizePreset.Small ? SimulationConfig.WorldSizePreset.Large : SimulationConfig.WorldSizePreset.Small;
         }
 
-        int evolvePanelW = uiPortraitOffset ? 150 : 120;
-        int evolvePanelH = uiPortraitOffset ? 114 : 92;
-        int evolvePanelX = screenW - evolvePanelW - (uiPortraitOffset ? 195 : 145);
+        int evolvePanelW = isAndroid ? 150 : 120;
+        int evolvePanelH = isAndroid ? 114 : 92;
+        int evolvePanelX = screenW - evolvePanelW - (isAndroid ? 195 : 145);
         int evolvePanelY = panelY;
 
-        int spawnControlsX = startX + (uiPortraitOffset ? 390 : 348);
+        int spawnControlsX = startX + (isAndroid ? 390 : 348);
         int availableMidControlsW = evolvePanelX - spawnControlsX - 18;
 
         // Species controls are shown only when there is more than 150 px between the spawn
@@ -1398,48 +1393,48 @@ public sealed class CreatureEditor
         {
             Raylib.DrawLine(spawnControlsX - 12, panelY + 8, spawnControlsX - 12, panelY + bottomBarH - 8, new Color(215, 220, 230, 255));
             UITheme.DrawTextBold(Localization.Loc.T("Espécies Nativas:", "Native Species:"), spawnControlsX, panelY + 8, labelFontSize, new Color(20, 100, 150, 255));
-            UITheme.DrawTextBold($"{DistinctNativeSpeciesCount} {Localization.Loc.T("de 15", "of 15")}", spawnControlsX + (uiPortraitOffset ? 150 : 130), panelY + 8, labelFontSize, TextDark);
-            if (DrawTextButton("-", spawnControlsX + (uiPortraitOffset ? 220 : 195), panelY + 6, uiPortraitOffset ? 30 : 24, labelRowH)) { DistinctNativeSpeciesCount = Math.Max(1, DistinctNativeSpeciesCount - 1); SyncActiveSpeciesCount(); }
-            if (DrawTextButton("+", spawnControlsX + (uiPortraitOffset ? 254 : 224), panelY + 6, uiPortraitOffset ? 30 : 24, labelRowH)) { DistinctNativeSpeciesCount = Math.Min(15, DistinctNativeSpeciesCount + 1); SyncActiveSpeciesCount(); }
+            UITheme.DrawTextBold($"{DistinctNativeSpeciesCount} {Localization.Loc.T("de 15", "of 15")}", spawnControlsX + (isAndroid ? 150 : 130), panelY + 8, labelFontSize, TextDark);
+            if (DrawTextButton("-", spawnControlsX + (isAndroid ? 220 : 195), panelY + 6, isAndroid ? 30 : 24, labelRowH)) { DistinctNativeSpeciesCount = Math.Max(1, DistinctNativeSpeciesCount - 1); SyncActiveSpeciesCount(); }
+            if (DrawTextButton("+", spawnControlsX + (isAndroid ? 254 : 224), panelY + 6, isAndroid ? 30 : 24, labelRowH)) { DistinctNativeSpeciesCount = Math.Min(15, DistinctNativeSpeciesCount + 1); SyncActiveSpeciesCount(); }
             
-            int presetCursorX = spawnControlsX + (uiPortraitOffset ? 290 : 254);
+            int presetCursorX = spawnControlsX + (isAndroid ? 290 : 254);
             int[] speciesPresets = { 2, 4, 6, 8, 12, 15 };
             for (int i = 0; i < speciesPresets.Length; i++)
             {
                 // Preset buttons that would run into the evolve panel are left out.
                 if (presetCursorX + 26 > evolvePanelX - 15) break;
                 bool selected = DistinctNativeSpeciesCount == speciesPresets[i];
-                if (DrawTextButton(speciesPresets[i].ToString(), presetCursorX, panelY + 6, uiPortraitOffset ? 30 : 24, labelRowH, selected ? new Color(30, 130, 180, 255) : ButtonNormal, selected ? TextLight : TextDark))
+                if (DrawTextButton(speciesPresets[i].ToString(), presetCursorX, panelY + 6, isAndroid ? 30 : 24, labelRowH, selected ? new Color(30, 130, 180, 255) : ButtonNormal, selected ? TextLight : TextDark))
                 {
                     DistinctNativeSpeciesCount = speciesPresets[i];
                     SyncActiveSpeciesCount();
                 }
-                presetCursorX += uiPortraitOffset ? 34 : 27;
+                presetCursorX += isAndroid ? 34 : 27;
             }
             
-            int quotaBtnW = Math.Min(uiPortraitOffset ? 280 : 230, availableMidControlsW - 10);
-            int quotaBtnH = uiPortraitOffset ? 36 : 28;
-            Rectangle quotaBtnRect = new Rectangle(spawnControlsX, panelY + (uiPortraitOffset ? 36 : 31), quotaBtnW, quotaBtnH);
+            int quotaBtnW = Math.Min(isAndroid ? 280 : 230, availableMidControlsW - 10);
+            int quotaBtnH = isAndroid ? 36 : 28;
+            Rectangle quotaBtnRect = new Rectangle(spawnControlsX, panelY + (isAndroid ? 36 : 31), quotaBtnW, quotaBtnH);
             if (UIButton.Draw(quotaBtnRect, Localization.Loc.T("Proporções & Mix de Espécies", "Species Proportions & Mix"), IconType.Config, IsNativeProportionsModalOpen, false, UITheme.AccentCyan, tooltip: Localization.Loc.T("Ajustar cotas relativas, proporções e dietas das espécies nativas", "Adjust relative quotas, proportions, and diets of native species"), fontSize: UITheme.FontSizeSmall))
             {
                 IsNativeProportionsModalOpen = !IsNativeProportionsModalOpen;
                 if (IsNativeProportionsModalOpen) _nativeProportionsJustOpenedFrames = 4;
             }
             
-            DrawProportionalBar(spawnControlsX, panelY + (uiPortraitOffset ? 76 : 63), Math.Min(availableMidControlsW, 440), uiPortraitOffset ? 24 : 18);
+            DrawProportionalBar(spawnControlsX, panelY + (isAndroid ? 76 : 63), Math.Min(availableMidControlsW, 440), isAndroid ? 24 : 18);
         }
 
         // 2. Center counters box
         Raylib.DrawRectangle(evolvePanelX, evolvePanelY, evolvePanelW, evolvePanelH, new Color(255, 255, 255, 245));
         Raylib.DrawRectangleLines(evolvePanelX, evolvePanelY, evolvePanelW, evolvePanelH, new Color(190, 200, 215, 255));
-        UITheme.DrawTextBold($"{Localization.Loc.T("Juntas:", "Joints:")}   {Template.Joints.Count}", evolvePanelX + 8, evolvePanelY + (uiPortraitOffset ? 10 : 10), labelFontSize, TextDark);
-        UITheme.DrawTextBold($"{Localization.Loc.T("Ossos:", "Bones:")}    {Template.Bones.Count}", evolvePanelX + 8, evolvePanelY + (uiPortraitOffset ? 32 : 28), labelFontSize, TextDark);
-        UITheme.DrawTextBold($"{Localization.Loc.T("Músc.:", "Musc.:")}    {Template.Muscles.Count}", evolvePanelX + 8, evolvePanelY + (uiPortraitOffset ? 54 : 46), labelFontSize, TextDark);
-        UITheme.DrawTextBold($"{Localization.Loc.T("Sensores:", "Sensors:")} {Template.Sensors.Count}", evolvePanelX + 8, evolvePanelY + (uiPortraitOffset ? 76 : 64), labelFontSize, TextDark);
+        UITheme.DrawTextBold($"{Localization.Loc.T("Juntas:", "Joints:")}   {Template.Joints.Count}", evolvePanelX + 8, evolvePanelY + 10, labelFontSize, TextDark);
+        UITheme.DrawTextBold($"{Localization.Loc.T("Ossos:", "Bones:")}    {Template.Bones.Count}", evolvePanelX + 8, evolvePanelY + (isAndroid ? 32 : 28), labelFontSize, TextDark);
+        UITheme.DrawTextBold($"{Localization.Loc.T("Músc.:", "Musc.:")}    {Template.Muscles.Count}", evolvePanelX + 8, evolvePanelY + (isAndroid ? 54 : 46), labelFontSize, TextDark);
+        UITheme.DrawTextBold($"{Localization.Loc.T("Sensores:", "Sensors:")} {Template.Sensors.Count}", evolvePanelX + 8, evolvePanelY + (isAndroid ? 76 : 64), labelFontSize, TextDark);
 
         // 3. Evolve Execution button
-        int evolveBtnW = uiPortraitOffset ? 180 : 135;
-        int evolveBtnH = uiPortraitOffset ? 114 : 92;
+        int evolveBtnW = isAndroid ? 180 : 135;
+        int evolveBtnH = isAndroid ? 114 : 92;
         int evolveBtnX = screenW - evolveBtnW - 10;
         int evolveBtnY = panelY;
         Rectangle evolveBtn = new Rectangle(evolveBtnX, evolveBtnY, evolveBtnW, evolveBtnH);
@@ -1464,12 +1459,12 @@ public sealed class CreatureEditor
         Raylib.DrawRectangleRec(evolveBtn, btnBg);
         Raylib.DrawRectangleLinesEx(evolveBtn, 2f, new Color(20, 100, 80, 255));
 
-        int iconSize = uiPortraitOffset ? 30 : 26;
+        int iconSize = isAndroid ? 30 : 26;
         Evolution.Rendering.IconSystem.DrawIcon(Evolution.Rendering.IconType.Brain, 
-            new System.Numerics.Vector2(evolveBtnX + evolveBtnW - (uiPortraitOffset ? 28 : 26), evolveBtnY + (uiPortraitOffset ? 38 : 34)), 
+            new System.Numerics.Vector2(evolveBtnX + evolveBtnW - (isAndroid ? 28 : 26), evolveBtnY + (isAndroid ? 38 : 34)), 
             iconSize, TextLight, 2.0f);
-        UITheme.DrawTextBold(Localization.Loc.T("EVOLUIR", "EVOLVE"), evolveBtnX + 16, evolveBtnY + (uiPortraitOffset ? 22 : 20), uiPortraitOffset ? 24 : 22, TextLight);
-        UITheme.DrawTextBold($"{Localization.Loc.T("Spawnar", "Spawn")} {TotalSpawnCount}", evolveBtnX + 16, evolveBtnY + (uiPortraitOffset ? 58 : 52), labelFontSize, TextLight);
+        UITheme.DrawTextBold(Localization.Loc.T("EVOLUIR", "EVOLVE"), evolveBtnX + 16, evolveBtnY + (isAndroid ? 22 : 20), isAndroid ? 24 : 22, TextLight);
+        UITheme.DrawTextBold($"{Localization.Loc.T("Spawnar", "Spawn")} {TotalSpawnCount}", evolveBtnX + 16, evolveBtnY + (isAndroid ? 58 : 52), labelFontSize, TextLight);
     }
 
     private void EnsureNativeQuotaItems()
@@ -1545,15 +1540,15 @@ public sealed class CreatureEditor
     {
         EnsureNativeQuotaItems();
         var dict = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
-        int sum = 0;
+        int addedCount = 0;
         foreach (var item in _nativeQuotaItems)
         {
             // Only the first DistinctNativeSpeciesCount active items are returned, and each weight
             // is at least 0.1 so no active species gets a zero share.
-            if (item.IsActive && sum < DistinctNativeSpeciesCount)
+            if (item.IsActive && addedCount < DistinctNativeSpeciesCount)
             {
                 dict[item.Name] = Math.Max(0.1, item.Weight);
-                sum++;
+                addedCount++;
             }
         }
         return dict;
@@ -1841,10 +1836,9 @@ public sealed class CreatureEditor
         int subHeaderH = 40;
 
         int section1Total = myTemplates.Count * (rowH + gap);
-        int section2HeaderH = subHeaderH;
         int section2Total = IsHofSublistCollapsed ? 0 : (hofTemplates.Count == 0 ? 44 : hofTemplates.Count * (rowH + gap));
         
-        int totalContentHeight = section1Total + section2HeaderH + section2Total + 24;
+        int totalContentHeight = section1Total + subHeaderH + section2Total + 24;
         int listH = modalH - 90;
         int maxScroll = Math.Max(0, totalContentHeight - listH);
         // The scroll is clamped here because the input handler only floors it at 0.
@@ -2076,14 +2070,14 @@ public sealed class CreatureEditor
 
         // Text is centred but kept at least 2 px from the left edge when it is wider than the
         // button.
-        int textW = x + Math.Max(2, (w - actualW) / 2);
+        int textX = x + Math.Max(2, (w - actualW) / 2);
 
         if (icon != Evolution.Rendering.IconType.None)
         {
-            Evolution.Rendering.IconSystem.DrawIcon(icon, new System.Numerics.Vector2(textW + (isAndroid ? 7 : 6), y + h / 2), isAndroid ? 13f : 11f, finalTc, 2.0f);
+            Evolution.Rendering.IconSystem.DrawIcon(icon, new System.Numerics.Vector2(textX + (isAndroid ? 7 : 6), y + h / 2), isAndroid ? 13f : 11f, finalTc, 2.0f);
         }
 
-        UITheme.DrawTextBold(text, textW + iconSize2, y + (h - fontSize) / 2, fontSize, finalTc);
+        UITheme.DrawTextBold(text, textX + iconSize2, y + (h - fontSize) / 2, fontSize, finalTc);
 
         return isClicked;
     }

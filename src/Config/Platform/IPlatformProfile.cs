@@ -2,7 +2,7 @@ using Evolution.Rendering;
 namespace Evolution.Config.Platform;
 
 /// <summary>
-/// Perfil específico de cada plataforma (USP-4)
+/// Perfil específico de cada plataforma
 /// Encapsula comportamentos que variam entre desktop, mobile, console, web
 /// </summary>
 public interface IPlatformProfile
