@@ -138,13 +138,8 @@ namespace Evolution.Ecosystem
                     int rows = 3;
                     double stepX = width / cols;
                     double stepY = height / rows;
-                    int[] order = new int[cols * rows];
-                    for (int i = 0; i < order.Length; i++) order[i] = i;
-                    for (int i = order.Length - 1; i > 0; i--)
-                    {
-                        int j = rng.Next(i + 1);
-                        (order[i], order[j]) = (order[j], order[i]);
-                    }
+                    int[] order = Enumerable.Range(0, cols * rows).ToArray();
+                    rng.Shuffle(order);
 
                     for (int c = 0; c < cols; c++)
                     {
