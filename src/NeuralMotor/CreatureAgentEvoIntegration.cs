@@ -16,7 +16,8 @@ namespace Evolution.NeuralMotor
 
         /// <summary>
         /// Executes transgenerational somatic consolidation on child genome prior to reproduction
-        /// and records the parent's and offspring's fitness for gait protection.
+        /// and records parent A's fitness, now that it has lived, against its own parent's for
+        /// gait protection.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static void ApplyEpigeneticAndGaitProtection(
@@ -39,8 +40,10 @@ namespace Evolution.NeuralMotor
             // 2. Adaptive Gait Protection Monitoring
             if (parentA != null)
             {
-                // The child's fitness is read at reproduction time, before it has lived.
-                GaitProtection.RecordLineagePerformance(lineageKey, parentA.Genome.Fitness, childGenome.Fitness);
+                // The child has not lived yet, so parent A, which has, is recorded against its own
+                // parent, and the child keeps parent A's fitness for its own turn.
+                GaitProtection.RecordLineagePerformance(lineageKey, parentA.Genome.ParentFitness, parentA.Genome.Fitness);
+                childGenome.ParentFitness = parentA.Genome.Fitness;
             }
         }
 

@@ -17,6 +17,10 @@ namespace Evolution.NeuralMotor
         public int ParentAId = -1;
         public int ParentBId = -1;
 
+        // Parent A's fitness when this genome was bred, compared with this genome's own fitness
+        // once it has lived and breeds in turn (0 when unknown).
+        public double ParentFitness;
+
         // Directional Perception: learned sensor attention gain vector (41 values: 32 distance bins, self-velocity, energy, 4 body, 2 touch).
         public double[] SensorAttentionGains;
 

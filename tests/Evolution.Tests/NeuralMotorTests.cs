@@ -1,6 +1,9 @@
 using Evolution.Config;
 using Evolution.Ecosystem;
 using Evolution.NeuralMotor;
+using Evolution.Organism;
+using Evolution.Physics2D;
+using Evolution.Template;
 using Xunit;
 
 namespace Evolution.Tests;
@@ -63,5 +66,26 @@ public class NeuralMotorTests
         // From rest, a node keeps 0.65 of its new activation.
         double hidden = 0.65 * Math.Tanh(1.0);
         Assert.Equal(0.65 * Math.Tanh(hidden), network.GetOutputs()[0], 9);
+    }
+
+    [Fact]
+    public void GaitProtectionDampsALineageOnlyOnceAChildHasLivedAndFallenFarBelowItsParent()
+    {
+        var config = new SimulationConfig();
+        var template = CreatureTemplate.CreateFish();
+        const string lineage = "GaitProtectionTestLineage";
+        var parent = CreatureAgent.FromTemplate(1, template, null, new Vector2D(500, 500), 100.0, config);
+        parent.Genome.Fitness = 1000.0;
+
+        // A newborn crossover child has scored nothing yet.
+        var childGenome = DeepGenomicCrossover.RecombineConnectome(parent.Genome, parent.Genome, new Random(1), config);
+        CreatureAgentEvoIntegration.ApplyEpigeneticAndGaitProtection(childGenome, parent, null, lineage, config);
+        Assert.Equal(1.0, CreatureAgentEvoIntegration.GetLineageMutationScale(lineage));
+
+        // Having lived, the child scores a tenth of its parent and breeds in turn.
+        var child = CreatureAgent.FromTemplate(2, template, childGenome, new Vector2D(600, 500), 100.0, config);
+        child.Genome.Fitness = 100.0;
+        CreatureAgentEvoIntegration.ApplyEpigeneticAndGaitProtection(child.Genome.Clone(), child, null, lineage, config);
+        Assert.Equal(AdaptiveGaitProtection.AnnealedMutationFactor, CreatureAgentEvoIntegration.GetLineageMutationScale(lineage));
     }
 }
