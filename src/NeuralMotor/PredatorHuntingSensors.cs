@@ -134,7 +134,7 @@ public static class PredatorHuntingSensors
                 target.IsCannibalism = kinship > 0.5;
                 target.StrikeConfidence = Math.Clamp(confidence, 0.0, 1.0);
                 target.AcquisitionVector = dirToPrey;
-                target.TargetRadius = prey.Mouth.FeedRadius;
+                target.TargetRadius = prey.ComputeBodyRadius();
             }
         }
     }

@@ -57,4 +57,20 @@ public class BrainAndSensorTests
         antenna.CheckContact(food, creatures, new List<OceanObstacle>(), new List<TrophicZone>(), agent, grid, null);
         Assert.Equal(1.0, antenna.ContactSignal);
     }
+
+    [Fact]
+    public void AcquiredPreyCarriesItsBodyRadius()
+    {
+        var config = new SimulationConfig();
+        var hunter = CreatureAgent.FromTemplate(1, CreatureTemplate.CreateSnake(), null, new Vector2D(2000, 1000), 100.0, config);
+        hunter.SpeciesId = 14;
+        var prey = CreatureAgent.FromTemplate(2, CreatureTemplate.CreateFish(), null, new Vector2D(2100, 1000), 100.0, config);
+        prey.SpeciesId = 1;
+        prey.SpawnInvulnerabilityTimer = 0.0;
+
+        PredatorHuntingSensors.AcquireTarget(hunter, new List<CreatureAgent> { prey }, null, config, out var target);
+
+        Assert.True(target.HasTarget);
+        Assert.Equal(prey.ComputeBodyRadius(), target.TargetRadius, 9);
+    }
 }
