@@ -914,7 +914,7 @@ public sealed class CreatureAgent
         }
     }
     
-    public void ResetKinematics(Vector2D newSpawnPos, double initialEnergy, CreatureTemplate template)
+    public void ResetKinematics(Vector2D newSpawnPos, double initialEnergy, CreatureTemplate template, SimulationConfig config)
     {
         SpawnPosition = newSpawnPos;
         IsAlive = true;
@@ -941,11 +941,11 @@ public sealed class CreatureAgent
         }
         foreach (var m in Muscles) m.IsActive = true;
         
-        // Joints are placed at the template positions without CreatureScale, unlike FromTemplate,
-        // which scales them.
+        // Joints are placed at the template positions scaled by CreatureScale, as FromTemplate
+        // places them, so the bones' rest lengths still fit.
         for (int i = 0; i < Joints.Count && i < template.Joints.Count; i++)
         {
-            Vector2D worldPos = newSpawnPos + template.Joints[i].RelativePosition;
+            Vector2D worldPos = newSpawnPos + template.Joints[i].RelativePosition * config.CreatureScale;
             Joints[i].Position = worldPos;
             Joints[i].PrevPosition = worldPos;
             Joints[i].IsWounded = false;

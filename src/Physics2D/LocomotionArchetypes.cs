@@ -134,24 +134,6 @@ namespace Evolution.Physics2D
                     return LocomotionArchetype.AnguilliformUndulation;
             }
 
-            // Verificação de eixo lateral para propulsão par de remadores
-            if (jointCount >= 5 && boneCount >= jointCount)
-            {
-                double maxAbsY = 0.0;
-                for (int i = 0; i < template.Joints.Count; i++)
-                {
-                    double absY = Math.Abs(template.Joints[i].RelativePosition.Y);
-                    if (absY > maxAbsY) maxAbsY = absY;
-                }
-
-                // The 25.0 limit is compared against the raw template relative Y offsets.
-                if (maxAbsY > 25.0)
-                    return LocomotionArchetype.BilateralRowing;
-
-                // Corpo fechado sem extensão lateral e sem etiqueta de nome: tratado como medusa.
-                return LocomotionArchetype.RadialBellPulsation;
-            }
-
             // Verificação estrutural Amoeboid: densa, simétrica, com picos locais de conexão muscular.
             if (jointCount >= 15 && muscleCount >= 6)
             {
@@ -209,6 +191,24 @@ namespace Evolution.Physics2D
                         return LocomotionArchetype.AmoeboidPeristalticWave;
                     }
                 }
+            }
+
+            // Verificação de eixo lateral para propulsão par de remadores
+            if (jointCount >= 5 && boneCount >= jointCount)
+            {
+                double maxAbsY = 0.0;
+                for (int i = 0; i < template.Joints.Count; i++)
+                {
+                    double absY = Math.Abs(template.Joints[i].RelativePosition.Y);
+                    if (absY > maxAbsY) maxAbsY = absY;
+                }
+
+                // The 25.0 limit is compared against the raw template relative Y offsets.
+                if (maxAbsY > 25.0)
+                    return LocomotionArchetype.BilateralRowing;
+
+                // Corpo fechado sem extensão lateral e sem etiqueta de nome: tratado como medusa.
+                return LocomotionArchetype.RadialBellPulsation;
             }
 
             // Default universal de locomoção ondulatória

@@ -104,4 +104,29 @@ public class PhysicsTests
 
         Assert.True(a.Force.X > 0 && b.Force.X < 0, $"force on A {a.Force.X}, on B {b.Force.X}");
     }
+
+    [Fact]
+    public void ResetBodyKeepsEveryBoneAtItsRestLength()
+    {
+        var config = new Evolution.Config.SimulationConfig();
+        var template = Evolution.Template.CreatureTemplate.CreateFish();
+        var creature = CreatureAgent.FromTemplate(1, template, null, new Vector2D(500, 500), 100.0, config);
+
+        creature.ResetKinematics(new Vector2D(900, 700), 100.0, template, config);
+
+        foreach (var bone in creature.Bones)
+            Assert.Equal(bone.RestLength, Vector2D.Distance(bone.JointA.Position, bone.JointB.Position), 6);
+    }
+
+    [Fact]
+    public void DenseRoundBodyWithoutANameKeywordIsAmoeboid()
+    {
+        var template = Evolution.Ecosystem.StressTestBenchmark.CreateSyntheticHubSpokeTemplate(34);
+        // Close the rim and add spokes, so it has as many bones as joints.
+        template.Bones.Add(new Evolution.Template.TemplateBone(34, 1, 0.35));
+        template.Bones.Add(new Evolution.Template.TemplateBone(0, 1, 0.35));
+        template.Bones.Add(new Evolution.Template.TemplateBone(0, 18, 0.35));
+
+        Assert.Equal(LocomotionArchetype.AmoeboidPeristalticWave, ArchetypeClassifier.DetectArchetype(template));
+    }
 }
